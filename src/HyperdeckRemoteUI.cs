@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using TMPro;
 using VideoRack;
 using VideoUtilities;
-using VideoUtilities.VideoStandards;
+using static VideoUtilities.VideoStandards;
 using BmdUtilities;
 
 public class HyperdeckRemoteUI : MonoBehaviour
@@ -1129,7 +1129,7 @@ public class HyperdeckRemoteUI : MonoBehaviour
     {
         switch (args.ModuleDataEventType)
         {
-            case ModuleData.ModuleDataEventType.NameChanged:
+            case ModuleData.ModuleDataEventArgs.ModuleDataEventTypes.Name:
                 MediaPlayerData.RecordFilenamePrefix = _moduleUI.ModuleData.Name;
                 break;
         }

@@ -10,7 +10,7 @@ using RenderHeads.Media.AVProVideo;
 using System.Linq;
 using System;
 using System.IO;
-using MediaPlayerUI;
+using static MediaPlayerUI;
 
 
 public class MediaPlayerRenderHeads : MediaPlayerBase

@@ -185,7 +185,7 @@ public class ModuleUI : MonoBehaviour
         if (MediaPlayerUI != null)
             MediaPlayerUI.MediaPlayer.MediaPlayer.Initialize(this);
         if (MediaLibraryUI != null)
-            MediaLibraryUI.Initialize(ModuleData.MediaLibrary, MediaPlayerUI);
+            MediaLibraryUI.Initialize(ModuleData.MediaLibrary, MediaPlayerUI, null);
         if (_directShowInputUI != null)
         {
             _directShowInputUI.Initialize(this);

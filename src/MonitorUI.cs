@@ -723,7 +723,7 @@ public class MonitorUI : MonoBehaviour
     {
         switch (args.VideohubRemoteEventType)
         {
-            case BmdUtilities.VideohubRemote.VideohubRemoteEventArgs.VideohubRemoteEventTypes.ConnectionState:
+            case BmdUtilities.VideohubRemote.VideohubRemoteEventArgs.VideohubRemoteEventTypes.ConnectionStateChanged:
                 _videohubRemoteConnectionStateChange = true;
                 break;
 

@@ -592,7 +592,7 @@ public class PlaylistEditorUI : MonoBehaviour
     {
         switch (arg.TimelineEventType)
         {
-            case TimelineUI.TimelineEventType.ClipSelected:
+            case TimelineUI.TimelineEventArgs.TimelineEventTypes.NewClipSelected:
                 _timelineClipSelected = _playerData.PlayList.Find(clip => clip.Id == _timelineUI.ClipSelectedId);
                 UpdateClipInfo();
                 break;

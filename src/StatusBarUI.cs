@@ -7,7 +7,7 @@ using UnityEngine;
 public class StatusBarUI : MonoBehaviour
 {
     [SerializeField] private TMP_Text _textStatusBar;
-    public void DisplayMessage(string message, bool warning)
+    public void DisplayMessage(string message, bool warning = false)
     {
         // Warnings are shown in red, everything else in white.
         _textStatusBar.color = warning ? Color.red : Color.white;

@@ -62,7 +62,7 @@ public class TimelineScaleElementUI : MonoBehaviour
     {
         switch (args.ClickCountDetectorEventType)
         {
-            case ClickCountDetector.ClickCountDetectorEventArgs.ClickCountDetectorEventTypes.SingleClick:
+            case ClickCountDetector.ClickCountDetectorEventArgs.ClickCountDetectorEventTypes.Click:
                 var rootCanvas = gameObject.GetComponentInParent<Canvas>().rootCanvas;
                 var canvaRoot = rootCanvas.GetComponent<RectTransform>();
                 var display = Display.displays[rootCanvas.targetDisplay];

@@ -3,6 +3,7 @@ using System.Xml.Schema;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using VideoRack;
 
 /// <summary>
 /// Panel for rack-wide settings stored in VideoRackData: display, video standard and sync mode,

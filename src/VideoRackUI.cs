@@ -181,7 +181,7 @@ public class VideoRackUI : MonoBehaviour
             // A null resolver keeps external entities and DTDs referenced by the file from being
             // fetched.
             xmlDoc.XmlResolver = null;
-            xmlDoc.Load(filePath);
+            xmlDoc.LoadXml(File.ReadAllText(filePath));
             return true; // XML is well-formed
         }
         catch (XmlException)

@@ -217,7 +217,7 @@ namespace BmdUtilities
         {
             switch (args.AsyncClientEventType)
             {
-                case AsyncClient.AsyncClientEventArgs.AsyncClientEventTypes.ConnectionStateChanged:
+                case AsyncClient.AsyncClientEventArgs.AsyncClientEventTypes.ConnectionChangeState:
                     {
                         if (_asyncClient.ConnectionState == AsyncClient.ConnectionStates.Disconnected)
                         {

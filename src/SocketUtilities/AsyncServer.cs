@@ -145,15 +145,17 @@ namespace SocketUtilities
 
                 for (int i = 0; i < _clients.Length; i++)
                 {
-                    if (_clients[i] != null)
+                    // The disconnect callback may clear _clients[i] before Poll runs.
+                    Socket client = _clients[i];
+                    if (client != null)
                     {
                         try
                         {
-                            _clients[i].Shutdown(SocketShutdown.Both);
-                            _clients[i].BeginDisconnect(false, DisconnectCallBack, _clients[i]);
-                            if (!(_clients[i].Poll(5000, SelectMode.SelectRead) && _clients[i].Available == 0))
+                            client.Shutdown(SocketShutdown.Both);
+                            client.BeginDisconnect(false, DisconnectCallBack, client);
+                            if (!(client.Poll(5000, SelectMode.SelectRead) && client.Available == 0))
                             {
-                                _clients[i].Close();
+                                client.Close();
                             }
                         }
                         catch (SocketException e)

@@ -1,0 +1,184 @@
+// The main scene: the objects, components and references that the scene asset would hold.
+using System.Collections.Generic;
+using System.Linq;
+using Klak.Ndi;
+using RenderHeads.Media.AVProDeckLink;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+using VideoRack;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    public static class MainScene
+    {
+        public const int AudioBuses = 16;
+        public const int DeviceBuses = 20;
+
+        public static VideoRackUI Build()
+        {
+            GameObject camera = Node("Main Camera", null);
+            camera.AddComponent<Camera>();
+            camera.AddComponent<AudioListener>();
+            Node<DeckLinkManager>("DeckLinkManager", null);
+
+            GameObject canvas = Node("Canvas", null, false);
+            canvas.AddComponent<Canvas>();
+            VideoRackUI rack = canvas.AddComponent<VideoRackUI>();
+            Shortcuts shortcuts = canvas.AddComponent<Shortcuts>();
+            DemoTimer demoTimer = canvas.AddComponent<DemoTimer>();
+            canvas.AddComponent<SetProcessPriority>();
+
+            StatusBarUI status = Node<StatusBarUI>("StatusBar", canvas.transform);
+            ForceRenderRateUI renderRate = Node<ForceRenderRateUI>("RenderRate", canvas.transform);
+            GameObject settingsButton = Node("Button VideoRack Settings", canvas.transform);
+            VideoRackSettingsUI settings = settingsButton.AddComponent<VideoRackSettingsUI>();
+            rack._videoRackSettingsUIObject = Node("VideoRackSettings", canvas.transform, false);
+            FillWidgets(settings, rack._videoRackSettingsUIObject.transform);
+            Set(rack, "_buttonVideoRackSettings", settingsButton.AddComponent<Button>());
+            ((TMP_Dropdown)Get(settings, "_dropdownTimecodeFramerate")).AddOptions(new List<string> { "23.98", "24", "25", "29.97", "30", "50", "59.94", "60" });
+
+            ProjectUI project = Node<ProjectUI>("Project", canvas.transform);
+            ModuleListUI moduleList = Node<ModuleListUI>("ModuleList", project.transform);
+            ModuleListAddUI moduleListAdd = Node<ModuleListAddUI>("AddModule", canvas.transform, false);
+            ProjectNewUI projectNew = Node<ProjectNewUI>("NewProject", canvas.transform, false);
+            ProjectSaveAsUI projectSaveAs = Node<ProjectSaveAsUI>("SaveProjectAs", canvas.transform, false);
+            MonitorUI monitor = Node<MonitorUI>("Monitor", canvas.transform);
+            PlaylistEditorUI playlistEditor = Node<PlaylistEditorUI>("PlaylistEditor", canvas.transform);
+            MediaLibraryUI mediaLibrary = Node<MediaLibraryUI>("MediaLibrary", playlistEditor.transform);
+            TimelineUI timeline = Node<TimelineUI>("Timeline", playlistEditor.transform);
+
+            FillWidgets(rack);
+            moduleList.ToggleGroupModuleList = Node<ToggleGroup>("Modules", moduleList.transform);
+            moduleList.ToggleGroupModuleViewList = Node<ToggleGroup>("Strips", ((Canvas)Get(rack, "_canvasModuleViewList")).transform);
+            moduleList.ToggleGroupModuleViewGrid = Node<ToggleGroup>("Tiles", ((Canvas)Get(rack, "_canvasModuleViewGrid")).transform);
+            playlistEditor.transform.SetParent(((Canvas)Get(rack, "_canvasTimelineEditor")).transform, false);
+            Set(moduleList, "_buttonAddModule", Get(rack, "_buttonAddModule"));
+            ((Toggle)Get(rack, "_toggleListView")).isOn = true;
+
+            Set(rack, "_videoRackSettingsUI", settings);
+            rack.MonitorUI = monitor;
+            rack.Status = status;
+            rack.ProjectUI = project;
+            rack.ForceRenderRateUI = renderRate;
+            rack.PlaylistEditorUI = playlistEditor;
+            Set(shortcuts, "_videoRackUI", rack);
+            shortcuts._videoRackSettingsUI = settings;
+            demoTimer._videoRackUI = rack;
+            demoTimer.demoBlocker = Node<Canvas>("DemoBlocker", canvas.transform, false);
+            Set(project, "ModuleListUI", moduleList);
+            Set(project, "_ProjectNewUI", projectNew);
+            Set(project, "_projectSaveAsUI", projectSaveAs);
+            project._videoRackSettingsUI = settings;
+            project._mixerModeToggle = settings._mixerModeToggle;
+            settings._projectUI = project;
+            settings._projectUi = project;
+            Set(moduleList, "_moduleListAddUI", moduleListAdd);
+            Set(moduleListAdd, "_moduleListUI", moduleList);
+            Set(playlistEditor, "_mediaLibraryUI", mediaLibrary);
+            Set(playlistEditor, "_timelineUI", timeline);
+
+            BuildMonitor(monitor);
+            BuildTimeline(timeline);
+            BuildMixers(canvas.transform, settings);
+            Activate(canvas);
+            return rack;
+        }
+
+        private static void BuildMonitor(MonitorUI monitor)
+        {
+            monitor._ndiSender = Node<NdiSender>("MonitorNdiSender", monitor.transform);
+            monitor._outputTexture_Mire = new Texture2D(1920, 1080);
+            Transform fullscreen = Node<Canvas>("FullscreenMonitor", monitor.transform).transform;
+            Set(monitor, "_fullscreenMonitorDisplay", Node<RawImage>("_fullscreenMonitorDisplay", fullscreen));
+            Set(monitor, "_textFullscreenMonitorTimecode", Node<TextMeshProUGUI>("_textFullscreenMonitorTimecode", fullscreen));
+            monitor.toggleGroup = Node<ToggleGroup>("Aspect", monitor.transform);
+            foreach (string aspect in new[] { "Auto", "4:3", "5:3", "16:9", "1.85", "2.39", "2.75" })
+            {
+                Node<Toggle>(aspect, monitor.toggleGroup.transform).group = monitor.toggleGroup;
+            }
+        }
+
+        private static void BuildTimeline(TimelineUI timeline)
+        {
+            Node<ScrollRect>("Scroll", timeline.transform);
+            Transform scale = Node<RectTransform>("_timeScale", timeline.transform);
+            Node<GridLayoutGroup>("Grid", scale);
+            Set(timeline, "_timeScale", scale);
+            Set(timeline, "_playMarker", Node<Drag>("_playMarker", timeline.transform).gameObject.AddComponent<RectTransform>());
+        }
+
+        /// <summary>
+        /// The object "MIXERS" with the main mixer's and the devices mixer's panels: a fader, a
+        /// meter and a delay slider per bus.
+        /// </summary>
+        private static void BuildMixers(Transform canvas, VideoRackSettingsUI settings)
+        {
+            GameObject mixers = Node("MIXERS", canvas);
+            AudioMixerUI audioMixerUI = mixers.AddComponent<AudioMixerUI>();
+            DevicesMixerUI devicesMixerUI = mixers.AddComponent<DevicesMixerUI>();
+            ToggleHierarchyOrder order = mixers.AddComponent<ToggleHierarchyOrder>();
+
+            AudioMixer mainMixer = new AudioMixer("Mixer");
+            mainMixer.SetFloat("MasterVolume", 0f);
+            GameObject soft = Node("SoftMixer", mixers.transform);
+            audioMixerUI.audioMixer = mainMixer;
+            audioMixerUI._sliders = new List<Slider>();
+            audioMixerUI._vu_meters = new List<Slider>();
+            audioMixerUI._delaySliders = new List<Slider>();
+            audioMixerUI._slidersCurentValue = new List<float>();
+            audioMixerUI._delaySlidersCurrentValue = new List<float>();
+            for (int bus = 1; bus <= AudioBuses; bus++)
+            {
+                mainMixer.AddGroup("Audio " + bus);
+                mainMixer.SetFloat("Audio" + bus, 0f);
+                mainMixer.SetFloat("AudioDelai" + bus, 0f);
+                Bus(soft.transform, "Bus " + bus, audioMixerUI._sliders, audioMixerUI._vu_meters, audioMixerUI._delaySliders);
+                audioMixerUI._slidersCurentValue.Add(0f);
+            }
+            audioMixerUI.masterSlider = Node<Slider>("AudioMasterSlider", canvas);
+            audioMixerUI.masterSlider.minValue = -80f;
+            audioMixerUI.masterSlider.maxValue = 20f;
+            Node<Image>("Imagemask", canvas);
+
+            AudioMixer devicesMixer = new AudioMixer("DevicesMixer");
+            GameObject hardware = Node("DevicesMixer", mixers.transform);
+            devicesMixerUI.audioMixer = devicesMixer;
+            devicesMixerUI._sliders = new List<Slider>();
+            devicesMixerUI._vu_meters = new List<Slider>();
+            devicesMixerUI._delaySliders = new List<Slider>();
+            for (int bus = 0; bus < DeviceBuses; bus++)
+            {
+                devicesMixer.AddGroup("DeviceAudio" + bus);
+                Bus(hardware.transform, "Device " + bus, devicesMixerUI._sliders, devicesMixerUI._vu_meters, devicesMixerUI._delaySliders);
+            }
+
+            order.toggle1 = Node<Toggle>("SoftMode", mixers.transform);
+            order.toggle2 = Node<Toggle>("HardwareMode", mixers.transform);
+            order.toggle1.isOn = true;
+            order.panel1 = soft;
+            order.panel2 = hardware;
+            settings.HidedButton1MixerMode = order.toggle1;
+            settings.HidedButton2MixerMode = order.toggle2;
+        }
+
+        private static void Bus(Transform parent, string name, List<Slider> faders, List<Slider> meters, List<Slider> delays)
+        {
+            Transform bus = Node(name, parent).transform;
+            Slider fader = Node<Slider>("Fader", bus);
+            fader.minValue = -80f;
+            fader.maxValue = 20f;
+            Slider meter = Node<Slider>("Meter", bus);
+            AudioMetre metre = meter.gameObject.AddComponent<AudioMetre>();
+            metre.volumeSlider = meter;
+            metre.controlSlider = fader;
+            Slider delay = Node<Slider>("Delay", bus);
+            delay.maxValue = 1000f;
+            faders.Add(fader);
+            meters.Add(meter);
+            delays.Add(delay);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for the AVPro Video plug-in's MediaPath and MediaPathType, written for this project:
+// the path (or URL) a MediaPlayer opens.
+namespace RenderHeads.Media.AVProVideo
+{
+    public enum MediaPathType
+    {
+        AbsolutePathOrURL
+    }
+
+    public class MediaPath
+    {
+        public MediaPath(string path, MediaPathType pathType)
+        {
+            Path = path;
+            PathType = pathType;
+        }
+
+        public string Path { get; private set; }
+
+        public MediaPathType PathType { get; private set; }
+
+        public override string ToString()
+        {
+            return PathType + " " + Path;
+        }
+    }
+}

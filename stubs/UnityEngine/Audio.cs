@@ -1,0 +1,79 @@
+// Stand-in for the Unity engine, written for this project: audio sources give silence; the listener and filters hold their settings.
+using System;
+using UnityEngine.Audio;
+
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+    }
+
+    public class AudioSource : Behaviour
+    {
+        private float _volume = 1f;
+        private bool _playing;
+
+        public float volume
+        {
+            get { return _volume; }
+            set { _volume = Math.Clamp(value, 0f, 1f); }
+        }
+
+        public bool mute { get; set; }
+
+        public AudioClip clip { get; set; }
+
+        public AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+        public bool bypassEffects { get; set; }
+
+        public bool bypassListenerEffects { get; set; }
+
+        public bool bypassReverbZones { get; set; }
+
+        public bool isPlaying
+        {
+            get { return _playing && isActiveAndEnabled; }
+        }
+
+        public void Play()
+        {
+            _playing = true;
+        }
+
+        public void Stop()
+        {
+            _playing = false;
+        }
+
+        // Silence: the samples are zeros.
+        public void GetOutputData(float[] samples, int channel)
+        {
+            Array.Clear(samples, 0, samples.Length);
+        }
+
+        public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
+        {
+            Array.Clear(samples, 0, samples.Length);
+        }
+    }
+
+    public enum FFTWindow
+    {
+        Rectangular,
+        Triangle,
+        Hamming,
+        Hanning,
+        Blackman,
+        BlackmanHarris
+    }
+
+    public sealed class AudioListener : Behaviour
+    {
+    }
+
+    public sealed class AudioEchoFilter : Behaviour
+    {
+        public float delay { get; set; } = 500f;
+    }
+}

@@ -1,0 +1,131 @@
+// Stand-in for the Unity engine, written for this project: UnityEvent and UnityAction.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+    // Listeners run in the order they were added; a listener added during Invoke waits for the next Invoke.
+    public abstract class UnityEventBase
+    {
+        public abstract void RemoveAllListeners();
+    }
+
+    public class UnityEvent : UnityEventBase
+    {
+        private readonly List<UnityAction> _listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call)
+        {
+            _listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            _listeners.Remove(call);
+        }
+
+        public override void RemoveAllListeners()
+        {
+            _listeners.Clear();
+        }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in _listeners.ToArray())
+            {
+                call();
+            }
+        }
+    }
+
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            _listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            _listeners.Remove(call);
+        }
+
+        public override void RemoveAllListeners()
+        {
+            _listeners.Clear();
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in _listeners.ToArray())
+            {
+                call(arg0);
+            }
+        }
+    }
+
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        private readonly List<UnityAction<T0, T1>> _listeners = new List<UnityAction<T0, T1>>();
+
+        public void AddListener(UnityAction<T0, T1> call)
+        {
+            _listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0, T1> call)
+        {
+            _listeners.Remove(call);
+        }
+
+        public override void RemoveAllListeners()
+        {
+            _listeners.Clear();
+        }
+
+        public void Invoke(T0 arg0, T1 arg1)
+        {
+            foreach (UnityAction<T0, T1> call in _listeners.ToArray())
+            {
+                call(arg0, arg1);
+            }
+        }
+    }
+
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        private readonly List<UnityAction<T0, T1, T2>> _listeners = new List<UnityAction<T0, T1, T2>>();
+
+        public void AddListener(UnityAction<T0, T1, T2> call)
+        {
+            _listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0, T1, T2> call)
+        {
+            _listeners.Remove(call);
+        }
+
+        public override void RemoveAllListeners()
+        {
+            _listeners.Clear();
+        }
+
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
+        {
+            foreach (UnityAction<T0, T1, T2> call in _listeners.ToArray())
+            {
+                call(arg0, arg1, arg2);
+            }
+        }
+    }
+}

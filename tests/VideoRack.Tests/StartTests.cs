@@ -1,0 +1,34 @@
+using System.IO;
+using Xunit;
+
+namespace VideoRack.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void FirstStartWritesDefaultsThenLoadsThemAndFallsBackOnMalformedFile()
+        {
+            string folder;
+            using (TestScene first = new TestScene().Start())
+            {
+                folder = first.Folder;
+                Assert.Contains("Default settings file created", first.Texts);
+                Assert.True(File.Exists(first.SettingsFile));
+                Assert.True(Directory.Exists(Path.Combine(folder, ProjectUI.DefaultFolderName)));
+                Assert.Contains(" v 1.0", first.Texts);
+            }
+
+            using (TestScene second = new TestScene(folder).Start())
+            {
+                Assert.Contains("Settings loaded from " + Path.Combine("C:\\ProgramData\\TALTETIX\\Vestal", "VestalSettings.xml"), second.Texts);
+            }
+
+            File.WriteAllText(Path.Combine(folder, "C:\\ProgramData\\TALTETIX\\Vestal", "VestalSettings.xml"), "<VideoRackData><ViewMode>");
+            using (TestScene third = new TestScene(folder).Start())
+            {
+                Assert.Contains("Invalid XML format. Loading default settings.", third.Texts);
+                Assert.NotNull(third.Rack.VideoRackData);
+            }
+        }
+    }
+}
