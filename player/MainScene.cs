@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Klak.Ndi;
 using RenderHeads.Media.AVProDeckLink;
+using RenderHeads.Media.AVProLiveCamera;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -23,6 +24,7 @@ namespace Player
             camera.AddComponent<Camera>();
             camera.AddComponent<AudioListener>();
             Node<DeckLinkManager>("DeckLinkManager", null);
+            Node<AVProLiveCameraManager>("AVProLiveCameraManager", null);
 
             GameObject canvas = Node("Canvas", null, false);
             canvas.AddComponent<Canvas>();
@@ -39,6 +41,11 @@ namespace Player
             FillWidgets(settings, rack._videoRackSettingsUIObject.transform);
             Set(rack, "_buttonVideoRackSettings", settingsButton.AddComponent<Button>());
             ((TMP_Dropdown)Get(settings, "_dropdownTimecodeFramerate")).AddOptions(new List<string> { "23.98", "24", "25", "29.97", "30", "50", "59.94", "60" });
+            ToggleGroup syncModes = rack._videoRackSettingsUIObject.AddComponent<ToggleGroup>();
+            foreach (Toggle sync in new[] { settings._toggleVSync, settings._toggleHalf, settings._toggleMaxSpeed, settings._toggleCustomSync })
+            {
+                sync.group = syncModes;
+            }
 
             ProjectUI project = Node<ProjectUI>("Project", canvas.transform);
             ModuleListUI moduleList = Node<ModuleListUI>("ModuleList", project.transform);
@@ -51,12 +58,17 @@ namespace Player
             TimelineUI timeline = Node<TimelineUI>("Timeline", playlistEditor.transform);
 
             FillWidgets(rack);
-            moduleList.ToggleGroupModuleList = Node<ToggleGroup>("Modules", moduleList.transform);
-            moduleList.ToggleGroupModuleViewList = Node<ToggleGroup>("Strips", ((Canvas)Get(rack, "_canvasModuleViewList")).transform);
-            moduleList.ToggleGroupModuleViewGrid = Node<ToggleGroup>("Tiles", ((Canvas)Get(rack, "_canvasModuleViewGrid")).transform);
+            moduleList.ToggleGroupModuleList = ScrollView<ToggleGroup>("Modules", moduleList.transform);
+            moduleList.ToggleGroupModuleViewList = ScrollView<ToggleGroup>("Strips", ((Canvas)Get(rack, "_canvasModuleViewList")).transform);
+            moduleList.ToggleGroupModuleViewGrid = ScrollView<ToggleGroup>("Tiles", ((Canvas)Get(rack, "_canvasModuleViewGrid")).transform);
             playlistEditor.transform.SetParent(((Canvas)Get(rack, "_canvasTimelineEditor")).transform, false);
             Set(moduleList, "_buttonAddModule", Get(rack, "_buttonAddModule"));
             ((Toggle)Get(rack, "_toggleListView")).isOn = true;
+            ToggleGroup viewModes = canvas.AddComponent<ToggleGroup>();
+            foreach (string view in new[] { "_toggleListView", "_toggleGridView", "_toggleTimelineEditor" })
+            {
+                ((Toggle)Get(rack, view)).group = viewModes;
+            }
 
             Set(rack, "_videoRackSettingsUI", settings);
             rack.MonitorUI = monitor;
@@ -67,6 +79,8 @@ namespace Player
             Set(shortcuts, "_videoRackUI", rack);
             shortcuts._videoRackSettingsUI = settings;
             demoTimer._videoRackUI = rack;
+            demoTimer.DemoText = rack._appDemoMode;
+            demoTimer.DemoText.text = "Demo";
             demoTimer.demoBlocker = Node<Canvas>("DemoBlocker", canvas.transform, false);
             Set(project, "ModuleListUI", moduleList);
             Set(project, "_ProjectNewUI", projectNew);
@@ -82,7 +96,7 @@ namespace Player
 
             BuildMonitor(monitor);
             BuildTimeline(timeline);
-            BuildMixers(canvas.transform, settings);
+            ModulePrefabs.Register(BuildMixers(canvas.transform, settings), (AudioMixer)Get(canvas.GetComponentInChildren<DevicesMixerUI>(true), "audioMixer"));
             Activate(canvas);
             return rack;
         }
@@ -114,7 +128,7 @@ namespace Player
         /// The object "MIXERS" with the main mixer's and the devices mixer's panels: a fader, a
         /// meter and a delay slider per bus.
         /// </summary>
-        private static void BuildMixers(Transform canvas, VideoRackSettingsUI settings)
+        private static AudioMixer BuildMixers(Transform canvas, VideoRackSettingsUI settings)
         {
             GameObject mixers = Node("MIXERS", canvas);
             AudioMixerUI audioMixerUI = mixers.AddComponent<AudioMixerUI>();
@@ -162,6 +176,7 @@ namespace Player
             order.panel2 = hardware;
             settings.HidedButton1MixerMode = order.toggle1;
             settings.HidedButton2MixerMode = order.toggle2;
+            return mainMixer;
         }
 
         private static void Bus(Transform parent, string name, List<Slider> faders, List<Slider> meters, List<Slider> delays)

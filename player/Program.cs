@@ -1,4 +1,5 @@
-// The start: builds the main scene and runs the frame loop with the console, as the player would.
+// The start: builds the main scene (or, with "audio-demo", the audio input demo scene) and runs
+// the frame loop with the console, as the player would.
 using UnityEngine;
 
 namespace Player
@@ -8,7 +9,14 @@ namespace Player
         public static int Main(string[] args)
         {
             RackConsole console = new RackConsole();
-            MainScene.Build();
+            if (args.Length > 0 && args[0] == "audio-demo")
+            {
+                AudioDemoScene.Build();
+            }
+            else
+            {
+                MainScene.Build();
+            }
             console.Run();
             Engine.Reset();
             return 0;

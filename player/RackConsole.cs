@@ -99,10 +99,16 @@ namespace Player
                         Engine.DialogAnswers.Enqueue(DialogAnswer(line));
                         break;
                     case "click":
-                        Click(argument);
+                        if (!GuiCommand(words[0], argument))
+                        {
+                            Click(argument);
+                        }
                         break;
                     default:
-                        ExecuteOnWidget(words[0], argument);
+                        if (!GuiCommand(words[0], argument))
+                        {
+                            ExecuteOnWidget(words[0], argument);
+                        }
                         break;
                 }
             }
@@ -164,6 +170,46 @@ namespace Player
                 default:
                     throw new FormatException("unknown command " + command);
             }
+        }
+
+        /// <summary>
+        /// click, toggle, choose or slide aimed at a control that OnGUI drew, by its text, when no
+        /// object has that path. The value is the last word: on|off, a number, or a grid's index (a
+        /// grid option may also be chosen by its text).
+        /// </summary>
+        private static bool GuiCommand(string command, string argument)
+        {
+            int space = argument.LastIndexOf(' ');
+            string text = space < 0 ? argument : argument.Substring(0, space);
+            string value = space < 0 ? string.Empty : argument.Substring(space + 1);
+            if (!new[] { "click", "toggle", "choose", "slide" }.Contains(command) || Engine.GuiControls.Count == 0
+                || Find(argument, false) != null || Find(text, false) != null)
+            {
+                return false;
+            }
+            switch (command)
+            {
+                case "click":
+                    Engine.GuiInput(argument);
+                    break;
+                case "toggle":
+                    Engine.GuiInput(text, value == "on" ? true : value == "off" ? false : throw new FormatException("toggle <text> on|off"));
+                    break;
+                case "slide":
+                    Engine.GuiInput(text, float.Parse(value, CultureInfo.InvariantCulture));
+                    break;
+                default:
+                    if (int.TryParse(value, NumberStyles.None, CultureInfo.InvariantCulture, out int index))
+                    {
+                        Engine.GuiInput(text, index);
+                    }
+                    else
+                    {
+                        Engine.GuiInput(argument);
+                    }
+                    break;
+            }
+            return true;
         }
 
         private static void Click(string argument)
@@ -272,6 +318,10 @@ namespace Player
         {
             string state = string.Join("  ", transform.gameObject.GetComponents<Component>().Select(Describe).Where(text => text != null));
             System.Console.WriteLine(new string(' ', depth * 2) + transform.name + (state.Length > 0 ? "  " + state : string.Empty));
+            foreach (IGrouping<int, GuiControl> line in Engine.GuiControls.Where(control => control.Owner != null && control.Owner.gameObject == transform.gameObject).GroupBy(control => control.Line))
+            {
+                System.Console.WriteLine(new string(' ', (depth + 1 + line.First().Depth) * 2) + string.Join("  ", line));
+            }
             foreach (Transform child in transform)
             {
                 if (child.gameObject.activeSelf)

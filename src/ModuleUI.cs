@@ -406,6 +406,11 @@ public class ModuleUI : MonoBehaviour
             return;
         }
         GameObject _deckLinkHolder = bmdInput._deckLinkHolder;
+        // The input starts a second after Initialize and routes its audio then.
+        if (_deckLinkHolder == null)
+        {
+            return;
+        }
 
         // valueTmp holds the bus this module was last placed on; it is cleared only when the bus
         // really changes, so picking the same bus again does not drop this module's own meter

@@ -221,8 +221,8 @@ public class VideoRackSettingsUI : MonoBehaviour
     }
 
     /// <summary>
-    /// The parsed port goes to the server UI's current port and the server restarts;
-    /// VideoRackData.RemotePort is not updated here.
+    /// The parsed port goes to the server UI's current port and to VideoRackData.RemotePort, and
+    /// the server restarts.
     /// </summary>
     public void SetRemotePort(string value)
     {
@@ -230,6 +230,7 @@ public class VideoRackSettingsUI : MonoBehaviour
         {
             Debug.Log(">>>>>>>   PORT  " + port);
             FindFirstObjectByType<VideoRackRemoteServerUI>()._currentPort = port;
+            _videoRackData.RemotePort = port;
             _inputFieldRemotePort.SetTextWithoutNotify(port.ToString());
             _videoRackUI.SaveVideoRackData();
             _videoRackUI.VideoRackRemoteServerUI.StartRemoteServer();
@@ -257,6 +258,7 @@ public class VideoRackSettingsUI : MonoBehaviour
         HidedButton2MixerMode.isOn = !_mixerModeToggle.isOn;
         _sliderMaster.SetActive(value);
         _UiMask.SetActive(value);
+        _projectUI.ProjectData.MixerSoftMode = value;
         Debug.Log("save Mixer mode" + _projectUI.ProjectData.MixerSoftMode);
     }
 }

@@ -304,7 +304,7 @@ public class VideoRackUI : MonoBehaviour
         
     void Update()
     {
-        
+        Timecode = VideoUtilities.Timecode.SecondsToTimecode((float)DateTime.Now.TimeOfDay.TotalSeconds, MathF.Round(VideoRackData.TimecodeFramerate));
     }
 
 }

@@ -29,6 +29,19 @@ namespace UnityEngine
             get { return _roots.ToArray(); }
         }
 
+        // The controls that OnGUI drew in the last frame, in order, each with the script that drew it.
+        public static IReadOnlyList<GuiControl> GuiControls
+        {
+            get { return GUI.Drawn.ToArray(); }
+        }
+
+        // The user's input for a drawn control, taken on the next OnGUI pass: no value clicks the button (or chooses
+        // the grid option) with that text; a bool sets a toggle, a float a slider, an int a grid's index.
+        public static void GuiInput(string text, object value = null)
+        {
+            GUI.Queue(text, value);
+        }
+
         public static void PressKeys(params KeyCode[] keys)
         {
             Input.Queue(keys);
@@ -86,9 +99,11 @@ namespace UnityEngine
             {
                 if (b._started && b.isActiveAndEnabled)
                 {
+                    GUI.BeginPass(b);
                     Messages.Send(b, Message.OnGUI);
                 }
             }
+            GUI.EndFrame();
             Coroutines.StepEndOfFrame();
             ProcessDestroys();
         }
@@ -172,6 +187,7 @@ namespace UnityEngine
             _lastFrameSeconds = 0;
             QuitRequested = false;
             DialogAnswers.Clear();
+            GUI.Reset();
             Application.targetFrameRate = -1;
             QualitySettings.vSyncCount = 1;
             RenderTexture.active = null;

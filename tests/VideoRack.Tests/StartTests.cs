@@ -14,7 +14,7 @@ namespace VideoRack.Tests
                 folder = first.Folder;
                 Assert.Contains("Default settings file created", first.Texts);
                 Assert.True(File.Exists(first.SettingsFile));
-                Assert.True(Directory.Exists(Path.Combine(folder, ProjectUI.DefaultFolderName)));
+                Assert.True(Directory.Exists(Path.Combine(folder, "Documents", ProjectUI.DefaultFolderName)));
                 Assert.Contains(" v 1.0", first.Texts);
             }
 

@@ -15,6 +15,8 @@ namespace VideoRack.Tests
         public string Folder { get; }
         public VideoRackUI Rack { get; private set; }
         public List<string> Texts { get; } = new List<string>();
+        public StringWriter Log { get; } = new StringWriter();
+        private readonly TextWriter _console = Console.Out;
 
         public TestScene(string folder = null)
         {
@@ -22,7 +24,10 @@ namespace VideoRack.Tests
             Folder = folder ?? Directory.CreateTempSubdirectory("rack").FullName;
             Directory.SetCurrentDirectory(Folder);
             Environment.SetEnvironmentVariable("HOME", Folder);
+            // .NET gives $HOME/Documents as the documents folder only when it exists.
+            Directory.CreateDirectory(Path.Combine(Folder, "Documents"));
             Engine.TextChanged = (text, value) => Texts.Add(value);
+            Console.SetOut(TextWriter.Synchronized(Log));
         }
 
         public TestScene Start(float seconds = 0.3f)
@@ -32,12 +37,26 @@ namespace VideoRack.Tests
             return this;
         }
 
+        /// <summary>
+        /// Console commands, as typed at the start, each followed by a few frames.
+        /// </summary>
+        public TestScene Do(params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                RackConsole.Execute(command);
+                Engine.Run(0.1f);
+            }
+            return this;
+        }
+
         public string SettingsFile => Path.Combine(Folder, "C:\\ProgramData\\TALTETIX\\Vestal", "VestalSettings.xml");
 
         public void Dispose()
         {
             Engine.Reset();
             Engine.TextChanged = null;
+            Console.SetOut(_console);
         }
     }
 }
