@@ -108,8 +108,10 @@ namespace Player
             Transform fullscreen = Node<Canvas>("FullscreenMonitor", monitor.transform).transform;
             Set(monitor, "_fullscreenMonitorDisplay", Node<RawImage>("_fullscreenMonitorDisplay", fullscreen));
             Set(monitor, "_textFullscreenMonitorTimecode", Node<TextMeshProUGUI>("_textFullscreenMonitorTimecode", fullscreen));
+            Set(monitor, "_monitorDisplay", Node<RawImage>("_monitorDisplay", monitor.transform));
+            ((RawImage)Get(monitor, "_monitorDisplay")).rectTransform.sizeDelta = new Vector2(640f, 360f);
             monitor.toggleGroup = Node<ToggleGroup>("Aspect", monitor.transform);
-            foreach (string aspect in new[] { "Auto", "4:3", "5:3", "16:9", "1.85", "2.39", "2.75" })
+            foreach (string aspect in new[] { "4:3", "5:3", "16:9", "1.85", "2.39", "2.75", "Auto" })
             {
                 Node<Toggle>(aspect, monitor.toggleGroup.transform).group = monitor.toggleGroup;
             }
@@ -125,8 +127,9 @@ namespace Player
         }
 
         /// <summary>
-        /// The object "MIXERS" with the main mixer's and the devices mixer's panels: a fader, a
-        /// meter and a delay slider per bus.
+        /// The object "MIXERS" with the main mixer's and the devices mixer's panels: a fader and a
+        /// meter per bus, a master meter, and the delay popups (a delay slider per bus) opened by
+        /// the bus settings button.
         /// </summary>
         private static AudioMixer BuildMixers(Transform canvas, VideoRackSettingsUI settings)
         {
@@ -134,6 +137,13 @@ namespace Player
             AudioMixerUI audioMixerUI = mixers.AddComponent<AudioMixerUI>();
             DevicesMixerUI devicesMixerUI = mixers.AddComponent<DevicesMixerUI>();
             ToggleHierarchyOrder order = mixers.AddComponent<ToggleHierarchyOrder>();
+            BusSettingPopUp busSettings = mixers.AddComponent<BusSettingPopUp>();
+            busSettings._videoRackSettingsUI = settings;
+            busSettings._busSettingPopUpSettings = Node<Button>("_busSettingPopUpSettings", mixers.transform);
+            busSettings._busSettingPopUpWindow = Popup("_busSettingPopUpWindow", mixers.transform);
+            busSettings._busSettingPopUpWindowDevice = Popup("_busSettingPopUpWindowDevice", mixers.transform);
+            busSettings._delayValueDisplayMixer = new List<TMP_Text>();
+            busSettings._delayValueDisplayDevice = new List<TMP_Text>();
 
             AudioMixer mainMixer = new AudioMixer("Mixer");
             mainMixer.SetFloat("MasterVolume", 0f);
@@ -149,12 +159,19 @@ namespace Player
                 mainMixer.AddGroup("Audio " + bus);
                 mainMixer.SetFloat("Audio" + bus, 0f);
                 mainMixer.SetFloat("AudioDelai" + bus, 0f);
-                Bus(soft.transform, "Bus " + bus, audioMixerUI._sliders, audioMixerUI._vu_meters, audioMixerUI._delaySliders);
+                Bus(soft.transform, busSettings._busSettingPopUpWindow.transform, "Bus " + bus, audioMixerUI._sliders, audioMixerUI._vu_meters, audioMixerUI._delaySliders, busSettings._delayValueDisplayMixer);
                 audioMixerUI._slidersCurentValue.Add(0f);
             }
             audioMixerUI.masterSlider = Node<Slider>("AudioMasterSlider", canvas);
             audioMixerUI.masterSlider.minValue = -80f;
             audioMixerUI.masterSlider.maxValue = 20f;
+            VolumeControlWithDoubleClick masterControl = audioMixerUI.masterSlider.gameObject.AddComponent<VolumeControlWithDoubleClick>();
+            masterControl.controlSlider = audioMixerUI.masterSlider;
+            masterControl.SliderValueText = Node<TextMeshProUGUI>("Value", audioMixerUI.masterSlider.transform);
+            MasterVuMetre masterMetre = Node<MasterVuMetre>("MasterVuMetre", soft.transform);
+            masterMetre.volumeSlider = Node<Slider>("Meter", masterMetre.transform);
+            masterMetre.controlSlider = audioMixerUI.masterSlider;
+            masterMetre.audioMetres = audioMixerUI._vu_meters.Select(meter => meter.GetComponent<AudioMetre>()).ToArray();
             Node<Image>("Imagemask", canvas);
 
             AudioMixer devicesMixer = new AudioMixer("DevicesMixer");
@@ -166,12 +183,19 @@ namespace Player
             for (int bus = 0; bus < DeviceBuses; bus++)
             {
                 devicesMixer.AddGroup("DeviceAudio" + bus);
-                Bus(hardware.transform, "Device " + bus, devicesMixerUI._sliders, devicesMixerUI._vu_meters, devicesMixerUI._delaySliders);
+                devicesMixer.SetFloat("DeviceAudio" + bus, 0f);
+                devicesMixer.SetFloat("DeviceAudioDelai" + bus, 0f);
+                Bus(hardware.transform, busSettings._busSettingPopUpWindowDevice.transform, "Device " + bus, devicesMixerUI._sliders, devicesMixerUI._vu_meters, devicesMixerUI._delaySliders, busSettings._delayValueDisplayDevice);
             }
+            DevicesMasterVuMetre devicesMasterMetre = Node<DevicesMasterVuMetre>("DevicesMasterVuMetre", hardware.transform);
+            devicesMasterMetre.volumeSlider = Node<Slider>("Meter", devicesMasterMetre.transform);
+            devicesMasterMetre.controlSlider = Node<Slider>("Control", devicesMasterMetre.transform);
+            devicesMasterMetre.audioMetres = devicesMixerUI._vu_meters.Select(meter => meter.GetComponent<AudioMetre>()).ToArray();
 
             order.toggle1 = Node<Toggle>("SoftMode", mixers.transform);
             order.toggle2 = Node<Toggle>("HardwareMode", mixers.transform);
             order.toggle1.isOn = true;
+            settings._mixerModeToggle.isOn = true;
             order.panel1 = soft;
             order.panel2 = hardware;
             settings.HidedButton1MixerMode = order.toggle1;
@@ -179,7 +203,11 @@ namespace Player
             return mainMixer;
         }
 
-        private static void Bus(Transform parent, string name, List<Slider> faders, List<Slider> meters, List<Slider> delays)
+        /// <summary>
+        /// A bus strip (fader and meter; the fader is the meter's control slider) and its row in
+        /// the delay popup (delay slider and the text that shows its value).
+        /// </summary>
+        private static void Bus(Transform parent, Transform popup, string name, List<Slider> faders, List<Slider> meters, List<Slider> delays, List<TMP_Text> delayTexts)
         {
             Transform bus = Node(name, parent).transform;
             Slider fader = Node<Slider>("Fader", bus);
@@ -189,11 +217,26 @@ namespace Player
             AudioMetre metre = meter.gameObject.AddComponent<AudioMetre>();
             metre.volumeSlider = meter;
             metre.controlSlider = fader;
-            Slider delay = Node<Slider>("Delay", bus);
+            Transform row = Node(name, popup).transform;
+            Slider delay = Node<Slider>("Delay", row);
             delay.maxValue = 1000f;
+            DelaySliderUpdateUIValue delayText = delay.gameObject.AddComponent<DelaySliderUpdateUIValue>();
+            delayText._delaySlider = delay;
+            delayText._value = Node<TextMeshProUGUI>("Value", row);
             faders.Add(fader);
             meters.Add(meter);
             delays.Add(delay);
+            delayTexts.Add(delayText._value);
+        }
+
+        /// <summary>
+        /// A popup window, hidden until opened, with a close button.
+        /// </summary>
+        private static GameObject Popup(string name, Transform parent)
+        {
+            GameObject popup = Node(name, parent, false);
+            Set(Node<Button>("Close", popup.transform).gameObject.AddComponent<ClosePopUp>(), "_popUp", popup);
+            return popup;
         }
     }
 }

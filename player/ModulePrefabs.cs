@@ -23,6 +23,9 @@ namespace Player
             {
                 MediaPlayerRenderHeads player = Panel<MediaPlayerRenderHeads>(module, "MediaPlayerUI");
                 player.mediaPlayersroot = player.transform;
+                player._delaySlider = Node<Slider>("_delaySlider", player.transform);
+                player._delaySlider.maxValue = 10f;
+                player._delaySlider.wholeNumbers = true;
                 Player(player);
                 Set(module, "_mediaPlayerRenderHeads", player);
                 Panel<MediaLibraryUI>(module, "MediaLibraryUI");
@@ -33,6 +36,14 @@ namespace Player
             {
                 MediaPlayerVlc player = Panel<MediaPlayerVlc>(module, "MediaPlayerUI");
                 Set(player, "_player", Enumerable.Range(0, 3).Select(i => Node<Vlc>("Vlc " + i, player.transform)).ToArray());
+                foreach ((string field, float min, float max) in new[] { ("_sliderContrast", 0f, 2f), ("_sliderBrightness", 0f, 2f), ("_sliderHue", -180f, 180f),
+                    ("_sliderSaturation", 0f, 3f), ("_sliderGamma", 0.01f, 10f) })
+                {
+                    Slider slider = Node<Slider>(field, player.transform);
+                    slider.minValue = min;
+                    slider.maxValue = max;
+                    Set(player, field, slider);
+                }
                 Player(player);
                 Panel<MediaLibraryUI>(module, "MediaLibraryUI");
                 Outputs(module);
@@ -51,6 +62,13 @@ namespace Player
             Strip(ModuleTypeList.BmdInputModule, mainMixer, devicesMixer, module =>
             {
                 BmdInputUI input = Panel<BmdInputUI>(module, "_bmdInputUI");
+                Set(input, "_sliderVolume", Node<Slider>("_sliderVolume", input.transform));
+                VolumeMuteIcon volumeIcon = ((Slider)Get(input, "_sliderVolume")).gameObject.AddComponent<VolumeMuteIcon>();
+                Set(volumeIcon, "_volumeIcon", new Sprite { name = "Volume" });
+                Set(volumeIcon, "_volumeIconMute", new Sprite { name = "VolumeMute" });
+                input._delaySlider = Node<Slider>("_delaySlider", input.transform);
+                input._delaySlider.maxValue = 10f;
+                input._delaySlider.wholeNumbers = true;
                 Recorder(module);
                 Panel<NdiOutputUI>(module, "_ndiOutputUI")._bmdInputUI = input;
                 Outputs(module);
@@ -65,16 +83,7 @@ namespace Player
                 ndiOutput._ndiSender.enabled = false;
                 Outputs(module);
             });
-            Strip(ModuleTypeList.HyperdeckModule, mainMixer, devicesMixer, module =>
-            {
-                HyperdeckRemoteUI remote = Panel<HyperdeckRemoteUI>(module, "HyperdeckRemoteUI");
-                GameObject formatState = Node("_formatDiskState", remote.transform, false);
-                formatState.AddComponent<ImageBlinking>();
-                Node<TextMeshProUGUI>("Text", formatState.transform);
-                Set(remote, "_formatDiskState", formatState);
-                Set(remote, "_scrollbarClipPosition", Node<Scrollbar>("_scrollbarClipPosition", remote.transform));
-                ((Scrollbar)Get(remote, "_scrollbarClipPosition")).gameObject.AddComponent<PointerInterractDetection>();
-            });
+            Strip(ModuleTypeList.HyperdeckModule, mainMixer, devicesMixer, module => RemotePrefabs.Hyperdeck(Panel<HyperdeckRemoteUI>(module, "HyperdeckRemoteUI")));
             Strip(ModuleTypeList.VideoRackModule, mainMixer, devicesMixer, module => Panel<VideoRackRemoteUI>(module, "_videoRackRemoteUI"));
             Strip(ModuleTypeList.VideohubModule, mainMixer, devicesMixer, module => Panel<VideohubRemoteUI>(module, "_videohubRemoteUI"));
 
@@ -92,8 +101,8 @@ namespace Player
             {
                 Prefab("GridView/StateIcon" + state).AddComponent<Image>();
             }
-            Prefab("Modules/MediaPlayerModulePlaylistTotal").AddComponent<MediaPlayerPlaylistTotalUI>();
-            FillWidgets(Resources.Load<GameObject>("Modules/MediaPlayerModulePlaylistTotal").GetComponent<MediaPlayerPlaylistTotalUI>());
+            PlayerPrefabs.Register();
+            RemotePrefabs.Register();
         }
 
         private static IEnumerable<ModuleTypeList.ModuleType> Types()
@@ -137,8 +146,30 @@ namespace Player
             MediaPlayerSettingsUI settings = Node<MediaPlayerSettingsUI>("Settings", player.transform, false);
             Set(settings, "_mediaPlayerUI", player);
             Set(player, "_mediaPlayerSettings", settings);
-            Node<ImageBlinking>("Blink", ((Toggle)Widget(typeof(Toggle), "_togglePlay", player.transform)).transform);
-            Set(player, "_togglePlay", player.transform.Find("_togglePlay").GetComponent<Toggle>());
+            ToggleGroup clips = ScrollView<ToggleGroup>("PlayList", player.transform);
+            Set(player, "_transformPlayList", clips.transform);
+            Set(player, "_toggleGroupClips", clips);
+            GameObject savePopUp = Node("_savePlaylistPopUp", player.transform, false);
+            Set(player, "_savePlaylistPopUp", savePopUp);
+            foreach ((System.Type type, string field) in new[] { (typeof(TMP_InputField), "_inputFieldPlaylistName"), (typeof(Button), "_buttonBrowsePlaylistPath"),
+                (typeof(TMP_Text), "_textPlaylistPath"), (typeof(Button), "_buttonSavePlaylist") })
+            {
+                Set(player, field, Widget(type, field, savePopUp.transform));
+            }
+            Button openSavePopUp = (Button)Widget(typeof(Button), "_buttonOpenSavePlaylistPopUp", player.transform);
+            openSavePopUp.gameObject.SetActive(true);
+            Set(player, "_buttonOpenSavePlaylistPopUp", openSavePopUp);
+            ToggleGroup transport = Node<ToggleGroup>("Transport", player.transform);
+            transport.allowSwitchOff = true;
+            foreach (string field in new[] { "_togglePlay", "_togglePause", "_toggleStop", "_toggleFastBackward", "_toggleFastForward" })
+            {
+                Toggle toggle = (Toggle)Widget(typeof(Toggle), field, player.transform);
+                toggle.group = transport;
+                Set(player, field, toggle);
+            }
+            Node<ImageBlinking>("Blink", player.transform.Find("_togglePlay"));
+            FillWidgets(player.ClipEditor);
+            ((RawImage)Get(player.ClipEditor, "_editorDisplay")).texture = new Texture2D(1600, 900);
         }
 
         private static void Recorder(ModuleUI module)

@@ -152,6 +152,13 @@ namespace Player
                     break;
                 case "slide":
                     float number = float.Parse(value, CultureInfo.InvariantCulture);
+                    // The user presses the handle, moves it and lets go: the pointer handlers hear it.
+                    PointerEventData press = new PointerEventData();
+                    press.pointerCurrentRaycast = new RaycastResult { gameObject = target };
+                    foreach (IPointerDownHandler handler in target.GetComponents<IPointerDownHandler>())
+                    {
+                        handler.OnPointerDown(press);
+                    }
                     Slider slider = target.GetComponent<Slider>();
                     if (slider != null)
                     {
@@ -160,6 +167,10 @@ namespace Player
                     else
                     {
                         target.GetComponent<Scrollbar>().value = number;
+                    }
+                    foreach (IPointerUpHandler handler in target.GetComponents<IPointerUpHandler>())
+                    {
+                        handler.OnPointerUp(press);
                     }
                     break;
                 case "drag":
@@ -352,6 +363,8 @@ namespace Player
                     return "[dropdown " + dropdown.value + " of " + string.Join(" | ", dropdown.options.Select(option => option.text)) + "]" + interactable;
                 case Canvas canvas:
                     return canvas.enabled ? null : "[hidden]";
+                case AudioSource source:
+                    return "[audio " + (source.outputAudioMixerGroup == null ? "-" : source.outputAudioMixerGroup.name) + " volume " + source.volume.ToString("0.###", CultureInfo.InvariantCulture) + "]";
                 case RawImage image:
                     return image.texture == null ? null : "[image " + image.texture.width + "x" + image.texture.height + "]";
                 default:

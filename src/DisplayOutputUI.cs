@@ -52,6 +52,7 @@ public class DisplayOutputUI : MonoBehaviour
     public void Initialize(ModuleUI moduleUI)
     {
         _moduleUI = moduleUI;
+        _videoRackUI = moduleUI.VideoRackUI;
         _displayOutputData = _moduleUI.ModuleData.DisplayOutput;
 
         if (_displayOutputData == null)

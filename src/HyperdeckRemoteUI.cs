@@ -452,10 +452,10 @@ public class HyperdeckRemoteUI : MonoBehaviour
         _buttonFormatDisk.interactable = false;
         _buttonFormatDiskConfirm.gameObject.SetActive(false);
         Destroy(_buttonFormatDiskConfirm.GetComponent<AutoDisableUI>());
+        _formatDiskState.SetActive(true);
         _formatDiskState.GetComponentInChildren<TMP_Text>().SetText("FORMATTING");
         _formatDiskState.GetComponent<Image>().color = Color.red;
         _formatDiskState.GetComponent<ImageBlinking>().Enable = true;
-        _formatDiskState.SetActive(true);
         HyperdeckRemote.FormatDiskConfirm();
         StartCoroutine(WaitFormatDiskCompleted());
     }

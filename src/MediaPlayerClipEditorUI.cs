@@ -368,9 +368,8 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
                 // display and end timecode use it.
                 _clip.Media.Duration = (float)_mediaPlayerUIEditor.Info.GetDuration();
                 UpdateEditorDisplay();
-                // Seek takes player time, but the in mark is media time. The two match only when
-                // StartTime is 0.
-                Seek(_markIn);
+                // Seek takes player time, and the in mark is media time.
+                Seek(_markIn - _clip.Media.StartTime);
 
                 break;
         }

@@ -481,14 +481,16 @@ public class MediaPlayerUI : MonoBehaviour
             string directory = Environment.GetFolderPath(Environment.SpecialFolder.MyVideos);
 
             // Open the file panel asynchronously
-            StandaloneFileBrowser.OpenFilePanelAsync(title, directory, extensions, false, OnFilesSelected);
+            StandaloneFileBrowser.OpenFilePanelAsync(title, directory, extensions, true, OnFilesSelected);
 
         }
 
         private void OnFilesSelected(IList<ItemWithStream> files)
         {
-            Debug.Log(" fichier path " + files[0].Name);
-            AddMedia(files[0].Name);
+            foreach (ItemWithStream file in files ?? new List<ItemWithStream>())
+            {
+                AddMedia(file.Name);
+            }
         }
 
         public void AddMedia(string filepath)
@@ -680,8 +682,9 @@ public class MediaPlayerUI : MonoBehaviour
             foreach (Transform child in _transformPlayList)
             {
                 // Destroy takes effect at the end of the frame, so old rows are still children
-                // while the new ones are added.
-                Destroy(child.gameObject);
+                // while the new ones are added. The totals row is kept: AddPlaylistSummary reuses it.
+                if (_playlistTotal == null || child != _playlistTotal.transform)
+                    Destroy(child.gameObject);
             }
         }
 

@@ -465,9 +465,7 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 	{
 		try
 		{
-			// The float volume is cast to int before the multiplication by 100, so fractional
-			// volumes go down to 0.
-			_player[playerIndex].Player.Volume = (int)clip.Volume * 100;
+			_player[playerIndex].Player.Volume = (int)(clip.Volume * 100);
 
 			// The file is reopened only when the player has no media or a different filename. If
 			// the filename matches, the player is just re-cued, which keeps a decoder that is
@@ -913,9 +911,8 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 	{
 		if (_clipLoaded)
 		{
-			// Position is in seconds relative to In. The cast to a whole number happens before the
-			// multiplication by 1000, so the seek is rounded to whole seconds.
-			_player[_playerOnAir].Player.SetTime(Convert.ToInt64((MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime) + position) * 1000, true);
+			// Position is in seconds relative to In.
+			_player[_playerOnAir].Player.SetTime(Convert.ToInt64(((MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime) + position) * 1000), true);
 
 			if (_player[_playerOnAir].Player.State != LibVLCSharp.VLCState.Paused)
 			{

@@ -369,9 +369,14 @@ public class ModuleUI : MonoBehaviour
             {
                 ModuleData.DevAudioBus = value;
                 ModuleData.AutoMute = false;
-                _dropdownDevicesAudioBus.value = ModuleData.DevAudioBus;
+                _dropdownDevicesAudioBus.SetValueWithoutNotify(ModuleData.DevAudioBus);
                 if (ModuleData.Type.Name == ModuleData.ModuleTypeList.ModuleTypeNames.BmdInput)
                 {
+                    // An input started in soft mode made no source of its own: it plays through its holder's.
+                    if (_bmdInputUI._audioSource == null)
+                    {
+                        _bmdInputUI._audioSource = _bmdInputUI._deckLinkHolder.GetComponent<AudioSource>();
+                    }
                     _deviceAudioSource = _bmdInputUI._audioSource;
                     SetDevicesBMDAudioBus(ModuleData.DevAudioBus);
                 }

@@ -778,7 +778,7 @@ public class MonitorUI : MonoBehaviour
 
     void StartNdiOutput(bool isEnable)
     {
-        _monitorData.NdiInputEnable = isEnable;
+        _monitorData.NdiOutputEnable = isEnable;
 #if UNITY_IOS
 
 #elif UNITY_ANDROID
@@ -807,7 +807,7 @@ public class MonitorUI : MonoBehaviour
 #elif UNITY_ANDROID
 
 #else
-        if (_monitorData.NdiInputEnable)
+        if (_monitorData.NdiOutputEnable)
         {
             _ndiSender.sourceTexture = _outputTexture;
             if (_outputTexture != null)
@@ -824,7 +824,7 @@ public class MonitorUI : MonoBehaviour
 
         string textTimecode = "--:--:--:--";
 
-        if (_monitorData.NdiInputEnable && _monitorTexture != null)
+        if (_monitorData.NdiOutputEnable && _monitorTexture != null)
         {
             Graphics.Blit(_monitorTexture, _outputTexture);
         }

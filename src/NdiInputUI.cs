@@ -83,9 +83,7 @@ public class NdiInputUI : MonoBehaviour
     // Update UI
     private void UpdateStatus()
     {
-        // This branch marks the module Disconnected exactly when a texture exists, which is the
-        // opposite of the check's apparent meaning.
-        if (_ndiReceiver.texture != null && _module.ModuleData.Status != ModuleData.StatusStates.Disconnected)
+        if (_ndiReceiver.texture == null && _module.ModuleData.Status != ModuleData.StatusStates.Disconnected)
         {
             _module.ModuleData.Status = ModuleData.StatusStates.Disconnected;
         }

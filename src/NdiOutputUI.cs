@@ -130,7 +130,7 @@ public class NdiOutputUI : MonoBehaviour
     // ==================== CHARGEMENT/SAUVEGARDE NDI OUTPUT SETTINGS ====================
     private void LoadSettings()
     {
-        _inputFieldOutputName.text = _ndiOutputData.OutputName + " " + _moduleUI._modulIndex;
+        _inputFieldOutputName.SetTextWithoutNotify(_ndiOutputData.OutputName + " " + _moduleUI._modulIndex);
 
         _dropdownMode.ClearOptions();
         _dropdownMode.AddOptions(VideoStandards.VideoStandardNameList);

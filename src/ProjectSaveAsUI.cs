@@ -56,6 +56,7 @@ public class ProjectSaveAsUI : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
+        _projectData = _projectUI.ProjectData;
         _textDirectoryPath.text = _projectData.ProjectPath;
         _projectPort.text = _projectData.ProjectPort;
 
@@ -99,6 +100,8 @@ public class ProjectSaveAsUI : MonoBehaviour
         _projectData.ProjectName = _inputFieldProjectName.text;
         _projectData.ProjectPath = _textDirectoryPath.text;
         _projectData.ProjectPort = _projectPort.text;
+        // SaveProject takes the port from the settings field, as LoadProject puts it there.
+        _projectUI._videoRackSettingsUI._inputFieldRemotePort.text = _projectPort.text;
         _projectData.MasterAudioLevel = 0;  //reset master volume level
 
         // Indexes by slider count, so each level list must be at least as long as its slider list.

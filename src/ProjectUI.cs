@@ -193,11 +193,11 @@ public class ProjectUI : MonoBehaviour
     public bool LoadProject(string filepath)
     {
        
-        // On a failed read this sets the field to null, so later calls that use _projectData
-        // depend on the next load or create succeeding.
-        _projectData = XmlFileOperation.Deserialize<ProjectData>(filepath);
-        if (_projectData != null)
+        // On a failed read the open project is kept.
+        ProjectData projectData = XmlFileOperation.Deserialize<ProjectData>(filepath);
+        if (projectData != null)
         {
+            _projectData = projectData;
             _videoRackUI.Status.DisplayMessage("Project loaded " + filepath, false);
             _inputFieldProjectName.text = _projectData.ProjectName;
             // Only the folder is stored here; LastProjectName is updated by SaveProject, not by
@@ -295,6 +295,8 @@ public class ProjectUI : MonoBehaviour
         _projectData.VSync = _videoRackSettingsUI._toggleVSync.isOn;
         _projectData.HalfVSync = _videoRackSettingsUI._toggleHalf.isOn;
         _projectData.CustomSync = _videoRackSettingsUI._toggleCustomSync.isOn;
+        //mixer
+        _projectData.MixerSoftMode = _videoRackSettingsUI._mixerModeToggle.isOn;
 
         
         for (int s = 0; s < _audioMixerUI._sliders.Count; s++)
@@ -334,8 +336,6 @@ public class ProjectUI : MonoBehaviour
         //save last path
         _videoRackData.LastProjectPath = _projectData.ProjectPath;
         _videoRackData.LastProjectName = _projectData.ProjectName;
-        //mixer
-        _projectData.MixerSoftMode = _videoRackSettingsUI._mixerModeToggle.isOn;
 
         _videoRackUI.SaveVideoRackData();
 

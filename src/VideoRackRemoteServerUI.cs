@@ -97,6 +97,7 @@ public class VideoRackRemoteServerUI : MonoBehaviour
     {
         public bool IsNew;
         public TransportCommand TransportCommand;
+        public string TimecodePreset;
     }
 
     struct NewRemoteServerRecallPreset
@@ -136,7 +137,6 @@ public class VideoRackRemoteServerUI : MonoBehaviour
         {
             _videoRackRemoteServer.StopServer();
         }
-        _videoRackRemoteServer.StartServer(  _videoRackUI.VideoRackData.NetworCardIndex, _videoRackUI.VideoRackData.RemotePort );
         if(IsPortAvailable(_currentPort))
         {
             _videoRackRemoteServer.StartServer(_videoRackUI.VideoRackData.NetworCardIndex, _currentPort);
@@ -230,6 +230,7 @@ public class VideoRackRemoteServerUI : MonoBehaviour
                 {
                     IsNew = true,
                     TransportCommand = args.TransportCommand,
+                    TimecodePreset = args.TimecodePreset,
                 };
                 break;
             case VideoRackRemoteServer.VideoRackRemoteServerEventArgs.VideoRackRemoteServerEventTypes.RecallPreset:
@@ -275,7 +276,7 @@ public class VideoRackRemoteServerUI : MonoBehaviour
             // list, then clear playlist.
             if (_newRemoteServerTransportCommand.IsNew == true)
             {
-                SendRemoteTransportCommand(_newRemoteServerTransportCommand.TransportCommand);
+                SendRemoteTransportCommand(_newRemoteServerTransportCommand.TransportCommand, _newRemoteServerTransportCommand.TimecodePreset);
                 _newRemoteServerTransportCommand.IsNew = false;
             }
 
@@ -304,10 +305,10 @@ public class VideoRackRemoteServerUI : MonoBehaviour
         }
     }
 
-    public void SendRemoteTransportCommand(TransportCommand transportCommand)
+    public void SendRemoteTransportCommand(TransportCommand transportCommand, string timecodePreset = null)
     {
         OnRemoteCommandRecieved(new RemoteEventArgs(
-            RemoteEventArgs.RemoteCommandTypes.Transport, transportCommand));
+            RemoteEventArgs.RemoteCommandTypes.Transport, transportCommand) { TimecodePreset = timecodePreset });
     }
 
     public void SendRemoteRecallPreset(int presetIndex)

@@ -108,7 +108,7 @@ public class VideoRackRemoteUI : MonoBehaviour
         LoadSettings();
 
         // The client is built from the stored address and port, so later changes reach it only
-        // through Disconnect and Connect.
+        // through reconnect, which builds a new one.
         VideoRackRemoteClient = new VideoRackRemoteClient(_videoRackRemoteData.Address, _videoRackRemoteData.Port);
         VideoRackRemoteClient.VideoRackRemoteClientEvent += OnVideoRackRemoteEvent;
         VideoRackRemoteClient.Connect();
@@ -222,7 +222,7 @@ public class VideoRackRemoteUI : MonoBehaviour
         }
         _inputFieldAddress.SetTextWithoutNotify(_videoRackRemoteData.Address);
         VideoRackRemoteClient.Disconnect();
-        VideoRackRemoteClient.Connect();
+        reconnect();
     }
 
     /// <summary>
@@ -241,7 +241,7 @@ public class VideoRackRemoteUI : MonoBehaviour
         }
         _inputFieldPort.SetTextWithoutNotify(_videoRackRemoteData.Port.ToString());
         VideoRackRemoteClient.Disconnect();
-        VideoRackRemoteClient.Connect();
+        reconnect();
     }
 
     void SendStartRecord()

@@ -39,7 +39,7 @@ namespace RenderHeads.Media.AVProMovieCapture
         private static readonly Codec[] _videoCodecs =
         {
             new Codec(0, "H.264", "mp4"),
-            new Codec(1, "HEVC (H.265)", "mp4"),
+            new Codec(1, "HEVC", "mp4"),
             new Codec(2, "Motion JPEG", "avi"),
             new Codec(3, "Uncompressed", "avi")
         };

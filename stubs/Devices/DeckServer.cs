@@ -60,7 +60,6 @@ namespace Devices
         private bool _remoteOverride;
         private string _formatToken;
         private int _formatSlot;
-        private int _formatCount;
         private readonly List<KeyValuePair<string, string>> _notifications = new List<KeyValuePair<string, string>>();
 
         public DeckServer() : base("deck")
@@ -84,21 +83,12 @@ namespace Devices
 
         #region State for tests
 
-        public string Status { get { lock (Sync) { Advance(); return _status; } } }
-        public int Speed { get { lock (Sync) { Advance(); return _speed; } } }
         public int SlotId { get { lock (Sync) { return _slotId; } } }
-        public int ClipId { get { lock (Sync) { Advance(); return _clipIndex + 1; } } }
         public bool SingleClip { get { lock (Sync) { return _singleClip; } } }
         public bool Loop { get { lock (Sync) { return _loop; } } }
         public bool Recording { get { lock (Sync) { return _recording; } } }
-        public string Timecode { get { lock (Sync) { Advance(); return CurrentTimecode(); } } }
         public string PlayRangeIn { get; private set; }
         public string PlayRangeOut { get; private set; }
-        public bool RemoteEnabled { get { lock (Sync) { return _remoteEnabled; } } }
-        public bool RemoteOverride { get { lock (Sync) { return _remoteOverride; } } }
-        public string FormatToken { get { lock (Sync) { return _formatToken; } } }
-        /// <summary>Number of confirmed disk formats.</summary>
-        public int FormatCount { get { lock (Sync) { return _formatCount; } } }
 
         public Dictionary<string, string> Configuration
         {
@@ -131,16 +121,6 @@ namespace Devices
             {
                 List<Clip> clips = _slots[slotId].Clips;
                 clips.Add(new Clip { Id = clips.Count == 0 ? 1 : clips.Max(c => c.Id) + 1, Name = name, FileFormat = "QuickTimeProRes", Start = ToFrames(startTimecode), Duration = Math.Max(1, ToFrames(durationTimecode)) });
-            }
-        }
-
-        /// <summary>Sends "512 dropped frames" to the clients that subscribed to it.</summary>
-        public void ReportDroppedFrames(int count)
-        {
-            lock (Sync)
-            {
-                NotifyAll("dropped frames", "512 dropped frames:" + Eol + "dropped frames: " + count + Eol + Eol);
-                SendNotifications();
             }
         }
 
@@ -296,8 +276,6 @@ namespace Devices
                         clips.Append((i + 1) + ": " + ToTimecode(e.Clip.Start) + " " + ToTimecode(e.Clip.Duration) + " " + ToTimecode(e.In) + " " + ToTimecode(e.Out) + " " + e.Clip.Name + Eol);
                     }
                     return clips + Eol;
-                case "clips count":
-                    return "214 clips count:" + Eol + "clip count: " + _timeline.Count + Eol + Eol;
                 case "clips add":
                     Clip clip = _slots[_slotId].Clips.FirstOrDefault(c => c.Name == Param(args, "name"));
                     if (clip == null)
@@ -316,14 +294,6 @@ namespace Devices
                         _clipIndex = 0;
                         _position = clipIn;
                     }
-                    return ok;
-                case "clips remove":
-                    if (!int.TryParse(Param(args, "clip id"), out number) || number < 1 || number > _timeline.Count)
-                    {
-                        return invalidValue;
-                    }
-                    _timeline.RemoveAt(number - 1);
-                    SelectClip(Math.Min(_clipIndex, _timeline.Count - 1));
                     return ok;
                 case "clips clear":
                     _timeline.Clear();
@@ -410,7 +380,6 @@ namespace Devices
                             return invalidValue;
                         }
                         _formatToken = null;
-                        _formatCount++;
                         _slots[_formatSlot].Clips.Clear();
                         if (_formatSlot == _slotId)
                         {
@@ -428,10 +397,8 @@ namespace Devices
                     _formatToken = Guid.NewGuid().ToString("N").Substring(0, 8);
                     return "216 format ready:" + Eol + _formatToken + Eol + Eol;
                 case "help":
-                    return "201 help:" + Eol + "transport info, play, shuttle, stop, preview, record, goto, jog, playrange, clips get, clips count, clips add, clips remove, clips clear," + Eol
-                        + "slot select, slot info, disk list, configuration, notify, remote, identify, format, device info, help, quit" + Eol + Eol;
-                case "device info":
-                    return "204 device info:" + Eol + "protocol version: " + ProtocolVersion + Eol + "model: " + Model + Eol + "slot count: " + _slots.Count + Eol + Eol;
+                    return "201 help:" + Eol + "transport info, play, shuttle, stop, preview, record, goto, jog, playrange, clips get, clips add, clips clear," + Eol
+                        + "slot select, slot info, disk list, configuration, notify, remote, identify, format, help, quit" + Eol + Eol;
                 default:
                     return syntaxError;
             }

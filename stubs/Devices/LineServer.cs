@@ -39,16 +39,6 @@ namespace Devices
             get { lock (_received) { return _received.ToList(); } }
         }
 
-        public int ClientCount
-        {
-            get { lock (Sync) { return _connections.Count; } }
-        }
-
-        public void ClearReceived()
-        {
-            lock (_received) { _received.Clear(); }
-        }
-
         /// <summary>True once a line equal to <paramref name="line"/> was received.</summary>
         public bool WaitForReceived(string line, int timeoutMilliseconds = 5000)
         {

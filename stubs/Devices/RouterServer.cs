@@ -43,26 +43,6 @@ namespace Devices
             get { lock (Sync) { return (int[])_routing.Clone(); } }
         }
 
-        public string[] InputLabels
-        {
-            get { lock (Sync) { return (string[])_inputLabels.Clone(); } }
-        }
-
-        public string[] OutputLabels
-        {
-            get { lock (Sync) { return (string[])_outputLabels.Clone(); } }
-        }
-
-        /// <summary>Changes a route from the device side (front panel); every client is told.</summary>
-        public void Route(int destination, int source)
-        {
-            lock (Sync)
-            {
-                _routing[destination] = source;
-                Broadcast("VIDEO OUTPUT ROUTING:\n" + destination + " " + source + "\n\n");
-            }
-        }
-
         private class ClientState
         {
             public string Header;
@@ -112,18 +92,10 @@ namespace Devices
 
         private void HandleBlock(Connection connection, string header, List<string> lines)
         {
-            switch (header)
+            if (header != "VIDEO OUTPUT ROUTING:")
             {
-                case "PING:":
-                    connection.Send("ACK\n\n");
-                    return;
-                case "VIDEO OUTPUT ROUTING:":
-                case "INPUT LABELS:":
-                case "OUTPUT LABELS:":
-                    break;
-                default:
-                    connection.Send("NAK\n\n");
-                    return;
+                connection.Send("NAK\n\n");
+                return;
             }
             if (lines.Count == 0)
             {
@@ -131,37 +103,22 @@ namespace Devices
                 connection.Send(Dump(header));
                 return;
             }
-            bool routing = header == "VIDEO OUTPUT ROUTING:";
-            int count = header == "INPUT LABELS:" ? Inputs : Outputs;
-            List<KeyValuePair<int, string>> changes = new List<KeyValuePair<int, string>>();
+            List<KeyValuePair<int, int>> changes = new List<KeyValuePair<int, int>>();
             foreach (string line in lines)
             {
-                int space = line.IndexOf(' ');
-                int index;
-                int source = 0;
-                if (space < 1 || !int.TryParse(line.Substring(0, space), out index) || index < 0 || index >= count
-                    || (routing && (!int.TryParse(line.Substring(space + 1).Trim(), out source) || source < 0 || source >= Inputs)))
+                string[] parts = line.Trim().Split(' ');
+                if (parts.Length != 2 || !int.TryParse(parts[0], out int destination) || destination < 0 || destination >= Outputs
+                    || !int.TryParse(parts[1], out int source) || source < 0 || source >= Inputs)
                 {
                     connection.Send("NAK\n\n");
                     return;
                 }
-                changes.Add(new KeyValuePair<int, string>(index, routing ? source.ToString() : line.Substring(space + 1)));
+                changes.Add(new KeyValuePair<int, int>(destination, source));
             }
             StringBuilder block = new StringBuilder(header + "\n");
-            foreach (KeyValuePair<int, string> change in changes)
+            foreach (KeyValuePair<int, int> change in changes)
             {
-                if (routing)
-                {
-                    _routing[change.Key] = int.Parse(change.Value);
-                }
-                else if (header == "INPUT LABELS:")
-                {
-                    _inputLabels[change.Key] = change.Value;
-                }
-                else
-                {
-                    _outputLabels[change.Key] = change.Value;
-                }
+                _routing[change.Key] = change.Value;
                 block.Append(change.Key + " " + change.Value + "\n");
             }
             connection.Send("ACK\n\n");

@@ -17,6 +17,14 @@ namespace VideoRack.Tests
             return RackConsole.Find(path, true).GetComponent<T>();
         }
 
+        private static void AddPlayers(TestScene scene, int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleMediaPlayerRenderHeads");
+            }
+        }
+
         private static VideoRackData SettingsFile(TestScene scene)
         {
             return XmlFileOperation.Deserialize<VideoRackData>(scene.SettingsFile);
@@ -55,6 +63,11 @@ namespace VideoRack.Tests
             Assert.Equal(VideoRackData.ViewModes.List, scene.Rack.VideoRackData.ViewMode);
             // No module with a media player: the timeline stays locked.
             Assert.False(Find<Toggle>("Canvas/_toggleTimelineEditor").interactable);
+
+            AddPlayers(scene, 1);
+            Assert.True(Find<Toggle>("Canvas/_toggleTimelineEditor").interactable);
+            RackConsole.Execute("toggle Canvas/_toggleTimelineEditor on");
+            Assert.Equal((false, false, true, false), (list.enabled, grid.enabled, timeline.enabled, addModule.interactable));
         }
 
         [Fact]
@@ -118,7 +131,7 @@ namespace VideoRack.Tests
         }
 
         [Fact]
-        public void CtrlSSavesTheProject()
+        public void CtrlSSavesTheProjectAndCtrlKeypadSelectsAModule()
         {
             using TestScene scene = new TestScene().Start();
             string folder = Path.Combine(scene.Folder, "Documents", ProjectUI.DefaultFolderName);
@@ -131,6 +144,18 @@ namespace VideoRack.Tests
             RackConsole.Execute("key LeftControl S");
             Engine.Frame();
             Assert.Contains("Project saved " + Path.Combine(folder, "New Project" + ProjectUI.ProjectFileExtension), scene.Texts);
+
+            AddPlayers(scene, 2);
+            ProjectData project = scene.Rack.ProjectUI.ProjectData;
+            RackConsole.Execute("key LeftControl Keypad1");
+            Engine.Frame();
+            Assert.Same(project.ModulesData[0], project.ModuleSelected);
+            RackConsole.Execute("key Keypad2");
+            Engine.Frame();
+            Assert.Same(project.ModulesData[0], project.ModuleSelected);
+            RackConsole.Execute("key RightControl Keypad2");
+            Engine.Frame();
+            Assert.Same(project.ModulesData[1], project.ModuleSelected);
         }
 
         [Fact]
