@@ -27,7 +27,8 @@ namespace Player
             Node<AVProLiveCameraManager>("AVProLiveCameraManager", null);
 
             GameObject canvas = Node("Canvas", null, false);
-            canvas.AddComponent<Canvas>();
+            // The root canvas spans the 1920 x 1080 screen: one canvas unit is one pixel.
+            canvas.AddComponent<Canvas>().GetComponent<RectTransform>().sizeDelta = new Vector2(1920f, 1080f);
             VideoRackUI rack = canvas.AddComponent<VideoRackUI>();
             Shortcuts shortcuts = canvas.AddComponent<Shortcuts>();
             DemoTimer demoTimer = canvas.AddComponent<DemoTimer>();
@@ -117,13 +118,31 @@ namespace Player
             }
         }
 
+        /// <summary>
+        /// The timeline's scroll view: its content holds the time scale (a row of one-minute cells),
+        /// the clips side by side and the play marker, all measured from the content's left edge.
+        /// </summary>
         private static void BuildTimeline(TimelineUI timeline)
         {
-            Node<ScrollRect>("Scroll", timeline.transform);
-            Transform scale = Node<RectTransform>("_timeScale", timeline.transform);
-            Node<GridLayoutGroup>("Grid", scale);
+            RectTransform content = ScrollView<RectTransform>("Tracks", timeline.transform);
+            content.pivot = new Vector2(0f, 0.5f);
+            RectTransform scale = Node<GridLayoutGroup>("_timeScale", content).GetComponent<RectTransform>();
+            RectTransform clips = Node<HorizontalLayoutGroup>("_timeline", content).GetComponent<RectTransform>();
+            RectTransform marker = Node<RectTransform>("_playMarker", content);
+            foreach (RectTransform track in new[] { scale, clips, marker })
+            {
+                track.anchorMin = track.anchorMax = new Vector2(0f, 0.5f);
+                track.pivot = new Vector2(track == marker ? 0.5f : 0f, 0.5f);
+                track.anchoredPosition = Vector2.zero;
+            }
+            Set(marker.gameObject.AddComponent<Drag>(), "_horizontal", true);
             Set(timeline, "_timeScale", scale);
-            Set(timeline, "_playMarker", Node<Drag>("_playMarker", timeline.transform).gameObject.AddComponent<RectTransform>());
+            Set(timeline, "_timeline", clips);
+            Set(timeline, "_playMarker", marker);
+            Slider zoom = (Slider)Widget(typeof(Slider), "_sliderScale", timeline.transform);
+            zoom.minValue = 1f;
+            zoom.maxValue = 60f;
+            Set(timeline, "_sliderScale", zoom);
         }
 
         /// <summary>

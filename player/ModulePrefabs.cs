@@ -103,6 +103,7 @@ namespace Player
             }
             PlayerPrefabs.Register();
             RemotePrefabs.Register();
+            TimelinePrefabs.Register();
         }
 
         private static IEnumerable<ModuleTypeList.ModuleType> Types()

@@ -116,11 +116,24 @@ namespace Player
             {
                 System.Console.WriteLine("? " + e.Message);
             }
+            catch (Exception e)
+            {
+                // As the engine does for an exception in a UI event: logged, and the program goes on.
+                Debug.LogException(e);
+            }
             return true;
         }
 
         private static void ExecuteOnWidget(string command, string argument)
         {
+            if (command == "drag")
+            {
+                // drag path dx dy: the path may hold spaces, the last two words are the move.
+                string[] parts = argument.Split(' ');
+                Drag(Find(string.Join(' ', parts.Take(parts.Length - 2)), true),
+                    float.Parse(parts[^2], CultureInfo.InvariantCulture), float.Parse(parts[^1], CultureInfo.InvariantCulture));
+                return;
+            }
             int space = argument.LastIndexOf(' ');
             string path = space < 0 ? argument : argument.Substring(0, space);
             string value = space < 0 ? string.Empty : argument.Substring(space + 1);
@@ -173,11 +186,6 @@ namespace Player
                         handler.OnPointerUp(press);
                     }
                     break;
-                case "drag":
-                    string[] parts = argument.Split(' ');
-                    Drag(Find(string.Join(' ', parts.Take(parts.Length - 2)), true),
-                        float.Parse(parts[^2], CultureInfo.InvariantCulture), float.Parse(parts[^1], CultureInfo.InvariantCulture));
-                    break;
                 default:
                     throw new FormatException("unknown command " + command);
             }
@@ -223,17 +231,29 @@ namespace Player
             return true;
         }
 
+        /// <summary>
+        /// click path [n] [at x y]: n clicks (a double click is 2) at that screen point, by default
+        /// at the object's own place (its pivot; the root canvas is the screen, in pixels).
+        /// </summary>
         private static void Click(string argument)
         {
             int clicks = 1;
+            Vector2? point = null;
             string[] parts = argument.Split(' ');
+            if (parts.Length > 3 && parts[^3] == "at" && Find(argument, false) == null)
+            {
+                point = new Vector2(float.Parse(parts[^2], CultureInfo.InvariantCulture), float.Parse(parts[^1], CultureInfo.InvariantCulture));
+                parts = parts.Take(parts.Length - 3).ToArray();
+                argument = string.Join(' ', parts);
+            }
             if (parts.Length > 1 && int.TryParse(parts[^1], out int count) && Find(argument, false) == null)
             {
                 clicks = count;
                 argument = string.Join(' ', parts.Take(parts.Length - 1));
             }
             GameObject target = Find(argument, true);
-            PointerEventData data = new PointerEventData { clickCount = clicks };
+            Vector3 place = target.transform.position;
+            PointerEventData data = new PointerEventData { clickCount = clicks, position = point ?? new Vector2(place.x, place.y) };
             data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
             foreach (IPointerDownHandler handler in target.GetComponents<IPointerDownHandler>())
             {

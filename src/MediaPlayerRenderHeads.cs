@@ -354,13 +354,14 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
     }
 
     /// <summary>
-    /// Waits briefly, then plays if the player is still active
+    /// Waits briefly, then plays if the player is still active and the module is not paused
+    /// (paused or cued clips wait, as OnClipLoaded keeps them)
     /// </summary>
     private IEnumerator WaitAndCheckClipReady(int playerIndex)
     {
         // Half a second gives the seek time to settle before Play is called.
         yield return new WaitForSeconds(0.5f);
-        if (_player[playerIndex].isActiveAndEnabled)
+        if (_player[playerIndex].isActiveAndEnabled && _moduleUI.ModuleData.Status != ModuleData.StatusStates.Paused)
         {
             Play();
         }

@@ -744,8 +744,12 @@ public class MediaPlayerUI : MonoBehaviour
                 ClipData newClip = clip.DeepCopy();
 
                 // Each copied clip is linked to the library's MediaData instance through
-                // MediaLibraryIndex, not to its own copy. This requires a valid library index,
-                // which is not the case for the -1 used by file-added media.
+                // MediaLibraryIndex, not to its own copy. A clip whose index is outside the
+                // library, such as the -1 used by file-added media, is skipped.
+                if (clip.Media.MediaLibraryIndex < 0 || clip.Media.MediaLibraryIndex >= _moduleUI.MediaLibraryUI.MediaLibraryData.Medias.Count)
+                {
+                    continue;
+                }
                 MediaData mediaInLibrary = _moduleUI.MediaLibraryUI.MediaLibraryData.Medias[clip.Media.MediaLibraryIndex];
                 UpdateMediaInfo(mediaInLibrary);
                 newClip.Media = mediaInLibrary;

@@ -533,9 +533,8 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 		// 2500 ms.
 		_player[playerIndex].Player.SetTime(Convert.ToInt64(((_playerClip[playerIndex].In - _playerClip[playerIndex].Media.StartTime) * 1000) + 0), false);
 
-		// This checks the on-air player, not the player being cued, so a standby player is paused
-		// only while the on-air one is running.
-		if(_player[_playerOnAir].Player.IsPlaying)
+		// The player being cued waits paused on its In; OnClipLoaded decides for the on-air one.
+		if(_player[playerIndex].Player.IsPlaying)
         {
 			_player[playerIndex].Player.Pause();
 		}
@@ -578,6 +577,7 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 				_player[_playerOnAir].Player.Pause();
 			}
 
+			MediaPlayerData.ClipCued = true;
 			_moduleUI.ModuleData.Status = ModuleData.StatusStates.Paused;
 		}
 		else

@@ -247,6 +247,7 @@ public class ProjectUI : MonoBehaviour
 
 
             //retrive mixer mode
+            _videoRackSettingsUI._mixerModeToggle.SetIsOnWithoutNotify(_projectData.MixerSoftMode);
             _videoRackSettingsUI.SetMixerSoftMode(_projectData.MixerSoftMode);
 
             _videoRackSettingsUI.UpdateUI();

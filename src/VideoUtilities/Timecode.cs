@@ -50,7 +50,7 @@ namespace VideoUtilities
 
         public static string SecondsToTimecode(float seconds, float framerate)
         {
-            return FramesToText((long)Math.Floor(seconds * framerate + 0.001), FramesPerSecond(framerate));
+            return FramesToText((long)Math.Floor(seconds * framerate + 0.01), FramesPerSecond(framerate));
         }
 
         public static float TimecodeToSeconds(string timecode, float framerate)

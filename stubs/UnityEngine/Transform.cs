@@ -221,29 +221,81 @@ namespace UnityEngine
             }
         }
 
-        // The anchored position is kept as the local x and y.
+        // The anchored position is the pivot's place from the anchor reference point in the parent's
+        // rectangle (the parent's centre for the default anchors and pivot).
         public Vector2 anchoredPosition
         {
-            get { return new Vector2(localPosition.x, localPosition.y); }
-            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+            get
+            {
+                Vector2 reference = AnchorReference();
+                return new Vector2(localPosition.x - reference.x, localPosition.y - reference.y);
+            }
+            set
+            {
+                Vector2 reference = AnchorReference();
+                localPosition = new Vector3(reference.x + value.x, reference.y + value.y, localPosition.z);
+            }
+        }
+
+        private Vector2 AnchorReference()
+        {
+            if (!(_parent is RectTransform parent))
+            {
+                return new Vector2(0f, 0f);
+            }
+            Rect area = parent.rect;
+            return new Vector2(area.x + area.width * Mathf.Lerp(_anchorMin.x, _anchorMax.x, _pivot.x),
+                area.y + area.height * Mathf.Lerp(_anchorMin.y, _anchorMax.y, _pivot.y));
+        }
+
+        // A change of size or pivot keeps the children's anchored positions.
+        private void Reshape(Action change)
+        {
+            List<(RectTransform Child, Vector2 Anchored)> kept = new List<(RectTransform Child, Vector2 Anchored)>();
+            foreach (Transform child in _children)
+            {
+                if (child is RectTransform rect)
+                {
+                    kept.Add((rect, rect.anchoredPosition));
+                }
+            }
+            change();
+            foreach ((RectTransform child, Vector2 anchored) in kept)
+            {
+                child.anchoredPosition = anchored;
+            }
+        }
+
+        // A change of its own anchors or pivot keeps the anchored position.
+        private void Keep(Action change)
+        {
+            Vector2 anchored = anchoredPosition;
+            change();
+            anchoredPosition = anchored;
         }
 
         public Vector2 sizeDelta
         {
             get { return _sizeDelta; }
-            set { _sizeDelta = value; }
+            set { Reshape(() => _sizeDelta = value); }
+        }
+
+        public Vector2 pivot
+        {
+            get { return _pivot; }
+            set { Keep(() => Reshape(() => _pivot = value)); }
         }
 
         public Vector2 anchorMin
         {
             get { return _anchorMin; }
-            set { _anchorMin = value; }
+            set { Keep(() => _anchorMin = value); }
         }
 
         public Vector2 anchorMax
         {
             get { return _anchorMax; }
-            set { _anchorMax = value; }
+            set { Keep(() => _anchorMax = value); }
         }
 
         public Vector2 offsetMin
@@ -265,14 +317,17 @@ namespace UnityEngine
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
-            if (axis == Axis.Horizontal)
+            Reshape(() =>
             {
-                _sizeDelta.x = size;
-            }
-            else
-            {
-                _sizeDelta.y = size;
-            }
+                if (axis == Axis.Horizontal)
+                {
+                    _sizeDelta.x = size;
+                }
+                else
+                {
+                    _sizeDelta.y = size;
+                }
+            });
         }
     }
 

@@ -1,9 +1,12 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Player;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using XmlUtilities;
 using Xunit;
 using Status = VideoRack.ModuleData.StatusStates;
 
@@ -21,27 +24,42 @@ namespace VideoRack.Tests
             return RackConsole.Find(path, true).GetComponent<Toggle>().isOn;
         }
 
+        /// <summary>
+        /// Waits until every AVPro player of the panel has opened its media: the module cues each
+        /// one as it gets ready.
+        /// </summary>
+        private static void AwaitAvProPlayers(string player)
+        {
+            Assert.True(Engine.RunUntil(() => RackConsole.Find(player.TrimEnd('/'), true).GetComponentsInChildren<RenderHeads.Media.AVProVideo.MediaPlayer>()
+                .All(side => side.Info.GetDuration() > 0), 10f));
+        }
+
         [Theory]
         [InlineData("MediaPlayerRenderHeads")]
         [InlineData("MediaPlayerVlc")]
         public void TransportDrivesThePlayerAndTheTextsFollowItsClock(string type)
         {
             using TestScene scene = new TestScene().Start();
-            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 2), PlaylistTests.Clip(scene, "b", 1));
+            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 3), PlaylistTests.Clip(scene, "b", 1));
             ModuleData module = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
             string player = PlaylistTests.Strip + type + "/";
 
             scene.Do("toggle " + player + "_togglePlay on");
-            Assert.True(Engine.RunUntil(() => string.CompareOrdinal(Text(player + "_textClipPosition"), "00:00:00:15") > 0 && Text(player + "_textClipInfo") != "---", 3f));
+            Assert.True(Engine.RunUntil(() => string.CompareOrdinal(Text(player + "_textClipPosition"), "00:00:00:15") > 0 && Text(player + "_textClipInfo") != "---", 10f));
+            // The AVPro module plays again half a second after its side players are cued.
+            AwaitAvProPlayers(player);
+            Engine.Run(0.6f);
             Assert.Equal((Status.Playing, true, false), (module.Status, IsOn(player + "_togglePlay"), IsOn(player + "_togglePause")));
             Assert.StartsWith("a.mp4 - 160x120 25p", Text(player + "_textClipInfo"));
             Assert.Equal(Text(player + "_textPlaylistPosition"), module.Timecode);
             scene.Do("toggle " + player + "_toggleFastForward on");
             Assert.Equal(Status.Seeking, module.Status);
+            scene.Do("toggle " + player + "_togglePause on", "toggle " + player + "_toggleFastBackward on");
+            Assert.Equal((Status.Seeking, false), (module.Status, IsOn(player + "_togglePause")));
 
             scene.Do("toggle " + player + "_togglePause on", "slide " + player + "_scrollbarClipPosition 0.5");
             Engine.Run(0.2f);
-            Assert.Equal(("00:00:01:00", "00:00:02:00"), (Text(player + "_textClipPosition"), Text(player + "_textPlaylistRemain")));
+            Assert.Equal(("00:00:01:12", "00:00:02:12"), (Text(player + "_textClipPosition"), Text(player + "_textPlaylistRemain")));
             scene.Do("click " + player + "_buttonRewind");
             Assert.Equal(("00:00:00:00", false, true), (Text(player + "_textClipPosition"), IsOn(player + "_togglePlay"), IsOn(player + "_togglePause")));
 
@@ -59,6 +77,157 @@ namespace VideoRack.Tests
                 handler.OnPointerClick(new PointerEventData { clickCount = 2 });
             }
             Assert.Equal((Status.Playing, "b"), (module.Status, data.ClipPlaying.Name));
+        }
+
+        [Theory]
+        [InlineData("MediaPlayerRenderHeads")]
+        [InlineData("MediaPlayerVlc")]
+        public void ClipsPlayFromInToOutAndTheirEndModesPickWhatFollows(string type)
+        {
+            using TestScene scene = new TestScene().Start();
+            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, new[] { "a", "b", "c", "d" }.Select(name => PlaylistTests.Clip(scene, name, 3)).ToArray());
+            ModuleData module = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
+            string player = PlaylistTests.Strip + type + "/";
+            foreach (ClipData clip in data.PlayList)
+            {
+                (clip.In, clip.Out) = (1.5f, 2f);
+            }
+            (data.PlayList[1].EndMode, data.PlayList[1].NextClipIndex, data.PlayList[2].EndMode) = (ClipData.EndModes.Goto, 2, ClipData.EndModes.Last);
+            scene.Do("click " + player + "_buttonSetAllClipsEndChain", "toggle " + player + "_togglePlaylistLoop on", "toggle " + player + "_togglePlay on");
+            Assert.True(Engine.RunUntil(() => Text(player + "_textClipPosition") == "00:00:00:00", 10f));
+            Assert.Equal(2f, data.PlaylistDuration);
+            List<string> played = new List<string>();
+            data.MediaPlayerDataEvent += (o, e) => played.Add(e.MediaPlayerDataEventType == MediaPlayerData.MediaPlayerDataEventType.ClipPlayingChanged ? data.ClipPlaying?.Name : null);
+
+            Assert.True(Engine.RunUntil(() => played.Contains("d"), 10f));
+            Assert.Equal(1.5f, data.clipPlayingStartPositionInPlaylist, 3);
+            Assert.True(Engine.RunUntil(() => played.Contains("a"), 10f));
+            data.PlayList[0].EndMode = ClipData.EndModes.First;
+            Assert.True(Engine.RunUntil(() => played.Count(name => name == "a") == 2, 10f));
+            Assert.Equal(new[] { "b", "c", "d", "a", "a" }, played.Where(name => name != null));
+
+            data.PlayList[0].EndMode = ClipData.EndModes.Loop;
+            Engine.Run(1.2f);
+            Assert.Equal((5, Status.Playing), (played.Count(name => name != null), module.Status));
+            Assert.True(string.CompareOrdinal(Text(player + "_textClipPosition"), "00:00:00:13") < 0);
+            data.PlayList[0].EndMode = ClipData.EndModes.Hold;
+            Assert.True(Engine.RunUntil(() => module.Status == Status.Paused, 3f));
+            data.PlayList[0].EndMode = ClipData.EndModes.Stop;
+            scene.Do("click " + player + "_buttonRewind", "toggle " + player + "_togglePlay on");
+            Assert.True(Engine.RunUntil(() => module.Status == Status.Stopped, 3f));
+            Assert.Null(data.ClipPlaying);
+        }
+
+        [Theory]
+        [InlineData("MediaPlayerRenderHeads")]
+        [InlineData("MediaPlayerVlc")]
+        public void CueModeWaitsPausedOnInAndAutoCueNextLoadsTheNextClipAfterAHold(string type)
+        {
+            using TestScene scene = new TestScene().Start();
+            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 1), PlaylistTests.Clip(scene, "b", 1));
+            ModuleData module = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
+            string player = PlaylistTests.Strip + type + "/";
+            data.PlayList[0].EndMode = ClipData.EndModes.Hold;
+            scene.Do("toggle " + player + "_toggleCueMode on", "click " + player + "_buttonSettings", "toggle " + player + "Settings/_togglePlaylistAutoCueNext on",
+                "type " + player + "Settings/_inputFieldAutoCueNextDelay 0", "toggle " + player + "_togglePlay on");
+            Assert.Equal((true, true, 0), (data.CueMode, data.PlaylistAutoCueNext, data.PlaylistAutoCueNextDelay));
+
+            Assert.True(Engine.RunUntil(() => data.ClipCued && Text(player + "_textClipPosition") == "00:00:00:00", 10f));
+            AwaitAvProPlayers(player);
+            Engine.Run(0.3f);
+            ImageBlinking blink = RackConsole.Find(player + "_togglePlay/Blink", true).GetComponent<ImageBlinking>();
+            Assert.Equal((Status.Paused, "00:00:00:00", true, true), (module.Status, Text(player + "_textClipPosition"), blink.Enable, IsOn(player + "_togglePlay")));
+
+            scene.Do("toggle " + player + "_togglePlay off", "toggle " + player + "_togglePlay on");
+            Assert.Equal((Status.Playing, false), (module.Status, blink.Enable));
+            Assert.True(Engine.RunUntil(() => data.ClipPlaying.Name == "b" && data.ClipCued, 10f));
+            Engine.Run(0.8f);
+            Assert.Equal((Status.Paused, "00:00:00:00", true), (module.Status, Text(player + "_textClipPosition"), blink.Enable));
+        }
+
+        [Fact]
+        public void ClipEditorSetsInOutAndVolumeOnApplyAndLeavesTheClipOnCancel()
+        {
+            using TestScene scene = new TestScene().Start();
+            MediaPlayerData data = PlaylistTests.AddPlayer(scene, "MediaPlayerVlc", PlaylistTests.Clip(scene, "a", 2, "01:00:00:00"), PlaylistTests.Clip(scene, "b", 1));
+            string editor = PlaylistTests.Strip + "MediaPlayerVlc/ClipEditor/";
+            string row = PlaylistTests.Strip + "MediaPlayerVlc/PlayList View/Viewport/PlayList/MediaPlayerModulePlaylistItem(Clone)/";
+            string Field(string name) => RackConsole.Find(editor + name, true).GetComponent<TMP_InputField>().text;
+            void Position(string timecode) => Assert.True(Engine.RunUntil(() => Text(editor + "_textPosition") == timecode, 5f), Text(editor + "_textPosition"));
+
+            scene.Do("click " + row + "_buttonClipSettings");
+            Assert.True(Engine.RunUntil(() => Text(editor + "_textMediaDuration") != string.Empty, 5f));
+            Position("01:00:00:00");
+            Assert.Equal(("01:00:00:00", "01:00:02:00", "01:00:02:00"), (Field("_inputFieldTimecodeIn"), Field("_inputFieldTimecodeOut"), Text(editor + "_textMediaDuration")));
+            scene.Do("click " + editor + "_buttonNextFrame", "click " + editor + "_buttonNextFrame", "click " + editor + "_buttonPreviousFrame");
+            Position("01:00:00:01");
+            scene.Do("click " + editor + "_buttonSetIn", "slide " + editor + "_scrollbarPosition 0.5");
+            Position("01:00:01:00");
+            scene.Do("click " + editor + "_buttonSetTimecodeOut", "click " + editor + "_buttonGotoIn");
+            Position("01:00:00:01");
+            Assert.Equal(("01:00:00:01", "01:00:01:00", "00:00:00:24"), (Field("_inputFieldTimecodeIn"), Field("_inputFieldTimecodeOut"), Text(editor + "_textClipDuration")));
+
+            scene.Do("type " + editor + "_inputFieldTimecodeIn 1:00:00:99");
+            Assert.Equal("01:00:00:01", Field("_inputFieldTimecodeIn"));
+            scene.Do("click " + editor + "_buttonClearIn", "type " + editor + "_inputFieldTimecodeOut 01:00:01:12", "click " + editor + "_buttonGotoOut");
+            Position("01:00:01:12");
+            scene.Do("slide " + editor + "_sliderClipVolume 0.5", "click " + editor + "_buttonApply");
+            Assert.Equal((3600f, 3601.48f, 0.5f), (data.PlayList[0].In, data.PlayList[0].Out, data.PlayList[0].Volume));
+            Assert.Equal("00:00:01:12", Text(row + "_textDuration"));
+            Assert.Null(RackConsole.Find(editor.TrimEnd('/'), false));
+
+            scene.Do("click " + row + "_buttonClipSettings", "click " + editor + "_buttonClearOut", "type " + editor + "_inputFieldTimecodeIn 01:00:00:10", "click " + editor + "_buttonCancel");
+            Assert.Equal((3600f, 3601.48f), (data.PlayList[0].In, data.PlayList[0].Out));
+        }
+
+        [Fact]
+        public void RackCodecHardwareDecodingAndVideoDelayReachTheAvProPlayersAndTheSavedProject()
+        {
+            using TestScene scene = new TestScene().Start();
+            scene.Do("click Canvas/Button VideoRack Settings", "toggle Canvas/VideoRackSettings/_toggleCodecMediaFundation off");
+            PlaylistTests.AddPlayer(scene, "MediaPlayerRenderHeads", PlaylistTests.Clip(scene, "a", 1));
+            string player = PlaylistTests.Strip + "MediaPlayerRenderHeads/";
+            Assert.All(Enumerable.Range(0, 3), i => Assert.Equal(RenderHeads.Media.AVProVideo.Windows.VideoApi.DirectShow,
+                RackConsole.Find(player + "AVPROMediaPlayer " + i, true).GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>().PlatformOptionsWindows.videoApi));
+
+            scene.Do("toggle " + player + "_toggleHardwareAcceleration off", "slide " + player + "_delaySlider 3", "toggle " + player + "_togglePlay on");
+            Assert.Equal("3", Text(player + "_delayValue"));
+            ModuleUI module = scene.Rack.ProjectUI.ProjectData.ModulesData[0].ModuleUI;
+            Assert.True(Engine.RunUntil(() => module.Texture is RenderTexture output && output.BlitSource is RenderTexture delayed && delayed != output, 5f));
+
+            string folder = Directory.CreateDirectory(Path.Combine(scene.Folder, "projects")).FullName;
+            Engine.DialogAnswers.Enqueue(new[] { folder });
+            scene.Do("click Canvas/Project/_buttonSaveProject");
+            ModuleData saved = XmlFileOperation.Deserialize<ProjectData>(Path.Combine(folder, "New Project" + ProjectUI.ProjectFileExtension)).ModulesData[0];
+            Assert.Equal((false, 3), (((MediaPlayerDataRenderHeads)saved.MediaPlayer).HardwareAcceleration, saved.VideoDelay));
+            Assert.False(XmlFileOperation.Deserialize<VideoRackData>(scene.SettingsFile).MediaFundation);
+        }
+
+        [Fact]
+        public void VlcPictureSettingsReachTheThreePlayersAndComeBackWithTheProjectWhichAutoStarts()
+        {
+            using TestScene scene = new TestScene().Start();
+            PlaylistTests.AddPlayer(scene, "MediaPlayerVlc", PlaylistTests.Clip(scene, "a", 2));
+            string player = PlaylistTests.Strip + "MediaPlayerVlc/";
+            LibVLCSharp.MediaPlayer[] Players() => Enumerable.Range(0, 3).Select(i => RackConsole.Find(player + "Vlc " + i, true).GetComponent<VideoUtilities.Vlc>().Player).ToArray();
+            float[] Adjust(LibVLCSharp.MediaPlayer vlc) => new[] { LibVLCSharp.VideoAdjustOption.Contrast, LibVLCSharp.VideoAdjustOption.Brightness, LibVLCSharp.VideoAdjustOption.Hue,
+                LibVLCSharp.VideoAdjustOption.Saturation, LibVLCSharp.VideoAdjustOption.Gamma }.Select(vlc.AdjustFloat).ToArray();
+
+            scene.Do("slide " + player + "_sliderContrast 1.5", "slide " + player + "_sliderHue 90", "click " + player + "_buttonReset", "slide " + player + "_sliderBrightness 0.5",
+                "slide " + player + "_sliderGamma 2", "toggle " + player + "_toggleHardwareAcceleration off");
+            Assert.All(Players(), vlc => Assert.Equal(new[] { 1f, 0.5f, 0f, 1.5f, 2f }, Adjust(vlc)));
+            Assert.Equal(1f, RackConsole.Find(player + "_sliderContrast", true).GetComponent<Slider>().value);
+
+            string folder = Directory.CreateDirectory(Path.Combine(scene.Folder, "projects")).FullName;
+            Engine.DialogAnswers.Enqueue(new[] { folder });
+            scene.Do("click " + player + "_buttonSettings", "toggle " + player + "Settings/_togglePlaylistAutoStartEnable on", "click Canvas/Project/_buttonSaveProject");
+            Engine.DialogAnswers.Enqueue(new[] { Path.Combine(folder, "New Project" + ProjectUI.ProjectFileExtension) });
+            scene.Do("click Canvas/Project/_buttonLoadProject");
+            Assert.True(Engine.RunUntil(() => scene.Rack.ProjectUI.ProjectData.ModulesData.FirstOrDefault()?.Status == Status.Playing, 10f));
+            MediaPlayerDataVlc loaded = (MediaPlayerDataVlc)scene.Rack.ProjectUI.ProjectData.ModulesData[0].MediaPlayer;
+            Assert.Equal((0.5f, 2f, false), (loaded.Brightness, loaded.Gamma, loaded.HardwareAcceleration));
+            Assert.All(Players(), vlc => Assert.Equal(new[] { 1f, 0.5f, 0f, 1.5f, 2f }, Adjust(vlc)));
+            Assert.All(Players(), vlc => Assert.False(vlc.EnableHardwareDecoding));
         }
     }
 }

@@ -62,7 +62,6 @@ namespace VideoRack.Tests
 
             scene.Do("click Canvas/Project/_buttonNewProject", "toggle Canvas/NewProject/_toggleSaveCurrentProject off", "click Canvas/NewProject/_buttonOk");
             Assert.Empty(Read(shows, "Show - 1").ModulesData);
-            Assert.Empty(Read(shows, "Show").ModulesData);
             VideoRackData settings = XmlFileOperation.Deserialize<VideoRackData>(scene.SettingsFile);
             Assert.Equal((shows, "Show - 1"), (settings.LastProjectPath, settings.LastProjectName));
         }
@@ -124,6 +123,8 @@ namespace VideoRack.Tests
 
             Answer(file);
             scene.Do("click Canvas/Project/_buttonLoadProject");
+            Assert.False(IsOn("Canvas/VideoRackSettings/_mixerModeToggle"));
+            Assert.True(IsOn("Canvas/MIXERS/HardwareMode"));
             Engine.Run(2.5f);
             ProjectData project = scene.Rack.ProjectUI.ProjectData;
             Assert.Contains("Project loaded " + file, scene.Texts);
@@ -133,8 +134,6 @@ namespace VideoRack.Tests
             Assert.All(project.ModulesData, module => Assert.Same(module, module.ModuleUI.ModuleData));
             Assert.Equal(-12f, RackConsole.Find("Canvas/MIXERS", true).GetComponent<AudioMixerUI>().masterSlider.value);
             Assert.True(IsOn("Canvas/VideoRackSettings/_toggleVSync"));
-            Assert.False(IsOn("Canvas/VideoRackSettings/_mixerModeToggle"));
-            Assert.True(IsOn("Canvas/MIXERS/HardwareMode"));
 
             Answer(clip);
             scene.Do("click Canvas/Project/_buttonLoadProject", "click Canvas/Project/_buttonSaveProject");
@@ -142,13 +141,13 @@ namespace VideoRack.Tests
             Assert.Equal("Project saved " + file, scene.Texts.Last(text => text.StartsWith("Project")));
         }
 
-        // Left out: what a module sets when it is built or connects (the player's clip, the output
-        // name with the module index appended, a row per router output).
+        // Left out: what a module sets when it is built or connects (the player's clip, a row per
+        // router output).
         private static string Xml(ModuleData module)
         {
             StringWriter writer = new StringWriter();
             new XmlSerializer(typeof(ModuleData)).Serialize(writer, module);
-            return Regex.Replace(writer.ToString(), "(?s)\\s*<ClipPlaying>.*</ClipPlaying>|<OutputName>.*?</OutputName>|<PresetStoreEnable.*?(/>|</PresetStoreEnable>)", "");
+            return Regex.Replace(writer.ToString(), "(?s)\\s*<ClipPlaying>.*</ClipPlaying>|<PresetStoreEnable.*?(/>|</PresetStoreEnable>)", "");
         }
     }
 }

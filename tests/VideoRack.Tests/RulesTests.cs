@@ -13,6 +13,7 @@ namespace VideoRack.Tests
             Assert.Equal("01:02:03:04", Timecode.SecondsToTimecode(Timecode.TimecodeToSeconds("01:02:03:04", 25), 25));
             Assert.Equal(3723.16f, Timecode.TimecodeToSeconds("01:02:03:04", 25), 2);
             Assert.Equal("00:01:00:29", Timecode.SecondsToTimecode(Timecode.TimecodeToSeconds("00:01:00:29", 29.97f), 29.97f));
+            Assert.Equal("00:00:01:10", Timecode.SecondsToTimecode(3601.4f - 3600f, 25));
             Assert.Equal("00:10:00:00", Timecode.SecondsToTimecode(Timecode.TimecodeToSeconds("00:10:00:00", 29.97f), 29.97f));
             Assert.Equal("01:02:03:04", Timecode.FormatTimecode("1:2:3:4", 25));
             Assert.Equal(string.Empty, Timecode.FormatTimecode("00:00:00:25", 25));

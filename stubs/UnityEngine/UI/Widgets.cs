@@ -297,15 +297,56 @@ namespace UnityEngine.UI
         public Scrollbar verticalScrollbar { get; set; }
     }
 
-    public class GridLayoutGroup : UIBehaviour
+    // Places the active children side by side from the group's left edge, each frame and on a
+    // forced rebuild.
+    public abstract class LayoutGroup : UIBehaviour
+    {
+        internal void Layout()
+        {
+            RectTransform group = (RectTransform)transform;
+            float x = group.rect.x;
+            foreach (Transform child in group)
+            {
+                if (child is RectTransform rect && child.gameObject.activeSelf)
+                {
+                    Place(rect);
+                    rect.localPosition = new Vector3(x + rect.sizeDelta.x * rect.pivot.x, rect.localPosition.y, rect.localPosition.z);
+                    x += rect.sizeDelta.x;
+                }
+            }
+        }
+
+        protected virtual void Place(RectTransform child)
+        {
+        }
+
+        private void LateUpdate()
+        {
+            Layout();
+        }
+    }
+
+    // A single row of cells of cellSize.
+    public class GridLayoutGroup : LayoutGroup
     {
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+
+        protected override void Place(RectTransform child)
+        {
+            child.sizeDelta = cellSize;
+        }
+    }
+
+    // The children keep their own widths.
+    public class HorizontalLayoutGroup : LayoutGroup
+    {
     }
 
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
+            layoutRoot.GetComponent<LayoutGroup>()?.Layout();
         }
     }
 
