@@ -39,7 +39,9 @@ namespace Player
             GameObject settingsButton = Node("Button VideoRack Settings", canvas.transform);
             VideoRackSettingsUI settings = settingsButton.AddComponent<VideoRackSettingsUI>();
             rack._videoRackSettingsUIObject = Node("VideoRackSettings", canvas.transform, false);
+            AudioMixer mainMixer = BuildMixers(canvas.transform, settings);
             FillWidgets(settings, rack._videoRackSettingsUIObject.transform);
+            settings._mixerModeToggle.isOn = true;
             Set(rack, "_buttonVideoRackSettings", settingsButton.AddComponent<Button>());
             ((TMP_Dropdown)Get(settings, "_dropdownTimecodeFramerate")).AddOptions(new List<string> { "23.98", "24", "25", "29.97", "30", "50", "59.94", "60" });
             ToggleGroup syncModes = rack._videoRackSettingsUIObject.AddComponent<ToggleGroup>();
@@ -97,7 +99,7 @@ namespace Player
 
             BuildMonitor(monitor);
             BuildTimeline(timeline);
-            ModulePrefabs.Register(BuildMixers(canvas.transform, settings), (AudioMixer)Get(canvas.GetComponentInChildren<DevicesMixerUI>(true), "audioMixer"));
+            ModulePrefabs.Register(mainMixer, (AudioMixer)Get(canvas.GetComponentInChildren<DevicesMixerUI>(true), "audioMixer"));
             Activate(canvas);
             return rack;
         }
@@ -214,7 +216,6 @@ namespace Player
             order.toggle1 = Node<Toggle>("SoftMode", mixers.transform);
             order.toggle2 = Node<Toggle>("HardwareMode", mixers.transform);
             order.toggle1.isOn = true;
-            settings._mixerModeToggle.isOn = true;
             order.panel1 = soft;
             order.panel2 = hardware;
             settings.HidedButton1MixerMode = order.toggle1;

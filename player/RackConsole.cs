@@ -315,7 +315,16 @@ namespace Player
             Transform found = null;
             foreach (string name in path.Split('/'))
             {
-                found = level.FirstOrDefault(child => child.name == name && child.gameObject.activeSelf);
+                // "name#n" is the n-th active object of that name, for rows that share one.
+                int mark = name.LastIndexOf('#');
+                int nth = 1;
+                string baseName = name;
+                if (mark > 0 && int.TryParse(name.Substring(mark + 1), out int n))
+                {
+                    baseName = name.Substring(0, mark);
+                    nth = n;
+                }
+                found = level.Where(child => child.name == baseName && child.gameObject.activeSelf).Skip(nth - 1).FirstOrDefault();
                 if (found == null)
                 {
                     if (required)

@@ -85,7 +85,7 @@ public class VideoRackRemoteUI : MonoBehaviour
         {
             _remoteSettingsPopUp.gameObject.SetActive(true);
         });
-        _toggleLocal.onValueChanged.AddListener(SetLocalEnable);
+        _toggleLocal.onValueChanged.AddListener((value) => { SetLocalEnable(value); VideoRackRemoteClient.Disconnect(); reconnect(); });
         _inputFieldAddress.onEndEdit.AddListener(SetAddress);
         _inputFieldPort.onEndEdit.AddListener(SetPort);
 

@@ -17,10 +17,6 @@ namespace VideoRack
         private const int DevicesAudioBusCount = 20;
 
         private ModuleData _moduleSelected;
-        private float[] _sliderAudiolevel;
-        private float[] _delayAudioLevel;
-        private float[] _devicesSliderAudiolevel;
-        private float[] _delayDevices;
 
         public event EventHandler ModuleSelectedChanged;
 
@@ -33,10 +29,10 @@ namespace VideoRack
             ModulesData = new List<ModuleData>();
             PlaylistEditorPlayer = null;
             MasterAudioLevel = 0f;
-            _sliderAudiolevel = new float[AudioBusCount];
-            _delayAudioLevel = new float[AudioBusCount];
-            _devicesSliderAudiolevel = new float[DevicesAudioBusCount];
-            _delayDevices = new float[DevicesAudioBusCount];
+            SliderAudiolevel = new float[AudioBusCount];
+            DelayAudioLevel = new float[AudioBusCount];
+            DevicesSliderAudiolevel = new float[DevicesAudioBusCount];
+            DelayDevices = new float[DevicesAudioBusCount];
             VSync = false;
             HalfVSync = false;
             MaxSpeed = false;
@@ -70,29 +66,13 @@ namespace VideoRack
 
         public float MasterAudioLevel { get; set; }
 
-        public float[] SliderAudiolevel
-        {
-            get { return _sliderAudiolevel; }
-            set { _sliderAudiolevel = Resize(value, AudioBusCount); }
-        }
+        public float[] SliderAudiolevel { get; set; }
 
-        public float[] DelayAudioLevel
-        {
-            get { return _delayAudioLevel; }
-            set { _delayAudioLevel = Resize(value, AudioBusCount); }
-        }
+        public float[] DelayAudioLevel { get; set; }
 
-        public float[] DevicesSliderAudiolevel
-        {
-            get { return _devicesSliderAudiolevel; }
-            set { _devicesSliderAudiolevel = Resize(value, DevicesAudioBusCount); }
-        }
+        public float[] DevicesSliderAudiolevel { get; set; }
 
-        public float[] DelayDevices
-        {
-            get { return _delayDevices; }
-            set { _delayDevices = Resize(value, DevicesAudioBusCount); }
-        }
+        public float[] DelayDevices { get; set; }
 
         public bool VSync { get; set; }
 
@@ -103,20 +83,5 @@ namespace VideoRack
         public bool CustomSync { get; set; }
 
         public bool MixerSoftMode { get; set; }
-
-        // Tables read from older files may be shorter than the current bus count.
-        private static float[] Resize(float[] levels, int length)
-        {
-            if (levels != null && levels.Length >= length)
-            {
-                return levels;
-            }
-            float[] result = new float[length];
-            if (levels != null)
-            {
-                Array.Copy(levels, result, levels.Length);
-            }
-            return result;
-        }
     }
 }

@@ -91,8 +91,8 @@ namespace VideoRack.Tests
                 Assert.Matches("^record: name: Show A-" + today.Year + "-" + today.Month + "-" + today.Day + @"-\d\d-\d\d-\d\d-\d\d$", deck.Received.Single(line => line.StartsWith("record")));
 
                 scene.Do("type " + Deck + "_inputFieldAddress 127.0.0.5");
-                Assert.True(Until(() => scene.Texts.Contains("Hyperdeck 127.0.0.5 disconnected")));
-                Assert.Contains(scene.Texts, text => text?.Contains("Connection refused") == true);
+                Assert.True(Until(() => scene.Texts.Any(text => text?.Contains("Connection refused") == true)));
+                Assert.Contains("Hyperdeck 127.0.0.5 disconnected", scene.Texts);
             });
         }
 
