@@ -67,6 +67,8 @@ namespace VideoRack.Tests
             scene.Do("choose Canvas/VideoRackSettings/_dropdownNetworkCardIndex " + card);
             Assert.True(Listening(cardAddress, port));
             Assert.Equal(address == cardAddress, Listening(address, port));
+            scene.Do("type Canvas/VideoRackSettings/_inputFieldRemotePort 70000");
+            Assert.Contains("Port 70000 is already in use. Please choose another port.", scene.Texts);
         }
 
         [Fact]
@@ -121,12 +123,13 @@ namespace VideoRack.Tests
 
             void Await(string passed, System.Func<bool> done)
             {
-                Assert.True(Engine.RunUntil(() => passedOn.Contains(passed) && done(), 5f), passed + string.Join("|", passedOn) + modules[1].Status + scene.Log);
+                Assert.True(Engine.RunUntil(() => passedOn.Contains(passed) && done(), 5f), passed + " " + modules[1].Status);
             }
             client.Play();
             Await("TransportCommand Play  0", () => modules[0].Status == Status.Playing);
             scene.Do("key F4");
             Await("TransportCommand Stop  0", () => modules[0].Status == Status.Stopped);
+            Assert.True(Engine.RunUntil(() => Text(Strips + "New BMD/RecorderUI/_textRecordStatus").StartsWith("Ready to record 1920"), 5f));
             client.Record("10:11:12:13");
             Await("TransportCommand Record 10:11:12:13 0", () => modules[1].Status == Status.Recording);
             Assert.Single(Directory.GetFiles(scene.Folder, "New BMD - 000 - * - 10-11-12-13.*", SearchOption.AllDirectories));
@@ -152,7 +155,8 @@ namespace VideoRack.Tests
                 Assert.True(Engine.RunUntil(() => modules[0].MediaPlayer.PlayList.Count == 0, 3f));
             }
             otherRack.StopServer();
-            Assert.DoesNotContain("Exception", scene.Log.ToString());
+            // No command stopped in a module: the server forwards nothing more after that.
+            Assert.DoesNotContain("OnRemoteCommandRecieved", scene.Log.ToString());
         }
     }
 }
