@@ -4,10 +4,6 @@ using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-    public sealed class AudioClip : Object
-    {
-    }
-
     public class AudioSource : Behaviour
     {
         private float _volume = 1f;
@@ -20,8 +16,6 @@ namespace UnityEngine
         }
 
         public bool mute { get; set; }
-
-        public AudioClip clip { get; set; }
 
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
@@ -51,21 +45,6 @@ namespace UnityEngine
         {
             Array.Clear(samples, 0, samples.Length);
         }
-
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
-        {
-            Array.Clear(samples, 0, samples.Length);
-        }
-    }
-
-    public enum FFTWindow
-    {
-        Rectangular,
-        Triangle,
-        Hamming,
-        Hanning,
-        Blackman,
-        BlackmanHarris
     }
 
     public sealed class AudioListener : Behaviour

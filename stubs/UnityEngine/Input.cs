@@ -34,7 +34,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> _queued = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> _up = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; internal set; }
 
@@ -53,11 +52,6 @@ namespace UnityEngine
             return _down.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return _up.Contains(key);
-        }
-
         internal static void Queue(KeyCode[] keys)
         {
             lock (_queued)
@@ -66,18 +60,15 @@ namespace UnityEngine
             }
         }
 
-        // The queued keys are down for this frame; the keys of the last frame come up.
+        // The queued keys are down for this frame only.
         internal static void BeginFrame()
         {
-            _up.Clear();
-            _up.UnionWith(_down);
             _down.Clear();
             lock (_queued)
             {
                 _down.UnionWith(_queued);
                 _queued.Clear();
             }
-            _up.ExceptWith(_down);
         }
 
         internal static void Reset()
@@ -87,7 +78,6 @@ namespace UnityEngine
                 _queued.Clear();
             }
             _down.Clear();
-            _up.Clear();
             mousePosition = default;
         }
     }

@@ -63,11 +63,6 @@ namespace UnityEngine
             Coroutines.AddInvoke(this, methodName, time, -1f);
         }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            Coroutines.AddInvoke(this, methodName, time, repeatRate);
-        }
-
         public void CancelInvoke(string methodName)
         {
             Coroutines.CancelInvoke(this, methodName);

@@ -84,16 +84,6 @@ namespace UnityEngine
             get { return Path.Combine(AppContext.BaseDirectory, "Data"); }
         }
 
-        public static string persistentDataPath
-        {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "VideoRack"); }
-        }
-
-        public static string version
-        {
-            get { return "1.0"; }
-        }
-
         public static void Quit()
         {
             Engine.QuitRequested = true;

@@ -8,17 +8,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using XmlUtilities;
 using Xunit;
+using static VideoRack.Tests.TestScene;
 
 namespace VideoRack.Tests
 {
     public class InputTests
     {
         private const string Strips = "Canvas/_canvasModuleViewList/Strips View/Viewport/Strips/";
-
-        private static string Text(string path)
-        {
-            return RackConsole.Find(path, true).GetComponent<TMP_Text>().text;
-        }
 
         [Fact]
         public void NdiInputReceivesTheChosenSourceSetsTheAudioDelayAndReconnectsWhenLoaded()

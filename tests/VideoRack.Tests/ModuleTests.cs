@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static VideoRack.Tests.TestScene;
 using ModuleTypeNames = VideoRack.ModuleData.ModuleTypeList.ModuleTypeNames;
 
 namespace VideoRack.Tests
@@ -13,11 +14,6 @@ namespace VideoRack.Tests
         private const string Strips = "Canvas/_canvasModuleViewList/Strips View/Viewport/Strips/";
         private const string Rows = "Canvas/Project/ModuleList/Modules View/Viewport/Modules/";
         private const string Tiles = "Canvas/_canvasModuleViewGrid/Tiles View/Viewport/Tiles/";
-
-        private static string Text(string path)
-        {
-            return Player.RackConsole.Find(path, true).GetComponent<TMP_Text>().text;
-        }
 
         [Fact]
         public void AddingEachTypeBuildsItsStripRowAndTileAndSelectsIt()

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using XmlUtilities;
 using Xunit;
+using static VideoRack.Tests.TestScene;
 
 namespace VideoRack.Tests
 {
@@ -16,11 +17,6 @@ namespace VideoRack.Tests
     {
         private const string Strips = "Canvas/_canvasModuleViewList/Strips View/Viewport/Strips/";
         private const string Camera = Strips + "New DirecShow/";
-
-        private static string Text(string path)
-        {
-            return RackConsole.Find(path, true).GetComponent<TMP_Text>().text;
-        }
 
         /// <summary>
         /// A DirectShow module running its device's first mode, 640 x 480.

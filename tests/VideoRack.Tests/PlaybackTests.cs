@@ -8,16 +8,13 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using XmlUtilities;
 using Xunit;
+using static VideoRack.Tests.TestScene;
 using Status = VideoRack.ModuleData.StatusStates;
 
 namespace VideoRack.Tests
 {
     public class PlaybackTests
     {
-        private static string Text(string path)
-        {
-            return RackConsole.Find(path, true).GetComponent<TMP_Text>().text;
-        }
 
         private static bool IsOn(string path)
         {

@@ -10,6 +10,7 @@ using SocketUtilities;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static VideoRack.Tests.TestScene;
 using Args = VideoRackRemoteServerUI.RemoteEventArgs;
 using Status = VideoRack.ModuleData.StatusStates;
 
@@ -21,11 +22,6 @@ namespace VideoRack.Tests
         private const string Rows = "Canvas/Project/ModuleList/Modules View/Viewport/Modules/";
         private const string Remote = Strips + "New Vestal Remote/VideoRackRemoteUI/";
         private const string Library = Strips + "New Mediaplayer/MediaLibraryUI/";
-
-        private static string Text(string path)
-        {
-            return RackConsole.Find(path, true).GetComponent<TMP_Text>().text;
-        }
 
         private static bool Listening(string address, int port)
         {

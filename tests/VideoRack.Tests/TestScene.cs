@@ -50,6 +50,14 @@ namespace VideoRack.Tests
             return this;
         }
 
+        /// <summary>
+        /// The text shown by the widget at that path.
+        /// </summary>
+        public static string Text(string path)
+        {
+            return RackConsole.Find(path, true).GetComponent<TMPro.TMP_Text>().text;
+        }
+
         public string SettingsFile => Path.Combine(Folder, "C:\\ProgramData\\TALTETIX\\Vestal", "VestalSettings.xml");
 
         public void Dispose()

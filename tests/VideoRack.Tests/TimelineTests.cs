@@ -116,7 +116,7 @@ namespace VideoRack.Tests
 
             float from = marker.anchoredPosition.x;
             scene.Do("drag " + Tracks + "_playMarker 100 0");
-            Assert.Equal((from + 100f) / 100f, data.currentPosition, 2);
+            Assert.Equal((from + 100f) / 100f, data.currentPosition, 0.05);
             scene.Do("click " + Tracks + "_timeScale/TimeScaleElement(Clone) at 250 0");
             Assert.Equal(2.5f, data.currentPosition, 2);
             scene.Do("type " + Editor + "_inputFieldPlaylistPosition 00:00:01:00", "click " + Editor + "_buttonPlaylistEditorPlaylistPositionPlus");

@@ -14,7 +14,6 @@ namespace UnityEngine.Events
     // Listeners run in the order they were added; a listener added during Invoke waits for the next Invoke.
     public abstract class UnityEventBase
     {
-        public abstract void RemoveAllListeners();
     }
 
     public class UnityEvent : UnityEventBase
@@ -29,11 +28,6 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction call)
         {
             _listeners.Remove(call);
-        }
-
-        public override void RemoveAllListeners()
-        {
-            _listeners.Clear();
         }
 
         public void Invoke()
@@ -59,11 +53,6 @@ namespace UnityEngine.Events
             _listeners.Remove(call);
         }
 
-        public override void RemoveAllListeners()
-        {
-            _listeners.Clear();
-        }
-
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> call in _listeners.ToArray())
@@ -87,11 +76,6 @@ namespace UnityEngine.Events
             _listeners.Remove(call);
         }
 
-        public override void RemoveAllListeners()
-        {
-            _listeners.Clear();
-        }
-
         public void Invoke(T0 arg0, T1 arg1)
         {
             foreach (UnityAction<T0, T1> call in _listeners.ToArray())
@@ -113,11 +97,6 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0, T1, T2> call)
         {
             _listeners.Remove(call);
-        }
-
-        public override void RemoveAllListeners()
-        {
-            _listeners.Clear();
         }
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
