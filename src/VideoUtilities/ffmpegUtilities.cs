@@ -179,38 +179,13 @@ namespace VideoUtilities
             }
             if (timecode != null)
             {
-                double timecodeRate = double.IsNaN(frameRate) ? mediaInfo.VideoStandard.Framerate : frameRate;
-                float startTime = TimecodeToSeconds(timecode, timecodeRate);
-                if (startTime >= 0)
+                float timecodeRate = double.IsNaN(frameRate) ? mediaInfo.VideoStandard.Framerate : (float)frameRate;
+                string startTimecode = Timecode.FormatTimecode(timecode, timecodeRate);
+                if (startTimecode != string.Empty)
                 {
-                    mediaInfo.StartTime = startTime;
+                    mediaInfo.StartTime = Timecode.TimecodeToSeconds(startTimecode, timecodeRate);
                 }
             }
-        }
-
-        // "HH:MM:SS:FF" (or ';' / '.' before the frames) to seconds; frames count at the nominal
-        // rate (29.97 counts 30 frames). -1 when the text is not a timecode.
-        private static float TimecodeToSeconds(string timecode, double frameRate)
-        {
-            string[] parts = timecode.Trim().Split(':', ';', '.');
-            if (parts.Length != 4)
-            {
-                return -1f;
-            }
-            int[] values = new int[4];
-            for (int i = 0; i < 4; i++)
-            {
-                if (!int.TryParse(parts[i], NumberStyles.None, CultureInfo.InvariantCulture, out values[i]))
-                {
-                    return -1f;
-                }
-            }
-            int framesPerSecond = (int)Math.Round(frameRate);
-            if (framesPerSecond <= 0)
-            {
-                return -1f;
-            }
-            return values[0] * 3600f + values[1] * 60f + values[2] + (float)values[3] / framesPerSecond;
         }
 
         private static bool IsAttachedPicture(JsonElement stream)
