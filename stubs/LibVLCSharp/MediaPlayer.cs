@@ -19,7 +19,6 @@ namespace LibVLCSharp
         private readonly object _lock = new object();
         private readonly MediaClock _clock = new MediaClock();
         private readonly Dictionary<VideoAdjustOption, float> _adjustFloat = new Dictionary<VideoAdjustOption, float>();
-        private readonly Dictionary<VideoAdjustOption, int> _adjustInt = new Dictionary<VideoAdjustOption, int>();
         private readonly Timer _timer;
         private Media _media;
         private MediaProbeResult _info;
@@ -248,15 +247,6 @@ namespace LibVLCSharp
             }
         }
 
-        public bool SetAdjustInt(VideoAdjustOption option, int value)
-        {
-            lock (_lock)
-            {
-                _adjustInt[option] = value;
-                return true;
-            }
-        }
-
         public float AdjustFloat(VideoAdjustOption option)
         {
             lock (_lock)
@@ -266,14 +256,6 @@ namespace LibVLCSharp
                     return value;
                 }
                 return option == VideoAdjustOption.Hue || option == VideoAdjustOption.Enable ? 0f : 1f;
-            }
-        }
-
-        public int AdjustInt(VideoAdjustOption option)
-        {
-            lock (_lock)
-            {
-                return _adjustInt.TryGetValue(option, out int value) ? value : 0;
             }
         }
 

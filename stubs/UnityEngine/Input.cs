@@ -47,11 +47,6 @@ namespace UnityEngine
             return _down.Contains(key);
         }
 
-        public static bool GetKeyDown(KeyCode key)
-        {
-            return _down.Contains(key);
-        }
-
         internal static void Queue(KeyCode[] keys)
         {
             lock (_queued)

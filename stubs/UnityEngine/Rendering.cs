@@ -107,8 +107,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        private bool _created;
-
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
         {
         }
@@ -138,20 +136,14 @@ namespace UnityEngine
         // Host API: the texture last blitted into this one (Graphics.Blit).
         public Texture BlitSource { get; internal set; }
 
+        // No pixels: nothing to allocate or free.
         public bool Create()
         {
-            _created = true;
             return true;
         }
 
         public void Release()
         {
-            _created = false;
-        }
-
-        public bool IsCreated()
-        {
-            return _created;
         }
 
         public static RenderTexture GetTemporary(int width, int height)

@@ -8,7 +8,6 @@ namespace UnityEngine.Audio
     {
         private readonly List<AudioMixerGroup> _groups = new List<AudioMixerGroup>();
         private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-        private readonly Dictionary<string, float> _defaults = new Dictionary<string, float>();
 
         // Host API: the scene builds its mixers.
         public AudioMixer(string name)
@@ -40,10 +39,6 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value)
         {
-            if (!_defaults.ContainsKey(name))
-            {
-                _defaults[name] = value;
-            }
             _floats[name] = value;
             return true;
         }
@@ -51,19 +46,7 @@ namespace UnityEngine.Audio
         public bool GetFloat(string name, out float value)
         {
             return _floats.TryGetValue(name, out value);
-        }
-
-        // Back to the value the parameter had when it was first set.
-        public bool ClearFloat(string name)
-        {
-            if (!_defaults.TryGetValue(name, out float value))
-            {
-                return false;
-            }
-            _floats[name] = value;
-            return true;
-        }
-    }
+        }    }
 
     public class AudioMixerGroup : Object
     {
