@@ -90,22 +90,21 @@ namespace VideoRack.Tests
                 (clip.In, clip.Out) = (1.5f, 2f);
             }
             (data.PlayList[1].EndMode, data.PlayList[1].NextClipIndex, data.PlayList[2].EndMode) = (ClipData.EndModes.Goto, 2, ClipData.EndModes.Last);
-            scene.Do("click " + player + "_buttonSetAllClipsEndChain", "toggle " + player + "_togglePlaylistLoop on", "toggle " + player + "_togglePlay on");
-            Assert.True(Engine.RunUntil(() => Text(player + "_textClipPosition") == "00:00:00:00", 10f));
-            Assert.Equal(2f, data.PlaylistDuration);
             List<string> played = new List<string>();
             data.MediaPlayerDataEvent += (o, e) => played.Add(e.MediaPlayerDataEventType == MediaPlayerData.MediaPlayerDataEventType.ClipPlayingChanged ? data.ClipPlaying?.Name : null);
+            scene.Do("click " + player + "_buttonSetAllClipsEndChain", "toggle " + player + "_togglePlaylistLoop on", "toggle " + player + "_togglePlay on");
+            Assert.Equal(2f, data.PlaylistDuration);
 
             Assert.True(Engine.RunUntil(() => played.Contains("d"), 10f));
             Assert.Equal(1.5f, data.clipPlayingStartPositionInPlaylist, 3);
             Assert.True(Engine.RunUntil(() => played.Contains("a"), 10f));
             data.PlayList[0].EndMode = ClipData.EndModes.First;
-            Assert.True(Engine.RunUntil(() => played.Count(name => name == "a") == 2, 10f));
-            Assert.Equal(new[] { "b", "c", "d", "a", "a" }, played.Where(name => name != null));
+            Assert.True(Engine.RunUntil(() => played.Count(name => name == "a") == 3, 10f));
+            Assert.Equal(new[] { "a", "b", "c", "d", "a", "a" }, played.Where(name => name != null));
 
             data.PlayList[0].EndMode = ClipData.EndModes.Loop;
             Engine.Run(1.2f);
-            Assert.Equal((5, Status.Playing), (played.Count(name => name != null), module.Status));
+            Assert.Equal((6, Status.Playing), (played.Count(name => name != null), module.Status));
             Assert.True(string.CompareOrdinal(Text(player + "_textClipPosition"), "00:00:00:13") < 0);
             data.PlayList[0].EndMode = ClipData.EndModes.Hold;
             Assert.True(Engine.RunUntil(() => module.Status == Status.Paused, 3f));

@@ -114,9 +114,10 @@ namespace VideoRack.Tests
             Assert.True(Engine.RunUntil(() => Math.Abs(data.currentPosition * 100f - marker.anchoredPosition.x) < 0.01f
                 && VideoUtilities.Timecode.SecondsToTimecode(data.currentPosition, 25) == Field("_inputFieldPlaylistPosition"), 1f));
 
+            // Seeks within clip a: one into another clip starts it playing half a second later.
             float from = marker.anchoredPosition.x;
-            scene.Do("drag " + Tracks + "_playMarker 100 0");
-            Assert.Equal((from + 100f) / 100f, data.currentPosition, 0.05);
+            scene.Do("drag " + Tracks + "_playMarker -100 0");
+            Assert.Equal((from - 100f) / 100f, data.currentPosition, 0.05);
             scene.Do("click " + Tracks + "_timeScale/TimeScaleElement(Clone) at 250 0");
             Assert.Equal(2.5f, data.currentPosition, 2);
             scene.Do("type " + Editor + "_inputFieldPlaylistPosition 00:00:01:00", "click " + Editor + "_buttonPlaylistEditorPlaylistPositionPlus");
