@@ -184,7 +184,7 @@ namespace VideoRack.Tests
                 using TestScene scene = new TestScene().Start();
                 scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideohub", "type " + Strips + "New Videohub/_inputFieldModuleName Hub A",
                     "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideohub");
-                Assert.True(Until(() => Text(Route + "_textDestination") == "1 - Output 1" && Text(Strips + "Hub A/VideohubRemoteUI/_textVideohubInfos").Length > 0));
+                Assert.True(Until(() => Find(Route + "_textDestination", false) != null && Text(Route + "_textDestination") == "1 - Output 1" && Text(Strips + "Hub A/VideohubRemoteUI/_textVideohubInfos").Length > 0));
                 Assert.Contains("Videohub 127.0.0.1 connected", scene.Texts);
                 Assert.Equal("Videohub Stand-in 12x12\n12 IN - 12 OUT", Text(Hub + "_textVideohubInfos"));
                 Assert.Equal(12, Find(Hub + "_transformRoutingListView", true).transform.childCount);
