@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -47,9 +46,6 @@ namespace VideoRack
             {
                 int index = i;
                 _sliders[i].onValueChanged.AddListener((float value) => SetAudioVolumeLocal(index, value));
-
-                SliderDoubleClickHandler doubleClickHandler = _sliders[i].gameObject.AddComponent<SliderDoubleClickHandler>();
-                doubleClickHandler.OnDoubleClickCallback = () => ResetSliderValue(index);
             }
             for (int i = 0; i < _delaySliders.Count; i++)
             {
@@ -109,31 +105,6 @@ namespace VideoRack
             {
                 delays[index] = value;
             }
-        }
-
-        private void ResetSliderValue(int index)
-        {
-            StartCoroutine(SmoothSliderReset(index, 0.5f));
-        }
-
-        private IEnumerator SmoothSliderReset(int index, float duration)
-        {
-            audioMixer.GetFloat(LevelParameter(index), out float currentValue);
-
-            float timeElapsed = 0;
-            float targetValue = 0f;
-
-            while (timeElapsed < duration)
-            {
-                timeElapsed += Time.deltaTime;
-                float newValue = Mathf.Lerp(currentValue, targetValue, timeElapsed / duration);
-                _sliders[index].value = newValue;
-
-                yield return null;
-            }
-
-            _sliders[index].value = targetValue;
-            SetAudioVolumeLocal(index, targetValue);
         }
 
         private static string LevelParameter(int index)

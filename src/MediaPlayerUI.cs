@@ -481,16 +481,14 @@ public class MediaPlayerUI : MonoBehaviour
             string directory = Environment.GetFolderPath(Environment.SpecialFolder.MyVideos);
 
             // Open the file panel asynchronously
-            StandaloneFileBrowser.OpenFilePanelAsync(title, directory, extensions, true, OnFilesSelected);
+            StandaloneFileBrowser.OpenFilePanelAsync(title, directory, extensions, false, OnFilesSelected);
 
         }
 
         private void OnFilesSelected(IList<ItemWithStream> files)
         {
-            foreach (ItemWithStream file in files ?? new List<ItemWithStream>())
-            {
-                AddMedia(file.Name);
-            }
+            Debug.Log(" fichier path " + files[0].Name);
+            AddMedia(files[0].Name);
         }
 
         public void AddMedia(string filepath)

@@ -185,8 +185,7 @@ public class VideoRackRemoteServerUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Probes by binding a TcpListener on all interfaces; a port that can't be bound (in use, or
-    /// outside 0-65535) counts as in use.
+    /// Probes by binding a TcpListener on all interfaces; a bind SocketException counts as in use.
     /// </summary>
     private bool IsPortAvailable(int port)
     {
@@ -198,14 +197,14 @@ public class VideoRackRemoteServerUI : MonoBehaviour
             tcpListener = new TcpListener(IPAddress.Any, port);
             tcpListener.Start();
         }
-        catch (Exception)
+        catch (SocketException)
         {
             isAvailable = false;
         }
         finally
         {
             // Stop releases the probe socket so the port is free again for the real server.
-            tcpListener?.Stop();
+            tcpListener.Stop();
         }
 
         return isAvailable;

@@ -106,15 +106,6 @@ namespace VideoRack
                 _asyncClient = asyncClient;
             }
 
-            if (_port <= 0 || _port > 65535)
-            {
-                lock (_lock)
-                {
-                    _asyncClient = null;
-                }
-                RaiseError("Invalid port " + _port);
-                return;
-            }
             asyncClient.StartClient(_address, _port, ProcessLine, _eol);
         }
 

@@ -11,17 +11,15 @@ namespace VideoRack
     {
         private const int PresetCount = 3;
 
-        private string[] _presetName;
-
         public VideoRackRemoteData()
         {
             Local = false;
             Address = "127.0.0.1";
             Port = 8080;
-            _presetName = new string[PresetCount];
+            PresetName = new string[PresetCount];
             for (int i = 0; i < PresetCount; i++)
             {
-                _presetName[i] = "Preset " + (i + 1);
+                PresetName[i] = "Preset " + (i + 1);
             }
             PlayerSource = null;
         }
@@ -33,27 +31,7 @@ namespace VideoRack
 
         public int Port { get; set; }
 
-        /// <summary>
-        /// Always at least three names; a shorter table read from a file is completed.
-        /// </summary>
-        public string[] PresetName
-        {
-            get { return _presetName; }
-            set
-            {
-                if (value != null && value.Length >= PresetCount)
-                {
-                    _presetName = value;
-                    return;
-                }
-                string[] names = new string[PresetCount];
-                for (int i = 0; i < PresetCount; i++)
-                {
-                    names[i] = value != null && i < value.Length ? value[i] : "Preset " + (i + 1);
-                }
-                _presetName = names;
-            }
-        }
+        public string[] PresetName { get; set; }
 
         [XmlIgnore]
         public MediaPlayerData PlayerSource { get; set; }

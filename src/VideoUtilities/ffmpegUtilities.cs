@@ -110,7 +110,7 @@ namespace VideoUtilities
             {
                 foreach (JsonElement stream in streams.EnumerateArray())
                 {
-                    if (!hasVideo && GetString(stream, "codec_type") == "video" && !IsAttachedPicture(stream))
+                    if (!hasVideo && GetString(stream, "codec_type") == "video")
                     {
                         video = stream;
                         hasVideo = true;
@@ -136,10 +136,6 @@ namespace VideoUtilities
                 int width = GetInt(video, "width");
                 int height = GetInt(video, "height");
                 frameRate = ParseRate(GetString(video, "avg_frame_rate"));
-                if (double.IsNaN(frameRate))
-                {
-                    frameRate = ParseRate(GetString(video, "r_frame_rate"));
-                }
                 string fieldOrder = GetString(video, "field_order");
                 bool interlaced = fieldOrder == "tt" || fieldOrder == "bb" || fieldOrder == "tb" || fieldOrder == "bt";
 
@@ -160,23 +156,7 @@ namespace VideoUtilities
                 timecode = GetTag(video, "timecode");
             }
 
-            // Start timecode: container first, then the video stream, then any other stream (tmcd).
-            string formatTimecode = hasFormat ? GetTag(format, "timecode") : null;
-            if (formatTimecode != null)
-            {
-                timecode = formatTimecode;
-            }
-            if (timecode == null && streams.ValueKind == JsonValueKind.Array)
-            {
-                foreach (JsonElement stream in streams.EnumerateArray())
-                {
-                    timecode = GetTag(stream, "timecode");
-                    if (timecode != null)
-                    {
-                        break;
-                    }
-                }
-            }
+            // Start timecode of the video stream.
             if (timecode != null)
             {
                 float timecodeRate = double.IsNaN(frameRate) ? mediaInfo.VideoStandard.Framerate : (float)frameRate;
@@ -186,13 +166,6 @@ namespace VideoUtilities
                     mediaInfo.StartTime = Timecode.TimecodeToSeconds(startTimecode, timecodeRate);
                 }
             }
-        }
-
-        private static bool IsAttachedPicture(JsonElement stream)
-        {
-            return stream.TryGetProperty("disposition", out JsonElement disposition)
-                && disposition.ValueKind == JsonValueKind.Object
-                && GetInt(disposition, "attached_pic") == 1;
         }
 
         private static string GetTag(JsonElement element, string name)
@@ -260,10 +233,6 @@ namespace VideoUtilities
                 && numerator > 0 && denominator > 0)
             {
                 return numerator / denominator;
-            }
-            if (parts.Length == 1 && double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double value) && value > 0)
-            {
-                return value;
             }
             return double.NaN;
         }

@@ -12,16 +12,13 @@ namespace RenderHeads.Media.AVProVideo
         public MediaPath(string path, MediaPathType pathType)
         {
             Path = path;
-            PathType = pathType;
         }
 
         public string Path { get; private set; }
 
-        public MediaPathType PathType { get; private set; }
-
         public override string ToString()
         {
-            return PathType + " " + Path;
+            return Path;
         }
     }
 }

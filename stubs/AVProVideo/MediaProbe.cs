@@ -19,7 +19,6 @@ namespace StandIns
         public int Height;
         public bool HasVideo;
         public bool HasAudio;
-        public string VideoCodec;
     }
 
     internal static class MediaProbe
@@ -157,7 +156,6 @@ namespace StandIns
                             result.HasVideo = true;
                             result.Width = GetInt(stream, "width");
                             result.Height = GetInt(stream, "height");
-                            result.VideoCodec = GetString(stream, "codec_name");
                             result.FrameRate = ParseRate(GetString(stream, "avg_frame_rate"));
                             if (result.FrameRate <= 0)
                             {

@@ -5,12 +5,10 @@ namespace TriLibCore.SFB
     public struct ExtensionFilter
     {
         public string Name;
-        public string[] Extensions;
 
         public ExtensionFilter(string filterName, params string[] filterExtensions)
         {
             Name = filterName;
-            Extensions = filterExtensions;
         }
     }
 }

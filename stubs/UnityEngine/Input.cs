@@ -35,8 +35,6 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> _queued = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
 
-        public static Vector3 mousePosition { get; internal set; }
-
         public static bool anyKeyDown
         {
             get { return _down.Count > 0; }
@@ -73,7 +71,6 @@ namespace UnityEngine
                 _queued.Clear();
             }
             _down.Clear();
-            mousePosition = default;
         }
     }
 }

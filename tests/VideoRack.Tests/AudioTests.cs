@@ -89,7 +89,7 @@ namespace VideoRack.Tests
             Assert.Equal("DeviceAudio2", Metre(Devices + "Device 2").Single().outputAudioMixerGroup.name);
             Assert.Equal((-6f, -6f, 30f), (Find<Slider>(Devices + "Device 5/Fader").value, Parameter<DevicesMixerUI>("DeviceAudio5"), Parameter<DevicesMixerUI>("DeviceAudioDelai5")));
 
-            string folder = Path.Combine(scene.Folder, "Documents", "Vestal");
+            string folder = Path.Combine(scene.Folder, "Documents", ProjectUI.DefaultFolderName);
             Engine.DialogAnswers.Enqueue(new[] { folder });
             scene.Do("click Canvas/Project/_buttonSaveProject", "click Canvas/Button VideoRack Settings", "toggle Canvas/VideoRackSettings/_mixerModeToggle on");
             Assert.Equal("SoftMixer", Find<Transform>("Canvas/MIXERS").Cast<Transform>().Last().name);
@@ -122,10 +122,8 @@ namespace VideoRack.Tests
             scene.Do("click " + Mixers + "_busSettingPopUpWindow/Close", "click Canvas/Button VideoRack Settings", "toggle Canvas/VideoRackSettings/_mixerModeToggle off",
                 "slide " + Devices + "Device 4/Fader -10", "click " + Mixers + "_busSettingPopUpSettings", "slide " + Mixers + "_busSettingPopUpWindowDevice/Device 4/Delay 80");
             Assert.Equal((-10f, 80f, -10f, 80f), (Parameter<DevicesMixerUI>("DeviceAudio4"), Parameter<DevicesMixerUI>("DeviceAudioDelai4"), project.DevicesSliderAudiolevel[4], project.DelayDevices[4]));
-            scene.Do("click " + Devices + "Device 4/Fader", "click " + Devices + "Device 4/Fader", "wait 0.6");
-            Assert.Equal((0f, 0f), (Parameter<DevicesMixerUI>("DeviceAudio4"), project.DevicesSliderAudiolevel[4]));
 
-            string folder = Path.Combine(scene.Folder, "Documents", "Vestal");
+            string folder = Path.Combine(scene.Folder, "Documents", ProjectUI.DefaultFolderName);
             Engine.DialogAnswers.Enqueue(new[] { folder });
             scene.Do("slide " + Devices + "Device 4/Fader -3", "click Canvas/Project/_buttonSaveProject");
             ProjectData saved = XmlFileOperation.Deserialize<ProjectData>(Path.Combine(folder, "New Project.vvb"));

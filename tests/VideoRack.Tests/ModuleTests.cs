@@ -76,11 +76,11 @@ namespace VideoRack.Tests
             }
             ProjectData project = scene.Rack.ProjectUI.ProjectData;
 
-            scene.Do("toggle " + Rows + "New Vestal Remote on");
+            scene.Do("toggle " + Rows + project.ModulesData[0].Name + " on");
             Assert.Same(project.ModulesData[0], project.ModuleSelected);
             Assert.True(((Toggle)Player.SceneBuilder.Get(project.ModulesData[0].ModuleUI, "_toggleModule")).isOn);
             Assert.Same(project.ModulesData[0], Player.SceneBuilder.Get(scene.Rack.MonitorUI, "_moduleToMonitor"));
-            Assert.True(Player.RackConsole.Find(Tiles + "New Vestal Remote", true).GetComponent<Toggle>().isOn);
+            Assert.True(Player.RackConsole.Find(Tiles + project.ModulesData[0].Name, true).GetComponent<Toggle>().isOn);
             Assert.False(Player.RackConsole.Find(Tiles + "New Videohub", true).GetComponent<Toggle>().isOn);
 
             scene.Do("key LeftControl Keypad2");

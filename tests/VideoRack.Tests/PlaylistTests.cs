@@ -36,14 +36,14 @@ namespace VideoRack.Tests
 
         /// <summary>
         /// Adds a player module of that type ("MediaPlayerRenderHeads" or "MediaPlayerVlc") and,
-        /// through its add button, the given files.
+        /// through its add button, the given files one at a time.
         /// </summary>
         public static MediaPlayerData AddPlayer(TestScene scene, string type, params string[] files)
         {
             scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModule" + type);
-            if (files.Length > 0)
+            foreach (string file in files)
             {
-                Engine.DialogAnswers.Enqueue(files);
+                Engine.DialogAnswers.Enqueue(new[] { file });
                 scene.Do("click " + Strip + type + "/_buttonAdd");
             }
             return scene.Rack.ProjectUI.ProjectData.ModulesData[0].MediaPlayer;
@@ -62,7 +62,7 @@ namespace VideoRack.Tests
         }
 
         [Fact]
-        public void AddedFilesAreProbedIntoRowsAndTotalsWithAMissingOneMarkedAndCancelAddsNothing()
+        public void AddedFilesAreProbedIntoRowsAndTotalsWithAMissingOneMarked()
         {
             using TestScene scene = new TestScene().Start();
             string a = Clip(scene, "a", 1, "01:00:00:00");
@@ -77,11 +77,6 @@ namespace VideoRack.Tests
             Assert.Equal(SceneBuilder.Get(missing, "_colorItemError"), ((Image)SceneBuilder.Get(missing, "_colorItemImage")).color);
             Assert.Equal("00:00:03:00", RackConsole.Find(Strip + "MediaPlayerRenderHeads/PlayList View/Viewport/PlayList/MediaPlayerModulePlaylistTotal(Clone)/textTotalDuration", true)
                 .GetComponent<TMP_Text>().text);
-
-            Engine.DialogAnswers.Enqueue(null);
-            scene.Do("click " + Strip + "MediaPlayerRenderHeads/_buttonAdd");
-            Assert.Equal(3, data.PlayList.Count);
-            Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
 
         [Fact]

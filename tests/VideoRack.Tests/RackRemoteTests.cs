@@ -20,7 +20,6 @@ namespace VideoRack.Tests
     {
         private const string Strips = "Canvas/_canvasModuleViewList/Strips View/Viewport/Strips/";
         private const string Rows = "Canvas/Project/ModuleList/Modules View/Viewport/Modules/";
-        private const string Remote = Strips + "New Vestal Remote/VideoRackRemoteUI/";
         private const string Library = Strips + "New Mediaplayer/MediaLibraryUI/";
 
         private static bool Listening(string address, int port)
@@ -48,13 +47,21 @@ namespace VideoRack.Tests
             return scene;
         }
 
+        /// <summary>
+        /// The rack remote module added last.
+        /// </summary>
+        private static string Remote(TestScene scene)
+        {
+            return Strips + scene.Rack.ProjectUI.ProjectData.ModulesData.Last().Name + "/VideoRackRemoteUI/";
+        }
+
         [Fact]
         public void ServerListensOnTheCardAndPortOfTheSettingsAndMovesWithThem()
         {
             int port = SocketTests.FreePort();
             using TestScene scene = Rack(port);
             Assert.Contains("Server started on port " + port, scene.Texts);
-            Assert.Equal("Vestal  Remote Server Connected", scene.Texts.Last(text => text.StartsWith("Vestal")));
+            Assert.EndsWith(" Remote Server Connected", scene.Texts.Last(text => text.Contains(" Remote Server ")));
             string address = HostInfos.GetIpV4CardAddresse(0);
             Assert.True(Listening(address, port));
 
@@ -63,8 +70,6 @@ namespace VideoRack.Tests
             scene.Do("choose Canvas/VideoRackSettings/_dropdownNetworkCardIndex " + card);
             Assert.True(Listening(cardAddress, port));
             Assert.Equal(address == cardAddress, Listening(address, port));
-            scene.Do("type Canvas/VideoRackSettings/_inputFieldRemotePort 70000");
-            Assert.Contains("Port 70000 is already in use. Please choose another port.", scene.Texts);
         }
 
         [Fact]
@@ -75,16 +80,17 @@ namespace VideoRack.Tests
             List<Args> received = new List<Args>();
             scene.Rack.VideoRackRemoteServerUI.RemoteCommandRecieved += (o, args) => received.Add(args);
             // Its own commands would come back to it through this rack's server.
-            scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack", "toggle " + Rows + "New Vestal Remote/_toggleMasterPlaybackEnable off",
-                "toggle " + Rows + "New Vestal Remote/_toggleMasterRecordEnable off", "toggle " + Rows + "New Vestal Remote/_toggleMasterMacroEnable off");
+            scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack");
+            string row = Rows + scene.Rack.ProjectUI.ProjectData.ModulesData[1].Name;
+            scene.Do("toggle " + row + "/_toggleMasterPlaybackEnable off", "toggle " + row + "/_toggleMasterRecordEnable off", "toggle " + row + "/_toggleMasterMacroEnable off");
 
-            scene.Do("toggle " + Remote + "_toggleLocal on", "type " + Remote + "_inputFieldNamePreset3 Wide");
-            Assert.True(Engine.RunUntil(() => Text(Remote + "_textRemoteInfo") == "<color=green>Connected to " + HostInfos.GetIpV4CardAddresse(0) + " " + port + "</color>", 3f));
-            Assert.Equal("Wide", Text(Remote + "_buttonRecallPreset3/Text"));
+            scene.Do("toggle " + Remote(scene) + "_toggleLocal on", "type " + Remote(scene) + "_inputFieldNamePreset3 Wide");
+            Assert.True(Engine.RunUntil(() => Text(Remote(scene) + "_textRemoteInfo") == "<color=green>Connected to " + HostInfos.GetIpV4CardAddresse(0) + " " + port + "</color>", 3f));
+            Assert.Equal("Wide", Text(Remote(scene) + "_buttonRecallPreset3/Text"));
             string[] buttons = { "Play", "Pause", "Rewind", "Stop", "Previous", "Next", "Record", "StopRecord", "RecallPreset3", "SendEditList" };
             foreach (string button in buttons)
             {
-                scene.Do("click " + Remote + "_button" + button);
+                scene.Do("click " + Remote(scene) + "_button" + button);
                 Assert.True(Engine.RunUntil(() => received.Count == System.Array.IndexOf(buttons, button) + 1, 3f), button);
             }
 
@@ -96,8 +102,8 @@ namespace VideoRack.Tests
             Assert.Equal((sent.Id, sent.Name, sent.In, sent.Out, sent.EndMode, sent.NextClipIndex, sent.Volume, 0), (got.Id, got.Name, got.In, got.Out, got.EndMode, got.NextClipIndex, got.Volume, got.Media.MediaLibraryIndex));
 
             // A new port reaches the client: nothing listens there.
-            scene.Do("toggle " + Remote + "_toggleLocal off", "type " + Remote + "_inputFieldPort " + SocketTests.FreePort());
-            Assert.True(Engine.RunUntil(() => Text(Remote + "_textRemoteInfo") == "<color=red>Not connected</color>", 3f));
+            scene.Do("toggle " + Remote(scene) + "_toggleLocal off", "type " + Remote(scene) + "_inputFieldPort " + SocketTests.FreePort());
+            Assert.True(Engine.RunUntil(() => Text(Remote(scene) + "_textRemoteInfo") == "<color=red>Not connected</color>", 3f));
         }
 
         [Fact]
@@ -111,7 +117,8 @@ namespace VideoRack.Tests
             otherRack.VideoRackRemoteServerEvent += (o, args) => passedOn.Enqueue(args.VideoRackRemoteServerEventType + " " + args.TransportCommand + " " + args.TimecodePreset + " " + args.Index);
             otherRack.StartServer(-1, otherPort);
             scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleBmd", "choose " + Strips + "New BMD/RecorderUI/_dropdownTimecodeSource 2",
-                "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack", "type " + Remote + "_inputFieldPort " + otherPort);
+                "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack");
+            scene.Do("type " + Remote(scene) + "_inputFieldPort " + otherPort);
             List<ModuleData> modules = scene.Rack.ProjectUI.ProjectData.ModulesData;
             VideoRackRemoteClient client = new VideoRackRemoteClient("127.0.0.1", port);
             client.Connect();

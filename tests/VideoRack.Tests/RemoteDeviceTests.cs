@@ -41,7 +41,7 @@ namespace VideoRack.Tests
             try
             {
                 using TestScene scene = new TestScene().Start();
-                scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleHyperdeck");
+                scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleHyperdeck", "type " + Deck + "_inputFieldAddress 127.0.0.1");
                 Assert.True(Until(() => scene.Texts.Contains("Hyperdeck 127.0.0.1 connected") && RowNames().Length == 3));
                 job(scene);
                 Assert.DoesNotContain("Exception", scene.Log.ToString());
@@ -222,7 +222,7 @@ namespace VideoRack.Tests
                 Assert.True(Until(() => router.Routing[0] == 6 && Find(Route + "_dropdownSource", true).GetComponent<TMP_Dropdown>().value == 6), string.Join("|", router.Received));
                 Assert.Contains("VIDEO OUTPUT ROUTING: ", router.Received);
 
-                string folder = Directory.CreateDirectory(Path.Combine(scene.Folder, "Documents", "Vestal")).FullName;
+                string folder = Directory.CreateDirectory(Path.Combine(scene.Folder, "Documents", ProjectUI.DefaultFolderName)).FullName;
                 UnityEngine.Engine.DialogAnswers.Enqueue(new[] { folder });
                 scene.Do("click Canvas/Project/_buttonSaveProject");
                 string project = File.ReadAllText(Path.Combine(folder, "New Project.vvb"));

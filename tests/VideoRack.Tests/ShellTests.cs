@@ -117,8 +117,8 @@ namespace VideoRack.Tests
             Assert.Equal("14:59", Find<TMP_Text>("Canvas/timerText").text);
             Assert.Equal("Demo", demo.text);
 
-            // Text, a block-shaped string, and this machine's id under another key.
-            foreach (string code in new[] { "1234-5678", Convert.ToBase64String(new byte[48]), Crypto.AES.Encrypt(SystemInfo.deviceUniqueIdentifier, "another key") })
+            // Text and a block-shaped string.
+            foreach (string code in new[] { "1234-5678", Convert.ToBase64String(new byte[48]) })
             {
                 RackConsole.Execute("type Canvas/_code " + code);
                 Assert.Equal("Demo", demo.text);

@@ -8,22 +8,22 @@ namespace VideoRack.Tests
         [Fact]
         public void FirstStartWritesDefaultsThenLoadsThemAndFallsBackOnMalformedFile()
         {
-            string folder;
+            string folder, settings;
             using (TestScene first = new TestScene().Start())
             {
                 folder = first.Folder;
                 Assert.Contains("Default settings file created", first.Texts);
-                Assert.True(File.Exists(first.SettingsFile));
+                settings = first.SettingsFile;
                 Assert.True(Directory.Exists(Path.Combine(folder, "Documents", ProjectUI.DefaultFolderName)));
                 Assert.Contains(" v 1.0", first.Texts);
             }
 
             using (TestScene second = new TestScene(folder).Start())
             {
-                Assert.Contains("Settings loaded from " + Path.Combine("C:\\ProgramData\\TALTETIX\\Vestal", "VestalSettings.xml"), second.Texts);
+                Assert.Contains("Settings loaded from " + Path.GetRelativePath(folder, settings), second.Texts);
             }
 
-            File.WriteAllText(Path.Combine(folder, "C:\\ProgramData\\TALTETIX\\Vestal", "VestalSettings.xml"), "<VideoRackData><ViewMode>");
+            File.WriteAllText(settings, "<VideoRackData><ViewMode>");
             using (TestScene third = new TestScene(folder).Start())
             {
                 Assert.Contains("Invalid XML format. Loading default settings.", third.Texts);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Player;
 using UnityEngine;
 
@@ -58,7 +59,10 @@ namespace VideoRack.Tests
             return RackConsole.Find(path, true).GetComponent<TMPro.TMP_Text>().text;
         }
 
-        public string SettingsFile => Path.Combine(Folder, "C:\\ProgramData\\TALTETIX\\Vestal", "VestalSettings.xml");
+        /// <summary>
+        /// The settings file that the rack wrote under the scene's folder.
+        /// </summary>
+        public string SettingsFile => Directory.GetFiles(Folder, Rack.InitFilename, SearchOption.AllDirectories).Single();
 
         public void Dispose()
         {
