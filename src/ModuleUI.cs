@@ -330,6 +330,12 @@ public class ModuleUI : MonoBehaviour
     // Fonction permettant d'assigner l'audio aux différents AudioBus du mixer.
     private void SetAudioBus(int value)
     {
+        // Option 0, "-", names no bus: the module stays on its own.
+        if (value == 0)
+        {
+            _dropdownAudioBus.SetValueWithoutNotify(ModuleData.AudioBus);
+            return;
+        }
         ModuleData.AudioBus = value;
         ModuleData.AutoMute = _autoMute.isOn;
         ToggleHierarchyOrder toggleSwitch = GameObject.Find("MIXERS").GetComponent<ToggleHierarchyOrder>();
@@ -737,12 +743,19 @@ public class ModuleUI : MonoBehaviour
                 if (mixerGroup.Length > 0)
                 {
                     _deviceAudioSource.outputAudioMixerGroup = mixerGroup[0];
-                    mp.AudioSource.enabled = true;
-                    mp.AudioSource.outputAudioMixerGroup = mixerGroup[0];
+                    if (mp.AudioSource != null)
+                    {
+                        mp.AudioSource.enabled = true;
+                        mp.AudioSource.outputAudioMixerGroup = mixerGroup[0];
+                    }
                 }
             }
-            // Each player's AudioSource is turned on even when no device group was found.
-            mp.AudioSource.enabled = true;
+            // Each player's AudioSource is turned on even when no device group was found; a player
+            // whose source was rebound to another after a clip change has none and is skipped.
+            if (mp.AudioSource != null)
+            {
+                mp.AudioSource.enabled = true;
+            }
         }
 
         // Only the shared device source is put on the meter, not the separate player sources.

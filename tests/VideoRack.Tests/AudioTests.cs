@@ -80,9 +80,16 @@ namespace VideoRack.Tests
             project.DevicesSliderAudiolevel[5] = -6f;
             project.DelayDevices[5] = 30f;
             Engine.Run(2.5f);
+            // Bus faults: "-" leaves the player on its bus; after a clip change one of its players has no source.
+            PlaylistTests.AddPlayer(scene, "MediaPlayerRenderHeads", PlaylistTests.Clip(scene, "a", 1), PlaylistTests.Clip(scene, "b", 1));
+            scene.Do("toggle " + PlaylistTests.Strip + "MediaPlayerRenderHeads/_togglePlay on");
+            Assert.True(Engine.RunUntil(() => TestScene.Text(PlaylistTests.Strip + "MediaPlayerRenderHeads/_textClipInfo").EndsWith("2 / 2"), 10f));
+            scene.Do("click " + PlaylistTests.Strip + "_buttonModuleSettings", "choose " + PlaylistTests.Strip + "_dropdownAudioBus 0");
             // The DeckLink input started in soft mode, so it made no source of its own.
             scene.Do("click Canvas/Button VideoRack Settings", "toggle Canvas/VideoRackSettings/_mixerModeToggle off", "click " + Ndi + "_buttonModuleSettings",
-                "choose " + Ndi + "_dropdownDevicesAudioBus 5", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_dropdownDevicesAudioBus 2");
+                "choose " + Ndi + "_dropdownDevicesAudioBus 5", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_dropdownDevicesAudioBus 2",
+                "choose " + PlaylistTests.Strip + "_dropdownDevicesAudioBus 3");
+            Assert.Equal((1, project.ModulesData[2].ModuleUI._deviceAudioSource), (Find<TMP_Dropdown>(PlaylistTests.Strip + "_dropdownAudioBus").value, Metre(Devices + "Device 3").Single()));
             AudioSource ndi = Find<AudioSource>(Ndi + "NdiInputUI/NdiReceiver");
             Assert.Equal((false, "DevicesMixer", false), (project.MixerSoftMode, Find<Transform>("Canvas/MIXERS").Cast<Transform>().Last().name, Find<TMP_Dropdown>(Ndi + "_dropdownAudioBus").interactable));
             Assert.Equal(("DeviceAudio5", ndi), (ndi.outputAudioMixerGroup.name, Metre(Devices + "Device 5").Single()));
