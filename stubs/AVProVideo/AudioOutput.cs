@@ -1,6 +1,6 @@
 // Stand-in for the AVPro Video plug-in's AudioOutput component, written for this project: holds
 // the AudioSource found on its GameObject and binds it to a MediaPlayer, whose AudioSource it
-// then is. The stand-in player gives no sound.
+// then is and which feeds it the media's decoded audio while this output is enabled.
 using UnityEngine;
 
 namespace RenderHeads.Media.AVProVideo
@@ -37,6 +37,18 @@ namespace RenderHeads.Media.AVProVideo
             if (_mediaPlayer != null)
             {
                 _mediaPlayer.AttachOutput(this);
+            }
+            if (HeldAudioSource != null)
+            {
+                HeldAudioSource.Feed = Play;
+            }
+        }
+
+        private void Play(float[] samples, int channel)
+        {
+            if (enabled && _mediaPlayer != null)
+            {
+                _mediaPlayer.ReadAudio(samples, channel);
             }
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the AVPro Video plug-in's MediaPlayer component, written for this project: opens a
 // local file (path or file:// URL), reads its duration, frame rate and size with ffprobe, runs a
-// real-time clock while playing and raises its events from Update. No picture is decoded; the
-// texture is blank.
+// real-time clock while playing and raises its events from Update. Its audio is decoded with
+// ffmpeg for the AudioOutputs bound to it; no picture is decoded, the texture is blank.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -69,6 +69,11 @@ namespace RenderHeads.Media.AVProVideo
         {
             MediaPath = path;
             return _control.Open(path != null ? path.Path : null, autoPlay);
+        }
+
+        internal void ReadAudio(float[] samples, int channel)
+        {
+            _control.ReadAudio(samples, channel);
         }
 
         internal void AttachOutput(AudioOutput output)

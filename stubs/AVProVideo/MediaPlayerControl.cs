@@ -1,7 +1,7 @@
 // Stand-in for the AVPro Video plug-in's control, info and texture-producer objects of a
-// MediaPlayer, written for this project: the media is probed with ffprobe on a worker thread, a
-// clock follows real time while playing, and the texture is a blank one of the video size. The
-// events are queued here and raised by MediaPlayer.Update.
+// MediaPlayer, written for this project: the media is probed with ffprobe and its audio decoded
+// with ffmpeg on worker threads, a clock follows real time while playing, and the texture is a
+// blank one of the video size. The events are queued here and raised by MediaPlayer.Update.
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -42,6 +42,7 @@ namespace RenderHeads.Media.AVProVideo
         private readonly MediaClock _clock = new MediaClock();
         private readonly List<KeyValuePair<MediaPlayerEvent.EventType, ErrorCode>> _pending = new List<KeyValuePair<MediaPlayerEvent.EventType, ErrorCode>>();
         private Task<MediaProbeResult> _probe;
+        private Task<float[]> _audio;
         private MediaProbeResult _media;
         private Texture _texture;
         private bool _opened;
@@ -67,12 +68,14 @@ namespace RenderHeads.Media.AVProVideo
                 return false;
             }
             _probe = Task.Run(() => MediaProbe.Probe(localPath));
+            _audio = Task.Run(() => MediaProbe.DecodeAudio(localPath));
             return true;
         }
 
         public void Close()
         {
             _probe = null;
+            _audio = null;
             _media = null;
             _texture = null;
             _opened = false;
@@ -151,6 +154,23 @@ namespace RenderHeads.Media.AVProVideo
         public bool IsPlaying()
         {
             return _media != null && _clock.Running;
+        }
+
+        // The decoded samples of that channel that end at the clock's position; zeros while not
+        // playing or when the file has no audio.
+        public void ReadAudio(float[] samples, int channel)
+        {
+            float[] audio = _audio != null && _audio.IsCompletedSuccessfully ? _audio.Result : null;
+            if (audio == null || !IsPlaying())
+            {
+                return;
+            }
+            long end = (long)(_clock.Position * MediaProbe.AudioRate);
+            for (int i = 0; i < samples.Length; i++)
+            {
+                long index = (end - samples.Length + i) * 2 + channel;
+                samples[i] = index >= 0 && index < audio.Length ? audio[index] : 0f;
+            }
         }
 
         public double GetCurrentTime()

@@ -1,6 +1,7 @@
 // Stand-in helper shared by the AVPro Video and LibVLCSharp stand-ins, written for this project:
-// turns a path or file:// URL into a local path and reads a file's duration, frame rate and size
-// with ffprobe (Debian's ffmpeg package). No picture is decoded.
+// turns a path or file:// URL into a local path, reads a file's duration, frame rate and size
+// with ffprobe and, for the AVPro Video stand-in, decodes its audio with ffmpeg (Debian's ffmpeg
+// package). No picture is decoded.
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -25,6 +26,9 @@ namespace StandIns
     internal static class MediaProbe
     {
         private const int TimeoutMilliseconds = 20000;
+
+        // Decoded audio: interleaved stereo floats at this rate.
+        public const int AudioRate = 48000;
 
         // Returns the local file a path or file:// URL names, or null for any other URL
         // (http://, rtsp://, ...), which the stand-ins cannot open.
@@ -139,6 +143,29 @@ namespace StandIns
             }
             result.Ok = true;
             return result;
+        }
+
+        // The file's audio as interleaved stereo samples, or null when it has none (ffmpeg fails).
+        public static float[] DecodeAudio(string localPath)
+        {
+            var startInfo = new ProcessStartInfo("ffmpeg") { RedirectStandardOutput = true, UseShellExecute = false };
+            foreach (string argument in new[] { "-nostdin", "-v", "quiet", "-i", localPath, "-vn", "-ac", "2", "-ar", AudioRate.ToString(CultureInfo.InvariantCulture), "-f", "f32le", "-" })
+            {
+                startInfo.ArgumentList.Add(argument);
+            }
+            using (Process process = Process.Start(startInfo))
+            using (var bytes = new MemoryStream())
+            {
+                process.StandardOutput.BaseStream.CopyTo(bytes);
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    return null;
+                }
+                var samples = new float[bytes.Length / sizeof(float)];
+                Buffer.BlockCopy(bytes.GetBuffer(), 0, samples, 0, samples.Length * sizeof(float));
+                return samples;
+            }
         }
 
         private static void Parse(string json, MediaProbeResult result)

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine, written for this project: audio sources give silence; the listener and filters hold their settings.
+// Stand-in for the Unity engine, written for this project: audio sources give what feeds them (a
+// media player's audio) or silence; the listener and filters hold their settings.
 using System;
 using UnityEngine.Audio;
 
@@ -40,10 +41,22 @@ namespace UnityEngine
             _playing = false;
         }
 
-        // Silence: the samples are zeros.
+        // What plays through the source: a media player's AudioOutput fills a channel's last
+        // samples; nothing feeds the sources of devices, which stay silent.
+        internal Action<float[], int> Feed { get; set; }
+
+        // The samples last played on that channel, times the volume; zeros when muted or disabled.
         public void GetOutputData(float[] samples, int channel)
         {
             Array.Clear(samples, 0, samples.Length);
+            if (Feed != null && isActiveAndEnabled && !mute)
+            {
+                Feed(samples, channel);
+                for (int i = 0; i < samples.Length; i++)
+                {
+                    samples[i] *= _volume;
+                }
+            }
         }
     }
 

@@ -150,6 +150,13 @@ namespace VideoRack.Tests
             Assert.Equal("VolumeMute", Find<Image>(Bmd + "BmdInputUI/_sliderVolume/_icon").sprite.name);
             scene.Do("slide " + Bmd + "BmdInputUI/_sliderVolume 0.5");
             Assert.Equal("Volume", Find<Image>(Bmd + "BmdInputUI/_sliderVolume/_icon").sprite.name);
+
+            // A clip's tone moves its bus meter and the master; paused, the meter falls back to the floor.
+            PlaylistTests.AddPlayer(scene, "MediaPlayerRenderHeads", PlaylistTests.Clip(scene, "a", 10, tone: true));
+            scene.Do("toggle " + PlaylistTests.Strip + "MediaPlayerRenderHeads/_togglePlay on");
+            Assert.True(Engine.RunUntil(() => Find<Slider>(Soft + "Bus 1/Meter").value > 0.2f && Find<Slider>(Soft + "MasterVuMetre/Meter").value > 0.2f, 10f));
+            scene.Do("toggle " + PlaylistTests.Strip + "MediaPlayerRenderHeads/_togglePause on");
+            Assert.True(Engine.RunUntil(() => Find<Slider>(Soft + "Bus 1/Meter").value < 0.01f, 10f));
         }
     }
 }

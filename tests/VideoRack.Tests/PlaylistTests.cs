@@ -14,13 +14,18 @@ namespace VideoRack.Tests
         public const string Strip = "Canvas/_canvasModuleViewList/Strips View/Viewport/Strips/New Mediaplayer/";
 
         /// <summary>
-        /// A test clip made with ffmpeg in the scene's folder, optionally with a start timecode.
+        /// A test clip made with ffmpeg in the scene's folder, optionally with a start timecode or
+        /// a 440 Hz tone.
         /// </summary>
-        public static string Clip(TestScene scene, string name, int seconds, string timecode = null)
+        public static string Clip(TestScene scene, string name, int seconds, string timecode = null, bool tone = false)
         {
             string path = Path.Combine(scene.Folder, name + ".mp4");
             ProcessStartInfo ffmpeg = new ProcessStartInfo("ffmpeg") { RedirectStandardError = true };
             foreach (string argument in new[] { "-v", "error", "-f", "lavfi", "-i", "testsrc=duration=" + seconds + ":size=160x120:rate=25" })
+            {
+                ffmpeg.ArgumentList.Add(argument);
+            }
+            foreach (string argument in tone ? new[] { "-f", "lavfi", "-i", "sine=frequency=440:duration=" + seconds } : new string[0])
             {
                 ffmpeg.ArgumentList.Add(argument);
             }
