@@ -148,11 +148,10 @@ public class VideoRackUI : MonoBehaviour
 
             if (File.Exists(_videoRackDataPath))
             {
-                // Well-formedness is tested first so a corrupt file falls back to defaults instead
-                // of reaching the deserializer.
-                if (IsValidXml(_videoRackDataPath))
+                // A corrupt file, or well-formed XML that doesn't read as settings, falls back to
+                // defaults.
+                if (IsValidXml(_videoRackDataPath) && (VideoRackData = XmlFileOperation.Deserialize<VideoRackData>(_videoRackDataPath)) != null)
                 {
-                    VideoRackData = XmlFileOperation.Deserialize<VideoRackData>(_videoRackDataPath);
                     Status.DisplayMessage($"Settings loaded from {_videoRackDataPath}");
                 }
                 else

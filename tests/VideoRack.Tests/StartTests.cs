@@ -29,6 +29,16 @@ namespace VideoRack.Tests
                 Assert.Contains("Invalid XML format. Loading default settings.", third.Texts);
                 Assert.NotNull(third.Rack.VideoRackData);
             }
+
+            // Well-formed XML that isn't settings takes the same path.
+            foreach (string notSettings in new[] { "<VideoRackData><RemotePort>abc</RemotePort></VideoRackData>", "<Other />" })
+            {
+                using TestScene scene = new TestScene(folder);
+                File.WriteAllText(scene.SettingsFile, notSettings);
+                scene.Start();
+                Assert.Contains("Invalid XML format. Loading default settings.", scene.Texts);
+                Assert.NotNull(scene.Rack.VideoRackData);
+            }
         }
     }
 }
