@@ -97,13 +97,8 @@ public class ProjectUI : MonoBehaviour
         _projectSaveAsUI.Init(_videoRackData,this);
         ModuleListUI.Init(videoRack, this);
 
-        // Only when no saved project exists at the last recorded folder and name is the name field
-        // reset; otherwise the current name is left as it is.
-        if (!File.Exists(Path.Combine(_videoRackData.LastProjectPath, _videoRackData.LastProjectName + ProjectFileExtension)))
-        {
-            _projectData.ProjectName = "New Project";
-            _inputFieldProjectName.SetTextWithoutNotify(_projectData.ProjectName);
-        }
+        _projectData.ProjectName = "New Project";
+        _inputFieldProjectName.SetTextWithoutNotify(_projectData.ProjectName);
     }
 
 
@@ -318,6 +313,8 @@ public class ProjectUI : MonoBehaviour
             return;
         }
 
+        // The name field follows the name the project is saved under (Save as changes it).
+        OnProjectChanged(this, EventArgs.Empty);
         string filepath = Path.Combine(_projectData.ProjectPath, _projectData.ProjectName + ProjectFileExtension);
         // Result codes used below: 0 write failure, 1 written, 2 file already exists; only code 1
         // goes on to update the last-project record.

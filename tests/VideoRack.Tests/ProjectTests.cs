@@ -82,6 +82,10 @@ namespace VideoRack.Tests
             Assert.Contains("Project saved " + Path.Combine(documents, "New Project.vvb"), scene.Texts);
             ProjectData saved = Read(documents, "New Project");
             Assert.Equal((-12f, true, false, true, "8080"), (saved.MasterAudioLevel, saved.VSync, saved.MaxSpeed, saved.MixerSoftMode, saved.ProjectPort));
+
+            // After a restart the fresh project is named again.
+            using TestScene restart = new TestScene(scene.Folder).Start();
+            Assert.Equal("New Project", Field("Canvas/Project/_inputFieldProjectName"));
         }
 
         [Fact]
@@ -94,10 +98,12 @@ namespace VideoRack.Tests
             Assert.Equal(("New Project - 1", "8080"), (Field("Canvas/SaveProjectAs/_inputFieldProjectName"), Field("Canvas/SaveProjectAs/_projectPort")));
 
             Answer(Directory.CreateDirectory(copies).FullName);
-            scene.Do("click Canvas/SaveProjectAs/_buttonBrowse", "type Canvas/SaveProjectAs/_projectPort 9100", "click Canvas/SaveProjectAs/_buttonOk");
-            Assert.Equal("9100", Read(copies, "New Project - 1").ProjectPort);
+            scene.Do("click Canvas/SaveProjectAs/_buttonBrowse", "type Canvas/SaveProjectAs/_projectPort 9100", "type Canvas/SaveProjectAs/_inputFieldProjectName Show copy",
+                "click Canvas/SaveProjectAs/_buttonOk");
+            Assert.Equal("9100", Read(copies, "Show copy").ProjectPort);
+            Assert.Equal("Show copy", Field("Canvas/Project/_inputFieldProjectName"));
             scene.Do("click Canvas/Project/_buttonSaveProject");
-            Assert.Equal("Project saved " + Path.Combine(copies, "New Project - 1.vvb"), scene.Texts.Last(text => text.StartsWith("Project")));
+            Assert.Equal("Project saved " + Path.Combine(copies, "Show copy.vvb"), scene.Texts.Last(text => text.StartsWith("Project")));
             Assert.Equal("8080", Read(documents, "New Project").ProjectPort);
         }
 
