@@ -37,9 +37,6 @@ public class ModuleListItemUI : MonoBehaviour
             return;
         }
 
-        // If Start runs before Init, _moduleListUI is still null and the row joins no toggle
-        // group, so several rows could stay on at once.
-        _toggleItem.group = _moduleListUI?.ToggleGroupModuleList;
         _toggleItem.onValueChanged.AddListener(SelectModule);
         _toggleMasterPlaybackEnable.onValueChanged.AddListener(value => UpdateMasterPlayback(value));
         _toggleMasterRecordEnable.onValueChanged.AddListener(value => UpdateMasterRecord(value));
@@ -62,6 +59,8 @@ public class ModuleListItemUI : MonoBehaviour
         _moduleListUI = moduleListUI;
         _moduleData = moduleData;
         _projectData = projectData;
+        // Joined here, before the selection below switches the row on, so only one row stays on.
+        _toggleItem.group = _moduleListUI.ToggleGroupModuleList;
         
         UpdateItem();
         UpdateItemStatus();

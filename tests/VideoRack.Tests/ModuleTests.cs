@@ -64,6 +64,12 @@ namespace VideoRack.Tests
             Assert.Equal("1", Text(Rows + "New Videohub/_textModuleNumber"));
             Assert.Equal("2", Text(Strips + "Camera 2/_textModuleNumber"));
             Assert.Null(Player.RackConsole.Find(Strips + "New BMD", false));
+
+            // Moving a module that isn't selected selects it, and its row alone is on.
+            scene.Do("click " + Strips + "Camera 2/_buttonMoveUp");
+            Assert.True(Player.RackConsole.Find(Rows + "Camera 2", true).GetComponent<Toggle>().isOn);
+            scene.Do("click " + Rows + "New Videohub");
+            Assert.Same(project.ModulesData[1], project.ModuleSelected);
         }
 
         [Fact]
