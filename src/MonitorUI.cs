@@ -204,6 +204,7 @@ public class MonitorUI : MonoBehaviour
                     if (index == aspectRatios.Length) // Si c'est le dernier toggle (auto-détection)
                     {
                         AutoDetectAspectRatio();
+                        _curentRatioIndex = index;
                     }
                     else
                     {
@@ -796,7 +797,11 @@ public class MonitorUI : MonoBehaviour
             UpdateSource();
         }
 #endif
-        AutoDetectAspectRatio();
+        // The chosen ratio is kept; only the Auto choice (last toggle) detects it again.
+        if (_curentRatioIndex == aspectRatios.Length)
+            AutoDetectAspectRatio();
+        else
+            SetAspectRatio(_curentRatioIndex);
 
 
     }

@@ -47,7 +47,7 @@ namespace VideoRack.Tests
         {
             using TestScene scene = AddModule("Bmd");
             NdiSender sender = scene.Rack.MonitorUI._ndiSender;
-            scene.Do("type " + Monitor + "_inputFieldNdiOutputName Programme", "toggle " + Monitor + "_toggleNdiOutputEnable on");
+            scene.Do("type " + Monitor + "_inputFieldNdiOutputName Programme", "toggle " + Monitor + "_toggleNdiOutputEnable on", "toggle " + Monitor + "Aspect/5:3 on");
             Assert.Contains("Programme", NdiFinder.sourceNames);
             Assert.Same(Get(scene.Rack.MonitorUI, "_outputTexture"), sender.sourceTexture);
 
@@ -56,6 +56,8 @@ namespace VideoRack.Tests
             scene.Do("toggle " + Monitor + "_toggleNdiInputEnable on", "toggle " + Monitor + "_toggleNdiInputEnable off");
             Assert.Same(Get(scene.Rack.MonitorUI, "_outputTexture"), sender.sourceTexture);
             Assert.Same(scene.Rack.ProjectUI.ProjectData.ModulesData[0].ModuleUI.Texture, ((RenderTexture)sender.sourceTexture).BlitSource);
+            // The monitor updates above keep the chosen 5:3.
+            Assert.Equal(1808, sender.sourceTexture.width);
 
             scene.Do("toggle " + Monitor + "_toggleNdiOutputEnable off");
             Assert.Same(scene.Rack.MonitorUI._outputTexture_Mire, sender.sourceTexture);
