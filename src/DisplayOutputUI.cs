@@ -122,9 +122,8 @@ public class DisplayOutputUI : MonoBehaviour
                 displayImage.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, displayImage.rectTransform.sizeDelta.x / rectRatio);
             }
 
-            // The fullscreen canvas is pinned to display 0 here regardless of DisplayIndex, which
-            // only drives the sizing below.
-            _fullscreenMonitorDisplay.gameObject.GetComponentInParent<Canvas>().rootCanvas.targetDisplay = 0;
+            // The fullscreen canvas goes to the chosen display, which also drives the sizing below.
+            _fullscreenMonitorDisplay.gameObject.GetComponentInParent<Canvas>().rootCanvas.targetDisplay = _displayOutputData.DisplayIndex;
 
             int displayWidth = Display.displays[_displayOutputData.DisplayIndex].systemWidth;
             int displayHeight = Display.displays[_displayOutputData.DisplayIndex].systemHeight;
