@@ -130,7 +130,7 @@ public class NdiOutputUI : MonoBehaviour
     // ==================== CHARGEMENT/SAUVEGARDE NDI OUTPUT SETTINGS ====================
     private void LoadSettings()
     {
-        _inputFieldOutputName.SetTextWithoutNotify(_ndiOutputData.OutputName + " " + _moduleUI._modulIndex);
+        _inputFieldOutputName.SetTextWithoutNotify(_ndiOutputData.OutputName);
 
         _dropdownMode.ClearOptions();
         _dropdownMode.AddOptions(VideoStandards.VideoStandardNameList);
@@ -142,8 +142,8 @@ public class NdiOutputUI : MonoBehaviour
     private void SetOutputName(string name)
     {
         _ndiOutputData.OutputName = name;
-        // Once typed, the name is sent as is, without the module index.
-        _ndiSender.ndiName = _ndiOutputData.OutputName;
+        // A typed name is sent as at load, with the module index appended.
+        _ndiSender.ndiName = _ndiOutputData.OutputName + " " + _moduleUI._modulIndex;
     }
 
     private void SelectMode(int modeIndex)

@@ -11,7 +11,8 @@ namespace VideoUtilities
     {
         private static int FramesPerSecond(float framerate)
         {
-            return Math.Max(1, (int)Math.Round(framerate));
+            // Rate 0 (the "Native" standard) counts 25 frames a second, as the recorder does.
+            return framerate > 0 ? Math.Max(1, (int)Math.Round(framerate)) : 25;
         }
 
         private static string FramesToText(long frames, int fps)

@@ -51,6 +51,14 @@ namespace VideoRack.Tests
             Engine.Run(1.1f);
             Assert.Equal("Off", Text(output + "_textOutputInfo"));
             Assert.DoesNotContain("VideoRack 1", NdiFinder.sourceNames);
+
+            // A typed name is published the same before and after the project is opened again.
+            Engine.DialogAnswers.Enqueue(new[] { scene.Folder });
+            scene.Do("type " + output + "_inputFieldOutputName CamA", "click Canvas/Project/_buttonSaveProject");
+            Assert.Equal("CamA 1", sender.ndiName);
+            Engine.DialogAnswers.Enqueue(new[] { Path.Combine(scene.Folder, "New Project.vvb") });
+            scene.Do("click Canvas/Project/_buttonLoadProject");
+            Assert.True(Engine.RunUntil(() => NdiFinder.sourceNames.Contains("CamA 1"), 5f));
             Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
 
@@ -108,8 +116,9 @@ namespace VideoRack.Tests
             string folder = Directory.CreateDirectory(Path.Combine(scene.Folder, "Takes")).FullName;
             File.WriteAllText(Path.Combine(folder, "New DirecShow - 000 - " + date + " - 10-20-30-12.avi"), "");
             Engine.DialogAnswers.Enqueue(new[] { folder });
-            scene.Do("click " + recorder + "_buttonRecordSettings", "click " + recorder + "_buttonBrowse", "choose " + recorder + "_dropdownFormat 1",
-                "choose " + recorder + "_dropdownCodec 2", "choose " + recorder + "_dropdownTimecodeSource 2", "type " + recorder + "_inputFieldTimecodePreset 10:20:30:12",
+            // The preset is typed while the format is still Native (frame rate 0).
+            scene.Do("click " + recorder + "_buttonRecordSettings", "click " + recorder + "_buttonBrowse", "type " + recorder + "_inputFieldTimecodePreset 10:20:30:12",
+                "choose " + recorder + "_dropdownFormat 1", "choose " + recorder + "_dropdownCodec 2", "choose " + recorder + "_dropdownTimecodeSource 2",
                 "type " + recorder + "_average 20", "type " + recorder + "_maximum 40", "slide " + recorder + "_quality 0.5", "toggle " + recorder + "_hardDdecoder off",
                 "slide " + recorder + "_frameInterval 1");
             int shown = scene.Texts.Count;
