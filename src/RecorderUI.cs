@@ -561,7 +561,8 @@ public class RecorderUI : MonoBehaviour
         var stats = _captureFromTexture.CaptureStats;
         var resolution = string.Format("{0}x{1}", _captureFromTexture.GetRecordingWidth(), _captureFromTexture.GetRecordingHeight());
         var fps = stats.FPS.ToString("F2");
-        // Module status follows the real capture state, written only when it changes.
+        // Module status shows Recording while capturing and Stopped once the capture ends; other
+        // states (an input's Connected) are left as they are.
         if (_captureFromTexture.IsCapturing())
         {
             _textRecordStatus.text = string.Format("Recording \n{0} {1} Dropped {2}", resolution, fps, stats.NumDroppedFrames);
@@ -576,7 +577,7 @@ public class RecorderUI : MonoBehaviour
         else
         {
             _textRecordStatus.text = "Ready to record " + resolution + " " + fps;
-            if (_moduleUI.ModuleData.Status != ModuleData.StatusStates.Stopped)
+            if (_moduleUI.ModuleData.Status == ModuleData.StatusStates.Recording)
             {
                 _moduleUI.ModuleData.Status = ModuleData.StatusStates.Stopped;
             }

@@ -107,6 +107,8 @@ namespace VideoRack.Tests
             Assert.Equal((1920, 1080), (module.ModuleUI.Texture.width, module.ModuleUI.Texture.height));
             Assert.Matches(@"^Capture Stand-in\n1920 x 1080 25\.00 / \d+\.\d\d \nUYVY$", Text(input + "_textInputInfo"));
             Assert.Contains("Connected", scene.Texts);
+            // The recorder, not recording, leaves the input's status alone.
+            Assert.False(Engine.RunUntil(() => module.Status != ModuleData.StatusStates.Connected, 1f));
             Assert.False(RackConsole.Find(input + "_buttonEditMode", true).GetComponent<Button>().interactable);
             Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
