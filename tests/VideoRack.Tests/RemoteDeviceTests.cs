@@ -212,8 +212,11 @@ namespace VideoRack.Tests
                 using TestScene scene = new TestScene().Start();
                 scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideohub");
                 Assert.True(Until(() => scene.Texts.Contains("Videohub initial dump end")));
-                scene.Do("wait 0.1", "choose " + Route + "_dropdownSource 6", "toggle " + Route + "_togglePresetStoreEnable on", "click " + Hub + "_buttonSetPreset2",
-                    "type " + Hub + "_inputFieldNamePreset2 Studio", "choose " + Route + "_dropdownSource 2");
+                scene.Do("wait 0.1", "choose " + Route + "_dropdownSource 6");
+                // The preset stores the routing that the router sent back.
+                Assert.True(Until(() => UnityEngine.Object.FindFirstObjectByType<VideohubRemoteUI>().VideohubRemote.CrossPoints[0].Source == 6));
+                scene.Do("toggle " + Route + "_togglePresetStoreEnable on", "click " + Hub + "_buttonSetPreset2", "type " + Hub + "_inputFieldNamePreset2 Studio",
+                    "choose " + Route + "_dropdownSource 2");
                 Assert.Contains("Videohub preset 2 stored", scene.Texts);
                 Assert.Equal("Studio", Text(Hub + "_buttonRecallPreset2"));
                 Assert.True(Until(() => router.Routing[0] == 2));

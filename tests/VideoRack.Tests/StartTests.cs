@@ -33,9 +33,8 @@ namespace VideoRack.Tests
             // Well-formed XML that isn't settings takes the same path.
             foreach (string notSettings in new[] { "<VideoRackData><RemotePort>abc</RemotePort></VideoRackData>", "<Other />" })
             {
-                using TestScene scene = new TestScene(folder);
-                File.WriteAllText(scene.SettingsFile, notSettings);
-                scene.Start();
+                File.WriteAllText(settings, notSettings);
+                using TestScene scene = new TestScene(folder).Start();
                 Assert.Contains("Invalid XML format. Loading default settings.", scene.Texts);
                 Assert.NotNull(scene.Rack.VideoRackData);
             }
