@@ -149,6 +149,10 @@ namespace Player
                 value = cut < 0 ? string.Empty : argument.Substring(cut + 1);
             }
             GameObject target = Find(path, true);
+            if (target.GetComponent<Selectable>() is Selectable selectable && !selectable.interactable)
+            {
+                throw new InvalidOperationException(path + " is locked");
+            }
             switch (command)
             {
                 case "toggle":
@@ -271,15 +275,21 @@ namespace Player
 
         private static void Drag(GameObject target, float dx, float dy)
         {
-            PointerEventData data = new PointerEventData { delta = new Vector2(dx, dy) };
+            // As a mouse does: begin, then a move of about 10 px a frame, then end.
+            int steps = Math.Max(1, (int)Math.Ceiling(Math.Max(Math.Abs(dx), Math.Abs(dy)) / 10f));
+            PointerEventData data = new PointerEventData { delta = new Vector2(dx / steps, dy / steps) };
             data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
             foreach (IBeginDragHandler handler in target.GetComponents<IBeginDragHandler>())
             {
                 handler.OnBeginDrag(data);
             }
-            foreach (IDragHandler handler in target.GetComponents<IDragHandler>())
+            for (int step = 0; step < steps; step++)
             {
-                handler.OnDrag(data);
+                Engine.Frame();
+                foreach (IDragHandler handler in target.GetComponents<IDragHandler>())
+                {
+                    handler.OnDrag(data);
+                }
             }
             foreach (IEndDragHandler handler in target.GetComponents<IEndDragHandler>())
             {
