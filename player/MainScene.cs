@@ -108,7 +108,8 @@ namespace Player
         {
             monitor._ndiSender = Node<NdiSender>("MonitorNdiSender", monitor.transform);
             monitor._outputTexture_Mire = new Texture2D(1920, 1080);
-            Transform fullscreen = Node<Canvas>("FullscreenMonitor", monitor.transform).transform;
+            // The programme image has a root canvas of its own: its target display moves it alone.
+            Transform fullscreen = Node<Canvas>("FullscreenMonitor", null).transform;
             Set(monitor, "_fullscreenMonitorDisplay", Node<RawImage>("_fullscreenMonitorDisplay", fullscreen));
             Set(monitor, "_textFullscreenMonitorTimecode", Node<TextMeshProUGUI>("_textFullscreenMonitorTimecode", fullscreen));
             Set(monitor, "_monitorDisplay", Node<RawImage>("_monitorDisplay", monitor.transform));

@@ -123,6 +123,13 @@ namespace Player
             module._devicesAudioMixer = devicesMixer;
             module._deviceAudioSource = strip.AddComponent<AudioSource>();
             panels(module);
+            GameObject settings = Node("_ModuleSettingsPopUp", strip.transform, false);
+            Set(module, "_ModuleSettingsPopUp", settings);
+            foreach ((System.Type widget, string field) in new[] { (typeof(TMP_Dropdown), "_dropdownMonitorSource"), (typeof(TMP_InputField), "_inputFieldRouterInput"),
+                (typeof(TMP_Dropdown), "_dropdownNdiSource"), (typeof(TMP_Dropdown), "_dropdownTCSource"), (typeof(TMP_Dropdown), "_dropdownAudioBus"), (typeof(TMP_Dropdown), "_dropdownDevicesAudioBus") })
+            {
+                Set(module, field, Widget(widget, field, settings.transform));
+            }
             FillWidgets(module);
             ((TMP_Dropdown)Get(module, "_dropdownAudioBus")).AddOptions(new List<string> { "-" }.Concat(Enumerable.Range(1, MainScene.AudioBuses).Select(bus => "Audio " + bus)).ToList());
             ((TMP_Dropdown)Get(module, "_dropdownDevicesAudioBus")).AddOptions(Enumerable.Range(0, MainScene.DeviceBuses).Select(bus => "DeviceAudio" + bus).ToList());
@@ -178,12 +185,22 @@ namespace Player
             RecorderUI recorder = Panel<RecorderUI>(module, "_recorderUI");
             Set(recorder, "_captureFromTexture", recorder.gameObject.AddComponent<CaptureFromTexture>());
             recorder.gameObject.AddComponent<UnityAudioCapture>();
+            // Record and Stop share a group: turning one on turns the other off.
+            FillWidgets(recorder);
+            ToggleGroup recordStop = Node<ToggleGroup>("RecordStop", recorder.transform);
+            recordStop.allowSwitchOff = true;
+            foreach (string field in new[] { "_toggleButtonRecord", "_toggleButtonStopRecord" })
+            {
+                ((Toggle)Get(recorder, field)).group = recordStop;
+            }
         }
 
         private static void Outputs(ModuleUI module)
         {
             Panel<BmdOutputUI>(module, "_bmdOutputUI");
-            Panel<DisplayOutputUI>(module, "_displayOutputUI");
+            // The display output's full-screen image sits on a root canvas of its own, apart from the interface's.
+            Set(Panel<DisplayOutputUI>(module, "_displayOutputUI"), "_fullscreenMonitorDisplay",
+                Node<RawImage>("_fullscreenMonitorDisplay", Node<Canvas>("FullscreenDisplay " + module.name, null).transform));
             NdiOutputUI ndiOutput = module.GetComponentInChildren<NdiOutputUI>(true);
             if (ndiOutput != null)
             {

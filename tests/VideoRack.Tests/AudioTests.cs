@@ -59,7 +59,7 @@ namespace VideoRack.Tests
             AudioSource[] players = project.ModulesData[1].ModuleUI.GetComponentsInChildren<RenderHeads.Media.AVProVideo.MediaPlayer>().Select(player => player.AudioSource).ToArray();
             Assert.Equal(players.Prepend(ndi).Append(deckLink), Metre(Soft + "Bus 1"));
 
-            scene.Do("click " + Ndi + "_buttonModuleSettings", "choose " + Ndi + "_dropdownAudioBus 3", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_dropdownAudioBus 4");
+            scene.Do("click " + Ndi + "_buttonModuleSettings", "choose " + Ndi + "_ModuleSettingsPopUp/_dropdownAudioBus 3", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_ModuleSettingsPopUp/_dropdownAudioBus 4");
             Assert.Equal(new[] { "Audio 3", "Audio 4", "Audio 1" }, new[] { ndi, deckLink, players[0] }.Select(source => source.outputAudioMixerGroup.name));
             Assert.Equal(players, Metre(Soft + "Bus 1"));
             Assert.Equal((ndi, deckLink), (Metre(Soft + "Bus 3").Single(), Metre(Soft + "Bus 4").Single()));
@@ -82,9 +82,9 @@ namespace VideoRack.Tests
             Engine.Run(2.5f);
             // The DeckLink input started in soft mode, so it made no source of its own.
             scene.Do("click Canvas/Button VideoRack Settings", "toggle Canvas/VideoRackSettings/_mixerModeToggle off", "click " + Ndi + "_buttonModuleSettings",
-                "choose " + Ndi + "_dropdownDevicesAudioBus 5", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_dropdownDevicesAudioBus 2");
+                "choose " + Ndi + "_ModuleSettingsPopUp/_dropdownDevicesAudioBus 5", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_ModuleSettingsPopUp/_dropdownDevicesAudioBus 2");
             AudioSource ndi = Find<AudioSource>(Ndi + "NdiInputUI/NdiReceiver");
-            Assert.Equal((false, "DevicesMixer", false), (project.MixerSoftMode, Find<Transform>("Canvas/MIXERS").Cast<Transform>().Last().name, Find<TMP_Dropdown>(Ndi + "_dropdownAudioBus").interactable));
+            Assert.Equal((false, "DevicesMixer", false), (project.MixerSoftMode, Find<Transform>("Canvas/MIXERS").Cast<Transform>().Last().name, Find<TMP_Dropdown>(Ndi + "_ModuleSettingsPopUp/_dropdownAudioBus").interactable));
             Assert.Equal(("DeviceAudio5", ndi), (ndi.outputAudioMixerGroup.name, Metre(Devices + "Device 5").Single()));
             Assert.Equal("DeviceAudio2", Metre(Devices + "Device 2").Single().outputAudioMixerGroup.name);
             Assert.Equal((-6f, -6f, 30f), (Find<Slider>(Devices + "Device 5/Fader").value, Parameter<DevicesMixerUI>("DeviceAudio5"), Parameter<DevicesMixerUI>("DeviceAudioDelai5")));

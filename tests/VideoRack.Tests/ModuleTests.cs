@@ -95,12 +95,12 @@ namespace VideoRack.Tests
             scene.Do("click Canvas/_buttonAddModule", "click " + AddPanel + "_buttonAddModuleNdi", "click " + Strips + "New NDI/_buttonModuleSettings");
             ModuleData module = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
 
-            scene.Do("choose " + Strips + "New NDI/_dropdownMonitorSource 1", "type " + Strips + "New NDI/_inputFieldRouterInput 4",
-                "choose " + Strips + "New NDI/_dropdownAudioBus 3");
+            scene.Do("choose " + Strips + "New NDI/_ModuleSettingsPopUp/_dropdownMonitorSource 1", "type " + Strips + "New NDI/_ModuleSettingsPopUp/_inputFieldRouterInput 4",
+                "choose " + Strips + "New NDI/_ModuleSettingsPopUp/_dropdownAudioBus 3");
             Assert.Equal(ModuleData.MonitorSettingsData.MonitorTypes.BMD, module.MonitorSettings.MonitorType);
             Assert.Equal(3, module.MonitorSettings.RouterInputIndex);
             Assert.Equal(3, module.AudioBus);
-            Assert.True(Player.RackConsole.Find(Strips + "New NDI/_inputFieldRouterInput", true).GetComponent<TMP_InputField>().interactable);
+            Assert.True(Player.RackConsole.Find(Strips + "New NDI/_ModuleSettingsPopUp/_inputFieldRouterInput", true).GetComponent<TMP_InputField>().interactable);
         }
     }
 }

@@ -30,13 +30,13 @@ namespace VideoRack.Tests
             RawImage preview = (RawImage)Get(scene.Rack.MonitorUI, "_monitorDisplay");
             Assert.Same(module.ModuleUI.Texture, preview.texture);
             Assert.Equal(new Vector2(640f, 360f), preview.rectTransform.sizeDelta);
-            Assert.True(Player.RackConsole.Find(Monitor + "FullscreenMonitor", true).GetComponent<Canvas>().enabled);
+            Assert.True(Player.RackConsole.Find("FullscreenMonitor", true).GetComponent<Canvas>().enabled);
             Assert.Contains("Displays connected: 2", scene.Texts);
             Assert.NotNull(GameObject.Find("Camera Display 2"));
             Assert.Equal(2592, ((RenderTexture)Get(scene.Rack.MonitorUI, "_outputTexture")).width);
 
             scene.Do("key Escape");
-            Assert.False(Player.RackConsole.Find(Monitor + "FullscreenMonitor", true).GetComponent<Canvas>().enabled);
+            Assert.False(Player.RackConsole.Find("FullscreenMonitor", true).GetComponent<Canvas>().enabled);
             scene.Rack.LoadVideoRackData();
             Assert.Equal(1, scene.Rack.VideoRackData.Monitor.DisplayIndex);
             Assert.False(scene.Rack.VideoRackData.Monitor.DisplayEnable);
@@ -70,7 +70,7 @@ namespace VideoRack.Tests
             {
                 using TestScene scene = AddModule("Ndi", 0.5f);
                 string strip = "Canvas/_canvasModuleViewList/Strips View/Viewport/Strips/New NDI/";
-                scene.Do("click " + strip + "_buttonModuleSettings", "choose " + strip + "_dropdownMonitorSource 1", "type " + strip + "_inputFieldRouterInput 3",
+                scene.Do("click " + strip + "_buttonModuleSettings", "choose " + strip + "_ModuleSettingsPopUp/_dropdownMonitorSource 1", "type " + strip + "_ModuleSettingsPopUp/_inputFieldRouterInput 3",
                     "toggle " + Monitor + "_toggleBmdInputEnable on", "type " + Monitor + "_inputFieldVideohubOutput 2", "toggle " + Monitor + "_toggleVideohubEnable on");
                 Assert.True(Engine.RunUntil(() => scene.Texts.Contains("Monitor Videohub connected"), 5f));
 

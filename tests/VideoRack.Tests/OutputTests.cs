@@ -83,7 +83,7 @@ namespace VideoRack.Tests
             File.Delete(scene.SettingsFile);
             scene.Do("choose " + Camera + "DisplayOutputUI/_dropdownDisplayIndex 1");
 
-            RawImage fullscreen = RackConsole.Find(Camera + "DisplayOutputUI/_fullscreenMonitorDisplay", true).GetComponent<RawImage>();
+            RawImage fullscreen = RackConsole.Find("FullscreenDisplay DirectShowModule/_fullscreenMonitorDisplay", true).GetComponent<RawImage>();
             Assert.Equal((1, true), (camera.DisplayOutput.DisplayIndex, camera.DisplayOutput.DisplayEnable));
             Assert.Equal(new Vector2(1440f, 1080f), fullscreen.rectTransform.sizeDelta);
             Assert.Same(camera.ModuleUI.Texture, ((RenderTexture)fullscreen.texture).BlitSource);
