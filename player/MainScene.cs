@@ -5,6 +5,7 @@ using Klak.Ndi;
 using RenderHeads.Media.AVProDeckLink;
 using RenderHeads.Media.AVProLiveCamera;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -95,6 +96,8 @@ namespace Player
             Set(moduleList, "_moduleListAddUI", moduleListAdd);
             Set(moduleListAdd, "_moduleListUI", moduleList);
             Set(playlistEditor, "_mediaLibraryUI", mediaLibrary);
+            FillWidgets(mediaLibrary);
+            UnityEventTools.AddPersistentListener(mediaLibrary.refreshMedialib.onClick, mediaLibrary.UpdateMediaFileList);
             Set(playlistEditor, "_timelineUI", timeline);
 
             BuildMonitor(monitor);

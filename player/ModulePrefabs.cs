@@ -5,6 +5,7 @@ using System.Linq;
 using Klak.Ndi;
 using RenderHeads.Media.AVProMovieCapture;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -134,6 +135,10 @@ namespace Player
             ((TMP_Dropdown)Get(module, "_dropdownAudioBus")).AddOptions(new List<string> { "-" }.Concat(Enumerable.Range(1, MainScene.AudioBuses).Select(bus => "Audio " + bus)).ToList());
             ((TMP_Dropdown)Get(module, "_dropdownDevicesAudioBus")).AddOptions(Enumerable.Range(0, MainScene.DeviceBuses).Select(bus => "DeviceAudio" + bus).ToList());
             FillAll(strip);
+            foreach (MediaLibraryUI library in strip.GetComponentsInChildren<MediaLibraryUI>(true))
+            {
+                UnityEventTools.AddPersistentListener(library.refreshMedialib.onClick, library.UpdateMediaFileList);
+            }
         }
 
         /// <summary>

@@ -126,7 +126,8 @@ namespace UnityEngine
         }
 
         // What a field of the clone gets: engine objects mapped into the clone, lists and arrays rebuilt,
-        // serializable classes deep-copied, events fresh, anything else left as the constructor made it.
+        // serializable classes deep-copied, events fresh but for the persistent calls (pointed into the clone),
+        // anything else left as the constructor made it.
         private static object CopyValue(object value, Dictionary<object, object> map)
         {
             if (value is null)
@@ -146,9 +147,14 @@ namespace UnityEngine
             {
                 return map.TryGetValue(obj, out object mapped) ? mapped : obj;
             }
-            if (value is Events.UnityEventBase)
+            if (value is Events.UnityEventBase events)
             {
-                return Create(t);
+                var fresh = (Events.UnityEventBase)Create(t);
+                foreach (Delegate call in events._persistentCalls)
+                {
+                    fresh._persistentCalls.Add(call.Target is Object target && map.TryGetValue(target, out object mapped) ? Delegate.CreateDelegate(call.GetType(), mapped, call.Method) : call);
+                }
+                return fresh;
             }
             if (t.IsValueType)
             {

@@ -104,6 +104,11 @@ namespace VideoRack.Tests
                 "click " + library + "_toggleGroupMediaList/Media 0 2", "click " + library + "_buttonAddAllToMediaPlayer");
             Assert.Equal(new[] { ("b", 2f), ("a", 1f), ("a", 1f), ("b", 2f) }, data.PlayList.Select(clip => (clip.Name, clip.Out)));
             Assert.Equal(4, Rows("MediaPlayerVlc").Length);
+
+            // A file added after the folder was picked is listed on refresh.
+            Clip(scene, "library/c", 1);
+            scene.Do("click " + library + "refreshMedialib");
+            Assert.Equal("c.mp4", RackConsole.Find(library + "_toggleGroupMediaList/Media 2/_textFilename", true).GetComponent<TMP_Text>().text);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine, written for this project: UnityEvent and UnityAction.
+// Stand-in for the Unity engine, written for this project: UnityEvent and UnityAction, and the
+// editor's UnityEventTools with which the scene sets an event's persistent calls.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -11,9 +13,11 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    // Listeners run in the order they were added; a listener added during Invoke waits for the next Invoke.
+    // Listeners run in the order they were added, after the persistent calls; a listener added during Invoke waits for the next Invoke.
     public abstract class UnityEventBase
     {
+        // The calls that the scene set (Unity's serialized calls): Instantiate carries them over to the clone.
+        internal readonly List<System.Delegate> _persistentCalls = new List<System.Delegate>();
     }
 
     public class UnityEvent : UnityEventBase
@@ -32,7 +36,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (UnityAction call in _listeners.ToArray())
+            foreach (UnityAction call in _persistentCalls.Cast<UnityAction>().Concat(_listeners).ToArray())
             {
                 call();
             }
@@ -105,6 +109,17 @@ namespace UnityEngine.Events
             {
                 call(arg0, arg1, arg2);
             }
+        }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call)
+        {
+            unityEvent._persistentCalls.Add(call);
         }
     }
 }
