@@ -5,6 +5,7 @@ using Klak.Ndi;
 using RenderHeads.Media.AVProDeckLink;
 using RenderHeads.Media.AVProLiveCamera;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -95,6 +96,8 @@ namespace Player
             Set(moduleList, "_moduleListAddUI", moduleListAdd);
             Set(moduleListAdd, "_moduleListUI", moduleList);
             Set(playlistEditor, "_mediaLibraryUI", mediaLibrary);
+            FillWidgets(mediaLibrary);
+            UnityEventTools.AddPersistentListener(mediaLibrary.refreshMedialib.onClick, mediaLibrary.UpdateMediaFileList);
             Set(playlistEditor, "_timelineUI", timeline);
 
             BuildMonitor(monitor);
@@ -108,7 +111,8 @@ namespace Player
         {
             monitor._ndiSender = Node<NdiSender>("MonitorNdiSender", monitor.transform);
             monitor._outputTexture_Mire = new Texture2D(1920, 1080);
-            Transform fullscreen = Node<Canvas>("FullscreenMonitor", monitor.transform).transform;
+            // The programme image has a root canvas of its own: its target display moves it alone.
+            Transform fullscreen = Node<Canvas>("FullscreenMonitor", null).transform;
             Set(monitor, "_fullscreenMonitorDisplay", Node<RawImage>("_fullscreenMonitorDisplay", fullscreen));
             Set(monitor, "_textFullscreenMonitorTimecode", Node<TextMeshProUGUI>("_textFullscreenMonitorTimecode", fullscreen));
             Set(monitor, "_monitorDisplay", Node<RawImage>("_monitorDisplay", monitor.transform));

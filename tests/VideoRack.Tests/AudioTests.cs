@@ -59,7 +59,7 @@ namespace VideoRack.Tests
             AudioSource[] players = project.ModulesData[1].ModuleUI.GetComponentsInChildren<RenderHeads.Media.AVProVideo.MediaPlayer>().Select(player => player.AudioSource).ToArray();
             Assert.Equal(players.Prepend(ndi).Append(deckLink), Metre(Soft + "Bus 1"));
 
-            scene.Do("click " + Ndi + "_buttonModuleSettings", "choose " + Ndi + "_dropdownAudioBus 3", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_dropdownAudioBus 4");
+            scene.Do("click " + Ndi + "_buttonModuleSettings", "choose " + Ndi + "_ModuleSettingsPopUp/_dropdownAudioBus 3", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_ModuleSettingsPopUp/_dropdownAudioBus 4");
             Assert.Equal(new[] { "Audio 3", "Audio 4", "Audio 1" }, new[] { ndi, deckLink, players[0] }.Select(source => source.outputAudioMixerGroup.name));
             Assert.Equal(players, Metre(Soft + "Bus 1"));
             Assert.Equal((ndi, deckLink), (Metre(Soft + "Bus 3").Single(), Metre(Soft + "Bus 4").Single()));
@@ -84,14 +84,14 @@ namespace VideoRack.Tests
             PlaylistTests.AddPlayer(scene, "MediaPlayerRenderHeads", PlaylistTests.Clip(scene, "a", 1), PlaylistTests.Clip(scene, "b", 1));
             scene.Do("toggle " + PlaylistTests.Strip + "MediaPlayerRenderHeads/_togglePlay on");
             Assert.True(Engine.RunUntil(() => TestScene.Text(PlaylistTests.Strip + "MediaPlayerRenderHeads/_textClipInfo").EndsWith("2 / 2"), 10f));
-            scene.Do("click " + PlaylistTests.Strip + "_buttonModuleSettings", "choose " + PlaylistTests.Strip + "_dropdownAudioBus 0");
+            scene.Do("click " + PlaylistTests.Strip + "_buttonModuleSettings", "choose " + PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownAudioBus 0");
             // The DeckLink input started in soft mode, so it made no source of its own.
             scene.Do("click Canvas/Button VideoRack Settings", "toggle Canvas/VideoRackSettings/_mixerModeToggle off", "click " + Ndi + "_buttonModuleSettings",
-                "choose " + Ndi + "_dropdownDevicesAudioBus 5", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_dropdownDevicesAudioBus 2",
-                "choose " + PlaylistTests.Strip + "_dropdownDevicesAudioBus 3");
-            Assert.Equal((1, project.ModulesData[2].ModuleUI._deviceAudioSource), (Find<TMP_Dropdown>(PlaylistTests.Strip + "_dropdownAudioBus").value, Metre(Devices + "Device 3").Single()));
+                "choose " + Ndi + "_ModuleSettingsPopUp/_dropdownDevicesAudioBus 5", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_ModuleSettingsPopUp/_dropdownDevicesAudioBus 2",
+                "click " + PlaylistTests.Strip + "_buttonModuleSettings", "choose " + PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownDevicesAudioBus 3");
+            Assert.Equal((1, project.ModulesData[2].ModuleUI._deviceAudioSource), (Find<TMP_Dropdown>(PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownAudioBus").value, Metre(Devices + "Device 3").Single()));
             AudioSource ndi = Find<AudioSource>(Ndi + "NdiInputUI/NdiReceiver");
-            Assert.Equal((false, "DevicesMixer", false), (project.MixerSoftMode, Find<Transform>("Canvas/MIXERS").Cast<Transform>().Last().name, Find<TMP_Dropdown>(Ndi + "_dropdownAudioBus").interactable));
+            Assert.Equal((false, "DevicesMixer", false), (project.MixerSoftMode, Find<Transform>("Canvas/MIXERS").Cast<Transform>().Last().name, Find<TMP_Dropdown>(Ndi + "_ModuleSettingsPopUp/_dropdownAudioBus").interactable));
             Assert.Equal(("DeviceAudio5", ndi), (ndi.outputAudioMixerGroup.name, Metre(Devices + "Device 5").Single()));
             Assert.Equal("DeviceAudio2", Metre(Devices + "Device 2").Single().outputAudioMixerGroup.name);
             Assert.Equal((-6f, -6f, 30f), (Find<Slider>(Devices + "Device 5/Fader").value, Parameter<DevicesMixerUI>("DeviceAudio5"), Parameter<DevicesMixerUI>("DeviceAudioDelai5")));
