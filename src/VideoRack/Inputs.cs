@@ -281,7 +281,7 @@ namespace VideoRack
 
         public MediaPlayerDataHyperdeck()
         {
-            Address = "127.0.0.1";
+            Address = "192.168.0.1";
             RecordFilenamePrefix = "New Hyperdeck";
         }
     }

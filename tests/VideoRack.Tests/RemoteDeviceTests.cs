@@ -41,7 +41,7 @@ namespace VideoRack.Tests
             try
             {
                 using TestScene scene = new TestScene().Start();
-                scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleHyperdeck");
+                scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleHyperdeck", "type " + Deck + "_inputFieldAddress 127.0.0.1");
                 Assert.True(Until(() => scene.Texts.Contains("Hyperdeck 127.0.0.1 connected") && RowNames().Length == 3));
                 job(scene);
                 Assert.DoesNotContain("Exception", scene.Log.ToString());
