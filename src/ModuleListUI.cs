@@ -96,6 +96,7 @@ public class ModuleListUI : MonoBehaviour
             {
                 ModuleData moduleData = new ModuleData(index, type, "New Hyperdeck");
                 moduleData.MediaPlayer = new MediaPlayerDataHyperdeck();
+                moduleData.MediaLibrary = new MediaLibraryData();
                 _projectUI.ProjectData.ModulesData.Add(moduleData);
                 break;
             }

@@ -235,7 +235,7 @@ public class PlaylistEditorUI : MonoBehaviour
         if (timecodePosition != string.Empty)
         {
             float timeToSet = VideoUtilities.Timecode.TimecodeToSeconds(timecodePosition, _timelineClipSelected.Media.VideoStandard.Framerate);
-            _modulePlayerData.ModuleUI.MediaPlayerUI.MediaPlayer.SetPlaylistPosition(timeToSet);
+            _timelineUI.SetPlaylistPosition(timeToSet);
         }
 
         _timelinePositionEdited = false;

@@ -619,7 +619,7 @@ namespace BmdUtilities
 
 		/// <summary>
 		/// The whole timeline is rebuilt on the device with a clear followed by one add per clip
-		/// carrying its In/Out. It is sent only when a valid clip is currently selected.
+		/// carrying its In/Out. It is sent when the selected clip is in the timeline or no clip is selected.
 		/// </summary>
 		public async void UpdateTimeline()
 		{
@@ -629,7 +629,7 @@ namespace BmdUtilities
 			}
 			int clipId = TransportInfo.ClipId;
 			int clipIndex = clipId - 1;
-			if (clipId >0 && clipIndex < Timeline.ClipList.Count) 
+			if (clipIndex < Timeline.ClipList.Count) 
 			{
 				string timelineCmd = "clips clear" + _eol;
 				for (int i = 0; i < Timeline.ClipList.Count; i++)
@@ -638,7 +638,7 @@ namespace BmdUtilities
 					timelineCmd += "clips add: in: " + Timeline.ClipList[i].InTimecode + " out: " + Timeline.ClipList[i].OutTimecode + " name: " +  Timeline.ClipList[i].Name + _eol;
 					}
 				_asyncClient.EnqueueCommand(timelineCmd, true);
-				// This branch is unreachable because clipId > 0 was already required above.
+				// With no clip selected (id 0), the first clip of the new timeline is selected.
 				if (TransportInfo.ClipId == 0)
 				{
 				clipId = Timeline.ClipList.First().Id;

@@ -172,6 +172,15 @@ namespace VideoRack.Tests
                 Assert.True(Until(() => RowNames().Length == 3));
                 Assert.Equal(new[] { "Opening.mov", "Interview A.mov", "Closing.mov" }, deck.Timeline.Select(clip => clip.Name));
                 Assert.Equal("11:01:00:00", deck.Timeline[1].OutTimecode);
+
+                // Onto an empty timeline (no clip selected) too; then the timeline editor draws the playlist and its position field seeks the deck.
+                scene.Do("click " + Deck + "_buttonClearTimeline");
+                Assert.True(Until(() => RowNames().Length == 0 && deck.Timeline.Count == 0));
+                scene.Do("click " + Deck + "_buttonPlaylistLoad");
+                Assert.True(Until(() => RowNames().Length == 3 && deck.Timeline.Count == 3));
+                scene.Do("toggle Canvas/_toggleTimelineEditor on", "click Canvas/_canvasTimelineEditor/PlaylistEditor/Timeline/Tracks View/Viewport/Tracks/_timeline/Clip 1",
+                    "type Canvas/_canvasTimelineEditor/PlaylistEditor/_inputFieldPlaylistPosition 00:00:30:00");
+                Assert.True(Until(() => deck.Received.Contains("goto: timeline: 750")));
             });
         }
 
