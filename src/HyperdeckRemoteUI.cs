@@ -1105,7 +1105,7 @@ public class HyperdeckRemoteUI : MonoBehaviour
         foreach (ClipData clip in clips)
         {
             ClipData playListClip = clip.DeepCopy();
-            if (clip.Media.MediaLibraryIndex < HyperdeckRemote.ClipList.Count)
+            if (clip.Media.MediaLibraryIndex > -1 && clip.Media.MediaLibraryIndex < HyperdeckRemote.ClipList.Count)
             {
                 playListClip.Media = new MediaData();
                 playListClip.Media.MediaLibraryIndex = HyperdeckRemote.ClipList[clip.Media.MediaLibraryIndex].ClipId;

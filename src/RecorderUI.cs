@@ -466,7 +466,7 @@ public class RecorderUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Records using the provided timecode while it's empty.
+    /// Records with the given timecode; a bare record (null) keeps the recorder's own preset, as its Record button does.
     /// </summary>
     /// <param name="timecodePreset"></param>
     public void Record(string timecodePreset)
@@ -476,7 +476,7 @@ public class RecorderUI : MonoBehaviour
         {
             Directory.CreateDirectory(_recorderData.Path);
         }
-        _recorderData.TimecodePreset = timecodePreset;
+        _recorderData.TimecodePreset = timecodePreset ?? _recorderData.TimecodePreset;
         Record();
     }
 

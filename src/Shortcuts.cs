@@ -65,7 +65,7 @@ public class Shortcuts : MonoBehaviour
             
             if (Input.GetKey(KeyCode.F8))
             {
-                _videoRackUI.VideoRackRemoteServerUI.SendRemoteTransportCommand(VideoRack.TransportCommand.Record, _videoRackUI.Timecode);
+                _videoRackUI.VideoRackRemoteServerUI.SendRemoteTransportCommand(VideoRack.TransportCommand.Record);
             }
             if (Input.GetKey(KeyCode.F9))
             {

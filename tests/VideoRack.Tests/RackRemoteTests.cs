@@ -111,7 +111,8 @@ namespace VideoRack.Tests
             otherRack.VideoRackRemoteServerEvent += (o, args) => passedOn.Enqueue(args.VideoRackRemoteServerEventType + " " + args.TransportCommand + " " + args.TimecodePreset + " " + args.Index);
             otherRack.StartServer(-1, otherPort);
             scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleBmd", "choose " + Strips + "New BMD/RecorderUI/_dropdownTimecodeSource 2",
-                "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack", "type " + Remote + "_inputFieldPort " + otherPort);
+                "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack", "type " + Remote + "_inputFieldPort " + otherPort,
+                "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleHyperdeck", "type " + Strips + "New Hyperdeck/HyperdeckRemoteUI/_inputFieldAddress 127.0.0.1");
             List<ModuleData> modules = scene.Rack.ProjectUI.ProjectData.ModulesData;
             VideoRackRemoteClient client = new VideoRackRemoteClient("127.0.0.1", port);
             client.Connect();
@@ -131,6 +132,12 @@ namespace VideoRack.Tests
             Assert.Single(Directory.GetFiles(scene.Folder, "New BMD - 000 - * - 10-11-12-13.*", SearchOption.AllDirectories));
             scene.Do("key F9");
             Await("TransportCommand StopRecord  0", () => modules[1].Status != Status.Recording);
+            // Bare records (the line, then F8) in Preset mode take the recorder's own preset, as its Record button does.
+            client.Record(null);
+            Await("TransportCommand Record  0", () => modules[1].Status == Status.Recording);
+            scene.Do("key F9", "key F8");
+            Assert.True(Engine.RunUntil(() => Directory.GetFiles(scene.Folder, "New BMD - 00? - * - 10-11-12-13.*", SearchOption.AllDirectories).Length == 3, 5f));
+            scene.Do("key F9");
             client.RecallPreset(1);
             Await("RecallPreset Play  1", () => true);
 
@@ -141,7 +148,7 @@ namespace VideoRack.Tests
             Engine.Run(0.3f);
             Assert.Equal(Status.Stopped, modules[0].Status);
 
-            // The clip taken from a file (index -1) has no media in the receiving library.
+            // The clip taken from a file (index -1) has no media in the receiving library nor on the disk recorder.
             client.SendEditList(new List<ClipData> { new ClipData { Name = "second", Media = new MediaData { MediaLibraryIndex = 1 } }, new ClipData { Media = new MediaData() } });
             Assert.True(Engine.RunUntil(() => modules[0].MediaPlayer.PlayList.Count == 1, 3f));
             Assert.Equal(("second", "b.mp4"), (modules[0].MediaPlayer.PlayList[0].Name, modules[0].MediaPlayer.PlayList[0].Media.Filename));
