@@ -962,6 +962,11 @@ public class ModuleUI : MonoBehaviour
     /// </summary>
     private void OnRemoteCommandRecieved(object o, VideoRackRemoteServerUI.RemoteEventArgs args)
     {
+        // A rack remote in Local mode is a client of this same rack: passing a command on sends it back here.
+        if ((ModuleData.Remote as VideoRackRemoteData)?.Local == true)
+        {
+            return;
+        }
         switch (args.RemoteCommandType)
         {
             case VideoRackRemoteServerUI.RemoteEventArgs.RemoteCommandTypes.Transport:

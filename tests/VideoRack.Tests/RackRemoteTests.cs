@@ -74,9 +74,7 @@ namespace VideoRack.Tests
             using TestScene scene = Rack(port, "a");
             List<Args> received = new List<Args>();
             scene.Rack.VideoRackRemoteServerUI.RemoteCommandRecieved += (o, args) => received.Add(args);
-            // Its own commands would come back to it through this rack's server.
-            scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack", "toggle " + Rows + "New Vestal Remote/_toggleMasterPlaybackEnable off",
-                "toggle " + Rows + "New Vestal Remote/_toggleMasterRecordEnable off", "toggle " + Rows + "New Vestal Remote/_toggleMasterMacroEnable off");
+            scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack");
 
             scene.Do("toggle " + Remote + "_toggleLocal on", "type " + Remote + "_inputFieldNamePreset3 Wide");
             Assert.True(Engine.RunUntil(() => Text(Remote + "_textRemoteInfo") == "<color=green>Connected to " + HostInfos.GetIpV4CardAddresse(0) + " " + port + "</color>", 3f));
@@ -87,6 +85,9 @@ namespace VideoRack.Tests
                 scene.Do("click " + Remote + "_button" + button);
                 Assert.True(Engine.RunUntil(() => received.Count == System.Array.IndexOf(buttons, button) + 1, 3f), button);
             }
+            // With Local on, what comes back through this rack's server is not passed on to it again.
+            Engine.Run(0.5f);
+            Assert.Equal(buttons.Length, received.Count);
 
             Assert.Equal(buttons.Take(8), received.Take(8).Select(args => args.TransportCommand.ToString()));
             Assert.Equal("Send Start Record " + received[6].TimecodePreset, scene.Texts.Last(text => text.StartsWith("Send Start Record")));
