@@ -79,10 +79,7 @@ namespace VideoRack.Tests
             using TestScene scene = Rack(port, "a");
             List<Args> received = new List<Args>();
             scene.Rack.VideoRackRemoteServerUI.RemoteCommandRecieved += (o, args) => received.Add(args);
-            // Its own commands would come back to it through this rack's server.
             scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack");
-            string row = Rows + scene.Rack.ProjectUI.ProjectData.ModulesData[1].Name;
-            scene.Do("toggle " + row + "/_toggleMasterPlaybackEnable off", "toggle " + row + "/_toggleMasterRecordEnable off", "toggle " + row + "/_toggleMasterMacroEnable off");
 
             scene.Do("toggle " + Remote(scene) + "_toggleLocal on", "type " + Remote(scene) + "_inputFieldNamePreset3 Wide");
             Assert.True(Engine.RunUntil(() => Text(Remote(scene) + "_textRemoteInfo") == "<color=green>Connected to " + HostInfos.GetIpV4CardAddresse(0) + " " + port + "</color>", 3f));
@@ -93,6 +90,9 @@ namespace VideoRack.Tests
                 scene.Do("click " + Remote(scene) + "_button" + button);
                 Assert.True(Engine.RunUntil(() => received.Count == System.Array.IndexOf(buttons, button) + 1, 3f), button);
             }
+            // With Local on, what comes back through this rack's server is not passed on to it again.
+            Engine.Run(0.5f);
+            Assert.Equal(buttons.Length, received.Count);
 
             Assert.Equal(buttons.Take(8), received.Take(8).Select(args => args.TransportCommand.ToString()));
             Assert.Equal("Send Start Record " + received[6].TimecodePreset, scene.Texts.Last(text => text.StartsWith("Send Start Record")));
@@ -118,7 +118,8 @@ namespace VideoRack.Tests
             otherRack.StartServer(-1, otherPort);
             scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleBmd", "choose " + Strips + "New BMD/RecorderUI/_dropdownTimecodeSource 2",
                 "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleVideoRack");
-            scene.Do("type " + Remote(scene) + "_inputFieldPort " + otherPort);
+            scene.Do("type " + Remote(scene) + "_inputFieldPort " + otherPort, "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleHyperdeck",
+                "type " + Strips + "New Hyperdeck/HyperdeckRemoteUI/_inputFieldAddress 127.0.0.1");
             List<ModuleData> modules = scene.Rack.ProjectUI.ProjectData.ModulesData;
             VideoRackRemoteClient client = new VideoRackRemoteClient("127.0.0.1", port);
             client.Connect();
@@ -138,6 +139,12 @@ namespace VideoRack.Tests
             Assert.Single(Directory.GetFiles(scene.Folder, "New BMD - 000 - * - 10-11-12-13.*", SearchOption.AllDirectories));
             scene.Do("key F9");
             Await("TransportCommand StopRecord  0", () => modules[1].Status != Status.Recording);
+            // Bare records (the line, then F8) in Preset mode take the recorder's own preset, as its Record button does.
+            client.Record(null);
+            Await("TransportCommand Record  0", () => modules[1].Status == Status.Recording);
+            scene.Do("key F9", "key F8");
+            Assert.True(Engine.RunUntil(() => Directory.GetFiles(scene.Folder, "New BMD - 00? - * - 10-11-12-13.*", SearchOption.AllDirectories).Length == 3, 5f));
+            scene.Do("key F9");
             client.RecallPreset(1);
             Await("RecallPreset Play  1", () => true);
 
@@ -148,7 +155,7 @@ namespace VideoRack.Tests
             Engine.Run(0.3f);
             Assert.Equal(Status.Stopped, modules[0].Status);
 
-            // The clip taken from a file (index -1) has no media in the receiving library.
+            // The clip taken from a file (index -1) has no media in the receiving library nor on the disk recorder.
             client.SendEditList(new List<ClipData> { new ClipData { Name = "second", Media = new MediaData { MediaLibraryIndex = 1 } }, new ClipData { Media = new MediaData() } });
             Assert.True(Engine.RunUntil(() => modules[0].MediaPlayer.PlayList.Count == 1, 3f));
             Assert.Equal(("second", "b.mp4"), (modules[0].MediaPlayer.PlayList[0].Name, modules[0].MediaPlayer.PlayList[0].Media.Filename));
