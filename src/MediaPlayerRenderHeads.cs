@@ -293,6 +293,9 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
     /// </summary>
     private void CueClip(int playerIndex)
     {
+        // A player that gets its first frame after Stop has no clip left to cue.
+        if (_playerClip[playerIndex] == null) { return; }
+
         // The seek target is In relative to the file start; targets before the file start or past
         // its duration are refused and leave the player where it was.
         float seekPosition = _playerClip[playerIndex].In - _playerClip[playerIndex].Media.StartTime;
@@ -354,14 +357,13 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
     }
 
     /// <summary>
-    /// Waits briefly, then plays if the player is still active and the module is not paused
-    /// (paused or cued clips wait, as OnClipLoaded keeps them)
+    /// Waits briefly, then plays if the player is still active and the module is playing
     /// </summary>
     private IEnumerator WaitAndCheckClipReady(int playerIndex)
     {
         // Half a second gives the seek time to settle before Play is called.
         yield return new WaitForSeconds(0.5f);
-        if (_player[playerIndex].isActiveAndEnabled && _moduleUI.ModuleData.Status != ModuleData.StatusStates.Paused)
+        if (_player[playerIndex].isActiveAndEnabled && _moduleUI.ModuleData.Status == ModuleData.StatusStates.Playing)
         {
             Play();
         }
@@ -585,7 +587,13 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
 
         _moduleUI.UpdateOutputs();
 
-
+        // A playlist seek into this clip is set once the on-air player has its media; the seek
+        // keeps the status, so later side-player cues keep it paused.
+        if (_clipPositionOnLoad >= 0 && _player[_playerOnAir].Info.GetDuration() > 0)
+        {
+            _player[_playerOnAir].Control.SeekFast(MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime + _clipPositionOnLoad);
+            _clipPositionOnLoad = -1f;
+        }
     }
     bool IsPlayerIndexValid(int index)
     {
@@ -1074,9 +1082,9 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
 
     public override void FastBackward()
     {
-        // Current time is divided by 10 before comparing with In, so the rate changes only once
-        // time is more than ten times In.
-        if (_clipLoaded && _player[_playerOnAir].Control.GetCurrentTime() / 10 > MediaPlayerData.ClipPlaying.In)
+        // Current time is in the player's own timeline, so it is compared with In less the
+        // file's start time: the rate changes once the position is past In.
+        if (_clipLoaded && _player[_playerOnAir].Control.GetCurrentTime() > MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime)
         {
             // Each press multiplies the current rate by 1.5, and on the backward button also flips
             // its sign, so repeated presses alternate direction: 1, -1.5, 2.25.
@@ -1089,7 +1097,7 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
 
     public override void FastForward()
     {
-        if (_clipLoaded && _player[_playerOnAir].Control.GetCurrentTime() / 10 > MediaPlayerData.ClipPlaying.In)
+        if (_clipLoaded && _player[_playerOnAir].Control.GetCurrentTime() > MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime)
         {
             float playbackRate = _player[_playerOnAir].Control.GetPlaybackRate() * 1.5f;
             _player[_playerOnAir].Control.SetPlaybackRate(playbackRate);

@@ -246,6 +246,11 @@ public class MediaPlayerUI : MonoBehaviour
         public MediaPlayerData MediaPlayerData { get; set; }
         public bool _scrubbingClip = false;
         public bool _scrubbingPlaylist;
+        /// <summary>
+        /// Clip position asked by a playlist seek into a clip not loaded yet, set once it is loaded;
+        /// -1 when none.
+        /// </summary>
+        public float _clipPositionOnLoad = -1f;
 
         #endregion Properties
         #region Methods
@@ -422,6 +427,9 @@ public class MediaPlayerUI : MonoBehaviour
                 // previous list stays in place but LastPlaylistPath and LastPlaylistName have
                 // already been updated.
                 MediaPlayerData.PlayList = XmlFileOperation.Deserialize<List<ClipData>>(filePath);
+                // The new list's first clip is selected, so Play starts it rather than a clip of
+                // the old list.
+                MediaPlayerData.ClipSelected = MediaPlayerData.PlayList.FirstOrDefault();
                 UpdatePlaylist();
             }
             catch (Exception ex)
@@ -698,6 +706,12 @@ public class MediaPlayerUI : MonoBehaviour
                 // toward the playlist duration.
                 clip.MediaError = !System.IO.File.Exists(path);
                 AddClipItemList(clip);
+                // The playing clip starts where the clips before it end, which a playlist edit
+                // may change.
+                if (clip == MediaPlayerData.ClipPlaying)
+                {
+                    MediaPlayerData.clipPlayingStartPositionInPlaylist = playlistDuration;
+                }
                 playlistDuration += (clip.Out - clip.In);
             }
             MediaPlayerData.PlaylistDuration = playlistDuration;
@@ -756,6 +770,7 @@ public class MediaPlayerUI : MonoBehaviour
                 MediaPlayerData.PlayList.Add(newClip);
             }
 
+            MediaPlayerData.ClipSelected = MediaPlayerData.PlayList.FirstOrDefault();
             UpdatePlaylist();
         }
 
@@ -904,16 +919,17 @@ public class MediaPlayerUI : MonoBehaviour
                 {
                     float clipPosition = playlistPosition - elapsedDuration;
 
-                    if (clipWhereToGo.Id == MediaPlayerData.ClipPlaying.Id)
+                    if (clipWhereToGo.Id == MediaPlayerData.ClipPlaying.Id && _clipLoaded)
                     {
                         SetClipPosition(clipPosition);
                     }
                     else
                     {
-                        // A different clip has to be made current and started before its position
-                        // can be set. PlayClip resets _clipLoaded and ClipCued for that clip.
-                        PlayClip(clipWhereToGo.Id);
-                        SetClipPosition(clipPosition);
+                        // A clip not loaded is selected and loaded paused, as Pause takes a new
+                        // selection; its position is set once it is loaded.
+                        _clipPositionOnLoad = clipPosition;
+                        MediaPlayerData.ClipSelected = clipWhereToGo;
+                        Pause();
                     }
 
                     return;

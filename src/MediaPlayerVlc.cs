@@ -528,6 +528,9 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 
 	private void CueClip(int playerIndex)
 	{
+		// A player that gets seekable after Stop has no clip left to cue.
+		if (_playerClip[playerIndex] == null) { return; }
+
 		// Player time is in milliseconds from the start of the file, while In is in seconds in
 		// media time, so StartTime is subtracted. Example: In 12.5 s with StartTime 10 s seeks to
 		// 2500 ms.
@@ -601,6 +604,13 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 				}
 			}
 		}
+
+		// A playlist seek into this clip is set now that it is loaded.
+		if (_clipPositionOnLoad >= 0)
+		{
+			SetClipPosition(_clipPositionOnLoad);
+			_clipPositionOnLoad = -1f;
+		}
 	}
 
 	private void OnClipEnd()
@@ -636,7 +646,14 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 				}
 				break;
 			case ClipData.EndModes.Loop:
-				// Loop seeks back to In without changing the play state.
+				// Loop seeks back to In without changing the play state. A player that has ended
+				// ignores the seek, so its clip is loaded again, which cues it at In and plays it.
+				if (_player[_playerOnAir].Player.State == LibVLCSharp.VLCState.Ended)
+				{
+					_playerClip[_playerOnAir] = null;
+					LoadMedia(_playerOnAir, MediaPlayerData.ClipPlaying);
+					break;
+				}
 				_player[_playerOnAir].Player.SetTime(Convert.ToInt64(((MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime) * 1000) + 0), false);
 				break;
 			case ClipData.EndModes.Stop:
@@ -883,7 +900,7 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 
 	public override void FastBackward()
 	{
-		if (_clipLoaded && _time/1000 > MediaPlayerData.ClipPlaying.In)
+		if (_clipLoaded && _time/1000 > MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime)
 		{
 			// Both directions multiply the current rate by 1.5, so repeated presses compound it,
 			// for example 1, 1.5, 2.25. Play, Pause and the skip commands set the rate back to 1.
@@ -898,7 +915,7 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 
 	public override void FastForward()
 	{
-		if (_clipLoaded && _time / 1000 > MediaPlayerData.ClipPlaying.In)
+		if (_clipLoaded && _time / 1000 > MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime)
 		{
 			float newRate = _player[_playerOnAir].Player.Rate * 1.5f;
 			_player[_playerOnAir].Player.SetRate(newRate);

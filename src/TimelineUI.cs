@@ -372,10 +372,9 @@ public class TimelineUI : MonoBehaviour
         var index = _modulePlayerData.MediaPlayer.PlayList.IndexOf(clip);
         _modulePlayerData.MediaPlayer.PlayList.Insert(index + 1, newClip);
 
+        // Set before the rebuild, which builds the new items with it: they can't take the event yet.
+        ClipSelectedId = newClip.Id;
         UpdateTimeline();
-        // Set through the field so no NewClipSelected event fires; the toggles were already built
-        // with the old selection.
-        _clipSelectedId = newClip.Id;
         _modulePlayerData.MediaPlayer.OnMediaPlayerDataEvent(new MediaPlayerData.MediaPlayerDataEventArgs(MediaPlayerData.MediaPlayerDataEventType.NewPlaylist));
     }
 

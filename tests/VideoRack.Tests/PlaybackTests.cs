@@ -22,13 +22,14 @@ namespace VideoRack.Tests
         }
 
         /// <summary>
-        /// Waits until every AVPro player of the panel has opened its media: the module cues each
-        /// one as it gets ready.
+        /// Waits until every AVPro or VLC player of the panel has opened its media: the module cues
+        /// each one as it gets ready.
         /// </summary>
-        private static void AwaitAvProPlayers(string player)
+        private static void AwaitPlayers(string player)
         {
-            Assert.True(Engine.RunUntil(() => RackConsole.Find(player.TrimEnd('/'), true).GetComponentsInChildren<RenderHeads.Media.AVProVideo.MediaPlayer>()
-                .All(side => side.Info.GetDuration() > 0), 10f));
+            GameObject panel = RackConsole.Find(player.TrimEnd('/'), true);
+            Assert.True(Engine.RunUntil(() => panel.GetComponentsInChildren<RenderHeads.Media.AVProVideo.MediaPlayer>().All(side => side.Info.GetDuration() > 0)
+                && panel.GetComponentsInChildren<VideoUtilities.Vlc>().All(side => side.Player.IsSeekable), 10f));
         }
 
         [Theory]
@@ -37,14 +38,15 @@ namespace VideoRack.Tests
         public void TransportDrivesThePlayerAndTheTextsFollowItsClock(string type)
         {
             using TestScene scene = new TestScene().Start();
-            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 3), PlaylistTests.Clip(scene, "b", 1));
+            // Clip a's In is 10 s in media time, 0 s in the file: fast forward and backward act on it.
+            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 3, "00:00:10:00"), PlaylistTests.Clip(scene, "b", 1));
             ModuleData module = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
             string player = PlaylistTests.Strip + type + "/";
 
             scene.Do("toggle " + player + "_togglePlay on");
             Assert.True(Engine.RunUntil(() => string.CompareOrdinal(Text(player + "_textClipPosition"), "00:00:00:15") > 0 && Text(player + "_textClipInfo") != "---", 10f));
             // The AVPro module plays again half a second after its side players are cued.
-            AwaitAvProPlayers(player);
+            AwaitPlayers(player);
             Engine.Run(0.6f);
             Assert.Equal((Status.Playing, true, false), (module.Status, IsOn(player + "_togglePlay"), IsOn(player + "_togglePause")));
             Assert.StartsWith("a.mp4 - 160x120 25p", Text(player + "_textClipInfo"));
@@ -67,13 +69,29 @@ namespace VideoRack.Tests
             scene.Do("slide " + player + "_scrollbarPlaylistPosition 0.9");
             Assert.Same(data.PlayList[1], data.ClipPlaying);
 
+            // Every player cued, so no cue left over from these loads comes after Stop.
+            AwaitPlayers(player);
+            Engine.Run(0.6f);
             scene.Do("toggle " + player + "_toggleStop on");
             Assert.Equal((Status.Stopped, "--:--:--:--", "--:--:--:--"), (module.Status, Text(player + "_textPlaylistPosition"), module.Timecode));
-            foreach (IPointerClickHandler handler in PlaylistTests.Rows(type)[1].GetComponents<IPointerClickHandler>())
+            // A seek into a clip not loaded lands once it is, paused; moving that clip first moves
+            // the playlist position with it.
+            scene.Do("slide " + player + "_scrollbarPlaylistPosition 0.9");
+            Assert.True(Engine.RunUntil(() => Text(player + "_textPlaylistPosition") == "00:00:03:15", 10f));
+            Engine.Run(0.6f);
+            Assert.Equal((Status.Paused, "00:00:00:15"), (module.Status, Text(player + "_textClipPosition")));
+            scene.Do("click " + player + "_buttonMoveUp");
+            Assert.True(Engine.RunUntil(() => Text(player + "_textPlaylistPosition") == "00:00:00:15", 2f));
+            foreach (IPointerClickHandler handler in PlaylistTests.Rows(type)[0].GetComponents<IPointerClickHandler>())
             {
                 handler.OnPointerClick(new PointerEventData { clickCount = 2 });
             }
             Assert.Equal((Status.Playing, "b"), (module.Status, data.ClipPlaying.Name));
+            // Stopped just after Next, it doesn't play again by itself.
+            scene.Do("click " + player + "_buttonNext", "toggle " + player + "_toggleStop on");
+            Engine.Run(0.6f);
+            Assert.Equal(Status.Stopped, module.Status);
+            Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
 
         [Theory]
@@ -129,7 +147,7 @@ namespace VideoRack.Tests
             Assert.Equal((true, true, 0), (data.CueMode, data.PlaylistAutoCueNext, data.PlaylistAutoCueNextDelay));
 
             Assert.True(Engine.RunUntil(() => data.ClipCued && Text(player + "_textClipPosition") == "00:00:00:00", 10f));
-            AwaitAvProPlayers(player);
+            AwaitPlayers(player);
             Engine.Run(0.3f);
             ImageBlinking blink = RackConsole.Find(player + "_togglePlay/Blink", true).GetComponent<ImageBlinking>();
             Assert.Equal((Status.Paused, "00:00:00:00", true, true), (module.Status, Text(player + "_textClipPosition"), blink.Enable, IsOn(player + "_togglePlay")));

@@ -114,7 +114,6 @@ namespace VideoRack.Tests
             Assert.True(Engine.RunUntil(() => Math.Abs(data.currentPosition * 100f - marker.anchoredPosition.x) < 0.01f
                 && VideoUtilities.Timecode.SecondsToTimecode(data.currentPosition, 25) == Field("_inputFieldPlaylistPosition"), 1f));
 
-            // Seeks within clip a: one into another clip starts it playing half a second later.
             float from = marker.anchoredPosition.x;
             scene.Do("drag " + Tracks + "_playMarker -100 0");
             Assert.Equal((from - 100f) / 100f, data.currentPosition, 0.05);
