@@ -923,11 +923,18 @@ public class MediaPlayerUI : MonoBehaviour
                     }
                     else
                     {
-                        // A clip not loaded is selected and loaded paused, as Pause takes a new
-                        // selection; its position is set once it is loaded.
+                        // A clip not loaded is started, or loaded paused (as Pause takes a new
+                        // selection) when the module isn't playing; its position is set once it is loaded.
                         _clipPositionOnLoad = clipPosition;
-                        MediaPlayerData.ClipSelected = clipWhereToGo;
-                        Pause();
+                        if (_moduleUI.ModuleData.Status == ModuleData.StatusStates.Playing)
+                        {
+                            PlayClip(clipWhereToGo.Id);
+                        }
+                        else
+                        {
+                            MediaPlayerData.ClipSelected = clipWhereToGo;
+                            Pause();
+                        }
                     }
 
                     return;
