@@ -354,6 +354,8 @@ public class MediaPlayerUI : MonoBehaviour
         #region Playlist
         public void NewPlaylist()
         {
+            // A list cleared while it plays is stopped first: Stop needs the clips still there.
+            Stop();
             MediaPlayerData.PlayList.Clear();
             UpdatePlaylist();
         }

@@ -671,8 +671,10 @@ public class ModuleUI : MonoBehaviour
                 mp.AudioSource.outputAudioMixerGroup = _audioMixer.FindMatchingGroups("Audio " + _dropdownAudioBus.value.ToString())[0];
             }
                 // The device source is turned off for every player, so in soft mode audio only
-                // reaches the main mixer.
-                _deviceAudioSource.enabled = false;
+                // reaches the main mixer. After hardware mode it is the on-air player's own source,
+                // which stays on.
+                if (_deviceAudioSource != _mediaPlayerRenderHeads?._curentAdioSource)
+                    _deviceAudioSource.enabled = false;
             
         }
 
@@ -681,7 +683,7 @@ public class ModuleUI : MonoBehaviour
 
         foreach (MediaPlayer mp in mediaPlayers)
         {
-            if (audioMetre != null && audioMetre.audioSources.Length > 0)
+            if (mp.AudioSource != null && audioMetre != null && audioMetre.audioSources.Length > 0)
             {
                 int freeIndex = FindFreeIndex(audioMetre.audioSources);
                 if (freeIndex != -1)

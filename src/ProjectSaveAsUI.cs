@@ -100,8 +100,9 @@ public class ProjectSaveAsUI : MonoBehaviour
         _projectData.ProjectName = _inputFieldProjectName.text;
         _projectData.ProjectPath = _textDirectoryPath.text;
         _projectData.ProjectPort = _projectPort.text;
-        // SaveProject takes the port from the settings field, as LoadProject puts it there.
-        _projectUI._videoRackSettingsUI._inputFieldRemotePort.text = _projectPort.text;
+        // SaveProject takes the port from the settings field; SetRemotePort puts it there and
+        // moves the server to it, as opening a project does.
+        _projectUI._videoRackSettingsUI.SetRemotePort(_projectPort.text);
         _projectData.MasterAudioLevel = 0;  //reset master volume level
 
         // Indexes by slider count, so each level list must be at least as long as its slider list.

@@ -81,15 +81,17 @@ namespace VideoRack.Tests
             project.DelayDevices[5] = 30f;
             Engine.Run(2.5f);
             // Bus faults: "-" leaves the player on its bus; after a clip change one of its players has no source.
-            PlaylistTests.AddPlayer(scene, "MediaPlayerRenderHeads", PlaylistTests.Clip(scene, "a", 1), PlaylistTests.Clip(scene, "b", 1));
+            PlaylistTests.AddPlayer(scene, "MediaPlayerRenderHeads", PlaylistTests.Clip(scene, "a", 1), PlaylistTests.Clip(scene, "b", 20, tone: true));
             scene.Do("toggle " + PlaylistTests.Strip + "MediaPlayerRenderHeads/_togglePlay on");
             Assert.True(Engine.RunUntil(() => TestScene.Text(PlaylistTests.Strip + "MediaPlayerRenderHeads/_textClipInfo").EndsWith("2 / 2"), 10f));
-            scene.Do("click " + PlaylistTests.Strip + "_buttonModuleSettings", "choose " + PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownAudioBus 0");
+            scene.Do("click " + PlaylistTests.Strip + "_buttonModuleSettings", "choose " + PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownAudioBus 2");
+            Assert.True(Engine.RunUntil(() => Find<Slider>(Soft + "Bus 2/Meter").value > 0.2f && Find<Slider>(Soft + "Bus 1/Meter").value < 0.01f, 5f));
+            scene.Do("choose " + PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownAudioBus 0");
             // The DeckLink input started in soft mode, so it made no source of its own.
             scene.Do("click Canvas/Button VideoRack Settings", "toggle Canvas/VideoRackSettings/_mixerModeToggle off", "click " + Ndi + "_buttonModuleSettings",
                 "choose " + Ndi + "_ModuleSettingsPopUp/_dropdownDevicesAudioBus 5", "click " + Bmd + "_buttonModuleSettings", "choose " + Bmd + "_ModuleSettingsPopUp/_dropdownDevicesAudioBus 2",
                 "click " + PlaylistTests.Strip + "_buttonModuleSettings", "choose " + PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownDevicesAudioBus 3");
-            Assert.Equal((1, project.ModulesData[2].ModuleUI._deviceAudioSource), (Find<TMP_Dropdown>(PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownAudioBus").value, Metre(Devices + "Device 3").Single()));
+            Assert.Equal((2, project.ModulesData[2].ModuleUI._deviceAudioSource), (Find<TMP_Dropdown>(PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownAudioBus").value, Metre(Devices + "Device 3").Single()));
             AudioSource ndi = Find<AudioSource>(Ndi + "NdiInputUI/NdiReceiver");
             Assert.Equal((false, "DevicesMixer", false), (project.MixerSoftMode, Find<Transform>("Canvas/MIXERS").Cast<Transform>().Last().name, Find<TMP_Dropdown>(Ndi + "_ModuleSettingsPopUp/_dropdownAudioBus").interactable));
             Assert.Equal(("DeviceAudio5", ndi), (ndi.outputAudioMixerGroup.name, Metre(Devices + "Device 5").Single()));
@@ -100,6 +102,9 @@ namespace VideoRack.Tests
             Engine.DialogAnswers.Enqueue(new[] { folder });
             scene.Do("click Canvas/Project/_buttonSaveProject", "click Canvas/Button VideoRack Settings", "toggle Canvas/VideoRackSettings/_mixerModeToggle on");
             Assert.Equal("SoftMixer", Find<Transform>("Canvas/MIXERS").Cast<Transform>().Last().name);
+            // Back in soft mode the player is heard on its bus again.
+            scene.Do("click " + PlaylistTests.Strip + "_buttonModuleSettings", "choose " + PlaylistTests.Strip + "_ModuleSettingsPopUp/_dropdownAudioBus 3");
+            Assert.True(Engine.RunUntil(() => Find<Slider>(Soft + "Bus 3/Meter").value > 0.2f, 5f));
             Assert.NotNull(RackConsole.Find("Canvas/AudioMasterSlider", false));
             Engine.DialogAnswers.Enqueue(new[] { Path.Combine(folder, "New Project.vvb") });
             scene.Do("click Canvas/Project/_buttonLoadProject", "wait 2.5");

@@ -91,6 +91,9 @@ namespace VideoRack.Tests
             scene.Do("click " + player + "_buttonNext", "toggle " + player + "_toggleStop on");
             Engine.Run(0.6f);
             Assert.Equal(Status.Stopped, module.Status);
+            // A list cleared while it plays stops the module first.
+            scene.Do("toggle " + player + "_togglePlay on", "click " + player + "_buttonNew", "wait 1.5");
+            Assert.Equal(Status.Stopped, module.Status);
             Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
 

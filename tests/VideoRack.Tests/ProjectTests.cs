@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using Player;
@@ -101,6 +102,7 @@ namespace VideoRack.Tests
             scene.Do("click Canvas/SaveProjectAs/_buttonBrowse", "type Canvas/SaveProjectAs/_projectPort 9100", "type Canvas/SaveProjectAs/_inputFieldProjectName Show copy",
                 "click Canvas/SaveProjectAs/_buttonOk");
             Assert.Equal("9100", Read(copies, "Show copy").ProjectPort);
+            Assert.Contains(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners(), listener => listener.Port == 9100);
             Assert.Equal("Show copy", Field("Canvas/Project/_inputFieldProjectName"));
             scene.Do("click Canvas/Project/_buttonSaveProject");
             Assert.Equal("Project saved " + Path.Combine(copies, "Show copy.vvb"), scene.Texts.Last(text => text.StartsWith("Project")));
