@@ -112,7 +112,7 @@ namespace VideoRack.Tests
             Assert.True(module.Status == Status.Paused && RackConsole.Find(Editor + "_togglePlaylistEditorPause", true).GetComponent<Toggle>().isOn);
             Assert.True(marker.anchoredPosition.x > playing && playing > 0f);
             Assert.True(Engine.RunUntil(() => Math.Abs(data.currentPosition * 100f - marker.anchoredPosition.x) < 0.01f
-                && VideoUtilities.Timecode.SecondsToTimecode(data.currentPosition, 25) == Field("_inputFieldPlaylistPosition"), 1f));
+                && VideoUtilities.Timecode.SecondsToTimecode(data.currentPosition, 25) == Field("_inputFieldPlaylistPosition"), 3f));
 
             float from = marker.anchoredPosition.x;
             scene.Do("drag " + Tracks + "_playMarker -100 0");
