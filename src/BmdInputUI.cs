@@ -121,8 +121,9 @@ public class BmdInputUI : MonoBehaviour
 
         _sliderVolume.SetValueWithoutNotify(_bmdInputData.Volume);
 
-        _selecteddevice = _bmdInputData.DeviceIndex;
-        _selectedmode = _bmdInputData.ModeIndex;
+        // The input starts on what the dropdowns show, also when a stored index is beyond the list.
+        _selecteddevice = _dropdownDevice.value;
+        _selectedmode = _dropdownMode.value;
     }
 
     private void UpdateDeviceList()
@@ -165,10 +166,11 @@ public class BmdInputUI : MonoBehaviour
 
     private void SelectDevice(int index)
     {
-        // Modes belong to the newly chosen device, so the list is rebuilt before restarting.
-        // _selectedmode keeps its previous index.
+        // Modes belong to the newly chosen device, so the list is rebuilt before restarting, and
+        // the input starts on the first mode that the rebuilt list shows.
         UpdateModeList();
         _selecteddevice = index;
+        _selectedmode = _dropdownMode.value;
         StartInput();
     }
 
@@ -189,7 +191,9 @@ public class BmdInputUI : MonoBehaviour
                 _deckLinkInput.Device.StopInput();
                 UnityEngine.Object.Destroy(_deckLinkHolder);
             }
-            StartCoroutine(_sTopTempo());
+            // A start still waiting is dropped, so only one holder is created.
+            StopCoroutine("_sTopTempo");
+            StartCoroutine("_sTopTempo");
         }
         catch (System.Exception e)
         {
@@ -216,6 +220,11 @@ public class BmdInputUI : MonoBehaviour
             addBMDAudioSource();
         }
         _deckLinkInput = _deckLinkHolder.AddComponent<DeckLinkInput>();
+        if (_deckLinkManager.GetDeviceByDeviceIndex(_selecteddevice) == null)
+        {
+            // No device connected: the input stays idle.
+            yield break;
+        }
         bool autoDetectMode = _deckLinkManager.GetDeviceByDeviceIndex(_selecteddevice).SupportsInputModeAutoDetection;
 
         _moduleUI.AudioSource = _audioSource;

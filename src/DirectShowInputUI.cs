@@ -216,21 +216,21 @@ public class DirectShowInputUI : MonoBehaviour
     void SelectInput(int index)
     {
 
-        _directShowInputData.InputIndex = index;
+        // The placeholder "---" is stored as -1, no choice, as LoadSettings reads it.
+        _directShowInputData.InputIndex = index < _dropdownInput.options.Count - 1 ? index : -1;
         StartInput();
     }
 
     void SelectMode(int index)
     {
-        _directShowInputData.ModeIndex = index;
+        _directShowInputData.ModeIndex = index < _dropdownMode.options.Count - 1 ? index : -1;
         StartInput();
     }
 
     void StartInput()
     {
-        // The dropdown is indexed by the saved DeviceIndex here, so that index must be within the
-        // device option list.
-        if(_directShowInputData.DeviceIndex > -1 && _dropdownDevice.options[_directShowInputData.DeviceIndex].text != "None") {
+        // The dropdown value is read here: a saved DeviceIndex beyond the list leaves it on "None".
+        if(_directShowInputData.DeviceIndex > -1 && _dropdownDevice.options[_dropdownDevice.value].text != "None") {
             if (_liveCameraDevice != null)
             {
                 // The previous device is stopped before the new one is fetched, so only one

@@ -88,6 +88,36 @@ namespace VideoRack.Tests
             Assert.Equal(module.Timecode, Text(input + "_textInputTimecode"));
             Assert.Equal((0.5f, 0.5f), (((BmdInputData)module.Input).Volume, bmd._deckLinkHolder.GetComponent<AudioSource>().volume));
             Assert.Equal((3, "3"), (module.VideoDelay, Text(input + "_delayValue")));
+
+            // Two mode changes within a second leave one capture running.
+            scene.Do("choose " + input + "_dropdownMode 3", "choose " + input + "_dropdownMode 5");
+            Engine.Run(1.5f);
+            Assert.Single(Engine.RootObjects, root => root.GetComponent<DeckLinkInput>() != null);
+            Assert.DoesNotContain("Exception", scene.Log.ToString());
+        }
+
+        [Fact]
+        public void CaptureModulesSavedWithADeviceNoLongerListedOpenOnTheDeviceShown()
+        {
+            using TestScene scene = new TestScene().Start();
+            scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleBmd", "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleDirectShow");
+            Engine.DialogAnswers.Enqueue(new[] { scene.Folder });
+            scene.Do("click Canvas/Project/_buttonSaveProject");
+            string file = Path.Combine(scene.Folder, "New Project.vvb");
+            ProjectData project = XmlFileOperation.Deserialize<ProjectData>(file);
+            ((BmdInputData)project.ModulesData[0].Input).DeviceIndex = 3;
+            ((DirectShowInputData)project.ModulesData[1].Input).DeviceIndex = 5;
+            XmlFileOperation.Serialize(project, file, true);
+
+            Engine.DialogAnswers.Enqueue(new[] { file });
+            scene.Do("click Canvas/Project/_buttonLoadProject");
+            Engine.Run(1.5f);
+            // The card module runs the one card listed; the camera module shows None and the rest of it loads.
+            ModuleData card = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
+            Assert.NotNull(card.ModuleUI.GetComponentInChildren<BmdInputUI>()._deckLinkHolder.GetComponent<DeckLinkInput>().Device);
+            Assert.Equal(0, ((BmdInputData)card.Input).DeviceIndex);
+            TMP_Dropdown device = RackConsole.Find(Strips + "New DirecShow/DirectShowInputUI/_dropdownDevice", true).GetComponent<TMP_Dropdown>();
+            Assert.Equal("None", device.options[device.value].text);
             Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
 
