@@ -73,6 +73,8 @@ public class BmdOutputUI : MonoBehaviour
         LoadSettings();
         if (_bmdOutputData.Enable)
         {
+            // As when the toggle turns on: the copy is made before the output starts.
+            UpdateSource();
             StartOutput();
         }
     }
@@ -149,11 +151,12 @@ public class BmdOutputUI : MonoBehaviour
         UnityEngine.Debug.Log($"Dvice called with index: {index}");
         UnityEngine.Debug.Log($"Device Before update: _bmdOutputData.DeviceIndex = {_bmdOutputData.DeviceIndex}");
 
-        // The mode list is rebuilt from the dropdown's new value, while the saved ModeIndex stays
-        // as it was and is reused on restart.
+        // The mode list is rebuilt from the dropdown's new value, and the saved ModeIndex follows
+        // the first mode that it shows.
         UpdateModeList();
 
         _bmdOutputData.DeviceIndex = index;
+        _bmdOutputData.ModeIndex = _dropdownMode.value;
 
         if (_bmdOutputData.Enable)
         {

@@ -89,16 +89,15 @@ public class RecorderUI : MonoBehaviour
             _recorderData = _moduleUI.ModuleData.Recorder;
             _frameCounter = 0;
 
-            // IndexOf gives -1 when the stored standard has no name in the list, which puts the
-            // dropdown on "Native" (index 0).
+            // IndexOf gives -1 when the stored standard is not set or has no name in the list, which
+            // puts the dropdown on "Native" (index 0).
             var videoStandardIndex =
-                VideoStandards.VideoStandardNameList.IndexOf(_recorderData.VideoStandard.ToString());
+                VideoStandards.VideoStandardNameList.IndexOf(_recorderData.VideoStandard?.ToString());
             _dropdownFormat.SetValueWithoutNotify(videoStandardIndex + 1);
-            // This check runs after ToString has already been called on VideoStandard above, and
-            // the fallback indexes the list with that same lookup result.
+            // A standard that is not set gets the unset standard of a new recorder.
             if (_recorderData.VideoStandard == null)
             {
-                _recorderData.VideoStandard = VideoStandards.VideoStandardList[videoStandardIndex];
+                _recorderData.VideoStandard = new VideoStandards.VideoStandard();
             }
 
             _dropdownTimecodeSource.ClearOptions();

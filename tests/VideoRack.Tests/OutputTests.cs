@@ -83,6 +83,24 @@ namespace VideoRack.Tests
         }
 
         [Fact]
+        public void DeckLinkOutputSavedOnSendsTheCopyWhenTheProjectIsOpened()
+        {
+            using TestScene scene = new TestScene().Start();
+            scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleNdi", "toggle " + Strips + "New NDI/BmdOutputUI/_toggleOutputEnable on");
+            Engine.DialogAnswers.Enqueue(new[] { scene.Folder });
+            scene.Do("click Canvas/Project/_buttonSaveProject");
+            Engine.DialogAnswers.Enqueue(new[] { Path.Combine(scene.Folder, "New Project.vvb") });
+            scene.Do("click Canvas/Project/_buttonLoadProject");
+            Engine.Run(1.5f);
+
+            ModuleData module = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
+            BmdOutputUI bmd = module.ModuleUI.GetComponentInChildren<BmdOutputUI>();
+            DeckLinkOutput card = (DeckLinkOutput)SceneBuilder.Get(bmd, "_deckLinkOutput");
+            Assert.Same(SceneBuilder.Get(bmd, "_outputTexture"), card._defaultTexture);
+            Assert.Same(module.ModuleUI.Texture, ((RenderTexture)card._defaultTexture).BlitSource);
+        }
+
+        [Fact]
         public void DisplayOutputFitsTheModulePictureToTheChosenDisplayAndSavesTheChoice()
         {
             using TestScene scene = new TestScene().Start();
@@ -141,6 +159,15 @@ namespace VideoRack.Tests
             RecorderData saved = XmlFileOperation.Deserialize<ProjectData>(Path.Combine(scene.Folder, "New Project.vvb")).ModulesData[0].Recorder;
             Assert.Equal((folder, "Motion JPEG", 1280, RecorderData.TimecodeSources.Preset, "10:20:30:12"), (saved.Path, saved.CodecName, saved.VideoStandard.Width, saved.TimecodeSource, saved.TimecodePreset));
             Assert.Equal((20f, 40f, 0.5f, false, 1f), (saved.average, saved.maximum, saved.quality, saved.hardDdecoder, saved.frameInterval));
+
+            // A recorder whose standard is not set opens with the rest of its settings.
+            ModuleData copy = XmlFileOperation.Deserialize<ProjectData>(Path.Combine(scene.Folder, "New Project.vvb")).ModulesData[0];
+            copy.Recorder.VideoStandard = null;
+            scene.Rack.ProjectUI.ProjectData.ModulesData.Add(copy);
+            scene.Rack.ProjectUI.ModuleListUI.LoadModule(copy);
+            Engine.Run(0.2f);
+            Assert.Equal("10:20:30:12", ((TMP_InputField)SceneBuilder.Get(copy.ModuleUI.GetComponentInChildren<RecorderUI>(), "_inputFieldTimecodePreset")).text);
+            Assert.NotNull(copy.Recorder.VideoStandard);
             Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
     }
