@@ -97,9 +97,10 @@ public class DisplayOutputUI : MonoBehaviour
     public void UpdateSource()
     {
         // Does nothing until the module has a texture and output is enabled; a new RenderTexture
-        // is created on every call.
+        // replaces the previous one, which is released, on every call.
         if (_moduleUI?.ModuleData?.ModuleUI?.Texture != null && _displayOutputData.DisplayEnable)
         {
+            _outputTexture?.Release();
             _outputTexture = new RenderTexture(_moduleUI.ModuleData.ModuleUI.Texture.width, _moduleUI.ModuleData.ModuleUI.Texture.height, 0);
             displayImage.texture = _outputTexture;
             _fullscreenMonitorDisplay.texture = _outputTexture;
@@ -149,9 +150,9 @@ public class DisplayOutputUI : MonoBehaviour
 
     private void Update()
     {
-        // Relies on Initialize and an enabled UpdateSource having run first, so the module, its
-        // texture and _outputTexture are set.
-        if (_displayOutputData.DisplayEnable)
+        // Relies on Initialize having run first; nothing is copied until an enabled UpdateSource
+        // has made _outputTexture.
+        if (_displayOutputData.DisplayEnable && _outputTexture != null)
         {
             Graphics.Blit(_moduleUI.ModuleData.ModuleUI.Texture, _outputTexture);
         }

@@ -296,11 +296,12 @@ public class MonitorUI : MonoBehaviour
 
             List<string> deviceModeOptions = new List<string>();
 
-            if (_deckLinkManager?.GetDeviceByDeviceIndex(_dropdownBmdDevice.value) != null)
+            // The device dropdown was just cleared, so the modes are those of the saved device.
+            if (_deckLinkManager?.GetDeviceByDeviceIndex(_monitorData.BmdInputDeviceIndex) != null)
             {
-                for (int i = 0; i < _deckLinkManager.GetDeviceByDeviceIndex(_dropdownBmdDevice.value).NumInputModes; i++)
+                for (int i = 0; i < _deckLinkManager.GetDeviceByDeviceIndex(_monitorData.BmdInputDeviceIndex).NumInputModes; i++)
                 {
-                    deviceModeOptions.Add(_deckLinkManager.GetDeviceByDeviceIndex(_dropdownBmdDevice.value).InputModes[i].ModeDescription + " - " + _deckLinkManager.GetDeviceByDeviceIndex(_dropdownBmdDevice.value).InputModes[i].PixelFormatDescription);
+                    deviceModeOptions.Add(_deckLinkManager.GetDeviceByDeviceIndex(_monitorData.BmdInputDeviceIndex).InputModes[i].ModeDescription + " - " + _deckLinkManager.GetDeviceByDeviceIndex(_monitorData.BmdInputDeviceIndex).InputModes[i].PixelFormatDescription);
                 }
 
                 _dropdownBmdDeviceMode.AddOptions(deviceModeOptions);
@@ -746,6 +747,7 @@ public class MonitorUI : MonoBehaviour
         int width = RoundToNearestMultiple(_monitorData.NdiOutputVideoStandard.Height, 16);
         int height = RoundToNearestMultiple(Mathf.RoundToInt(width * ratio), 16);
 
+        _outputTexture?.Release();
         _outputTexture = new RenderTexture(height, width, 0);
 
         UpdateSource();

@@ -258,9 +258,13 @@ public class NdiInputUI : MonoBehaviour
     // ================ AUDIO LISTENER ================
     private void AddAudioListener()
     {
-        // Each call adds one more AudioListener component; the coroutine only disables it after 1
-        // s and never removes it.
-        _audioListener = gameObject.AddComponent<AudioListener>();
+        // The component is added once and reused on each connect; the coroutine disables it after
+        // 1 s.
+        _audioListener = GetComponent<AudioListener>();
+        if (_audioListener == null)
+        {
+            _audioListener = gameObject.AddComponent<AudioListener>();
+        }
         StartCoroutine(DestroyAudioListenerAfterDelay());
     }
 

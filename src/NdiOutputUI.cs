@@ -188,7 +188,7 @@ public class NdiOutputUI : MonoBehaviour
     // ==================== OUTPUT TEXTURE ====================
     public void UpdateSource()
     {
-        if (_moduleUI.ModuleData.ModuleUI.Texture != null && _ndiOutputData.Enable)
+        if (_moduleUI.ModuleData.ModuleUI.Texture != null && _ndiOutputData?.Enable == true)
         {
             // Créer ou réinitialiser la texture de sortie
             if (_outputTexture == null || _outputTexture.width != _widthSender || _outputTexture.height != _HeightSender)
@@ -235,7 +235,7 @@ public class NdiOutputUI : MonoBehaviour
     private void Update()
     {
         // Sécurité : vérifie si les composants sont valides
-        if (_moduleUI?.ModuleData?.ModuleUI?.Texture == null)
+        if (_ndiOutputData == null || _moduleUI?.ModuleData?.ModuleUI?.Texture == null)
         {
             return;
         }
