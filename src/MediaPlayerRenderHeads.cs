@@ -271,7 +271,7 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
                 if (!_player[playerIndex].OpenMedia(mediaPath, false))                {
                     _moduleUI.VideoRackUI.Status.DisplayMessage("Failed to load media " + p, true);
                     _moduleUI.ModuleData.Status = ModuleData.StatusStates.Error;
-                    MediaPlayerData.ClipPlaying.MediaError = true;
+                    clip.MediaError = true;
                 }
             }
             else
@@ -660,7 +660,10 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
             MediaPlayerData.ClipCued = false;
 
             //OnAir
-            LoadMedia(_playerOnAir, MediaPlayerData.PlayList[playListIndex]);
+            if (playListIndex > -1)
+            {
+                LoadMedia(_playerOnAir, MediaPlayerData.PlayList[playListIndex]);
+            }
 
             //Next
             if (playListIndex > -1)

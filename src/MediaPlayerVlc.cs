@@ -386,9 +386,10 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 		{
 			MediaPlayerData.ClipCued = false;
 
-			// Indexed before the -1 check below, so a ClipPlaying that is not in the playlist
-			// throws here.
-			LoadMedia(_playerOnAir, MediaPlayerData.PlayList[currentClipIndexInPlaylist]);
+			if (currentClipIndexInPlaylist > -1)
+			{
+				LoadMedia(_playerOnAir, MediaPlayerData.PlayList[currentClipIndexInPlaylist]);
+			}
 
 			if (currentClipIndexInPlaylist > -1) // charge le clip suivant sur le player next
 			{
@@ -498,7 +499,7 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 				{
 					_moduleUI.VideoRackUI.Status.DisplayMessage("Failed to load media " + mediaPath + " " + e.Message, true);
 					_moduleUI.ModuleData.Status = ModuleData.StatusStates.Error;
-					MediaPlayerData.ClipPlaying.MediaError = true;
+					clip.MediaError = true;
 					Debug.Log(e.Message);
 				}
 

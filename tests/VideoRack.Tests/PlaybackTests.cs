@@ -133,6 +133,18 @@ namespace VideoRack.Tests
             scene.Do("click " + player + "_buttonRewind", "toggle " + player + "_togglePlay on");
             Assert.True(Engine.RunUntil(() => module.Status == Status.Stopped, 3f));
             Assert.Null(data.ClipPlaying);
+
+            // A file gone since it was listed fails as the previous clip is preloaded: that clip
+            // is flagged, not the one on air.
+            File.Delete(Path.Combine(scene.Folder, "d.mp4"));
+            scene.Do("toggle " + player + "_togglePlay on");
+            Assert.Equal((false, true), (data.PlayList[0].MediaError, data.PlayList[3].MediaError));
+            // Play after the selected clip was removed on the timeline loads nothing and doesn't throw.
+            string timeline = "Canvas/_canvasTimelineEditor/PlaylistEditor/Timeline/";
+            scene.Do("toggle " + player + "_toggleStop on", "toggle Canvas/_toggleTimelineEditor on", "click " + timeline + "Tracks View/Viewport/Tracks/_timeline/Clip 0",
+                "click " + timeline + "_buttonRemoveClip", "toggle Canvas/_toggleListView on", "toggle " + player + "_togglePlay on");
+            Assert.Equal(3, data.PlayList.Count);
+            Assert.DoesNotContain("out of range", scene.Log.ToString());
         }
 
         [Theory]
