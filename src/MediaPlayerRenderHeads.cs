@@ -510,6 +510,7 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
                     
                     if (mediaPlayer.Info.GetVideoWidth() > 0 && mediaPlayer.Info.GetVideoHeight() > 0)
                     {
+                        _playerTexture.Release();
                         _playerTexture = new RenderTexture(mediaPlayer.Info.GetVideoWidth(), mediaPlayer.Info.GetVideoHeight(), 0);
                         _moduleUI.Texture = _playerTexture;
                         
@@ -582,6 +583,15 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
         _player[_playerNext].Control.Pause();
 
         // Update fond video tampon
+        // A clip preloaded on a side player raised its size change off air, so the output takes
+        // the on-air clip's size here.
+        int width = _player[_playerOnAir].Info.GetVideoWidth();
+        int height = _player[_playerOnAir].Info.GetVideoHeight();
+        if (width > 0 && height > 0 && (width != _playerTexture.width || height != _playerTexture.height))
+        {
+            _playerTexture.Release();
+            _playerTexture = new RenderTexture(width, height, 0);
+        }
         _moduleUI.Texture = _playerTexture;
 
 
@@ -1089,9 +1099,9 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
         // file's start time: the rate changes once the position is past In.
         if (_clipLoaded && _player[_playerOnAir].Control.GetCurrentTime() > MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime)
         {
-            // Each press multiplies the current rate by 1.5, and on the backward button also flips
-            // its sign, so repeated presses alternate direction: 1, -1.5, 2.25.
-            float playbackRate = _player[_playerOnAir].Control.GetPlaybackRate() * -1.5f;
+            // Each press makes the rate 1.5 times faster and backward, so repeated presses rewind
+            // faster: -1.5, -2.25.
+            float playbackRate = -Math.Abs(_player[_playerOnAir].Control.GetPlaybackRate()) * 1.5f;
             _player[_playerOnAir].Control.SetPlaybackRate(playbackRate);
             _player[_playerOnAir].Control.Play();
             _moduleUI.ModuleData.Status = ModuleData.StatusStates.Seeking;
@@ -1102,7 +1112,7 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
     {
         if (_clipLoaded && _player[_playerOnAir].Control.GetCurrentTime() > MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime)
         {
-            float playbackRate = _player[_playerOnAir].Control.GetPlaybackRate() * 1.5f;
+            float playbackRate = Math.Abs(_player[_playerOnAir].Control.GetPlaybackRate()) * 1.5f;
             _player[_playerOnAir].Control.SetPlaybackRate(playbackRate);
             _player[_playerOnAir].Control.Play();
             _moduleUI.ModuleData.Status = ModuleData.StatusStates.Seeking;

@@ -44,6 +44,8 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 
 	private bool _mediaEndEvent;
 
+	private float _backwardRate;
+
 	#endregion
 
 
@@ -903,11 +905,14 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 	{
 		if (_clipLoaded && _time/1000 > MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime)
 		{
-			// Both directions multiply the current rate by 1.5, so repeated presses compound it,
-			// for example 1, 1.5, 2.25. Play, Pause and the skip commands set the rate back to 1.
-			float newRate = _player[_playerOnAir].Player.Rate * 1.5f;
-			_player[_playerOnAir].Player.SetRate(newRate);
-			_player[_playerOnAir].Player.Play();
+			// libvlc plays forward only, so the player waits paused while Update steps its time
+			// back. Each press rewinds 1.5 times faster, for example 1.5, 2.25. Play, Pause, Stop
+			// and the skip commands end it, as they leave Seeking.
+			_backwardRate = _backwardRate > 0 ? _backwardRate * 1.5f : 1.5f;
+			if (_player[_playerOnAir].Player.State != LibVLCSharp.VLCState.Paused)
+			{
+				_player[_playerOnAir].Player.Pause();
+			}
 			_moduleUI.ModuleData.Status = ModuleData.StatusStates.Seeking;
 
 			Debug.Log("Fast backward");
@@ -918,6 +923,7 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 	{
 		if (_clipLoaded && _time / 1000 > MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime)
 		{
+			_backwardRate = 0;
 			float newRate = _player[_playerOnAir].Player.Rate * 1.5f;
 			_player[_playerOnAir].Player.SetRate(newRate);
 			_player[_playerOnAir].Player.Play();
@@ -927,6 +933,7 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 
 	public override void SetClipPosition(float position)
 	{
+		_backwardRate = 0;
 		if (_clipLoaded)
 		{
 			// Position is in seconds relative to In.
@@ -949,6 +956,17 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 	#region Unity events
 	void Update()
 	{
+		// Fast backward steps the paused on-air player back by its rate each frame, down to In.
+		if (_backwardRate > 0 && _moduleUI.ModuleData.Status == ModuleData.StatusStates.Seeking)
+		{
+			long inTime = Convert.ToInt64((MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime) * 1000);
+			_player[_playerOnAir].Player.SetTime(Math.Max(inTime, _player[_playerOnAir].Player.Time - Convert.ToInt64(_backwardRate * Time.deltaTime * 1000)), true);
+		}
+		else
+		{
+			_backwardRate = 0;
+		}
+
 		UpdateTC();
 		CheckEndOfClip();
 	}
@@ -987,20 +1005,27 @@ public class MediaPlayerVlc : MediaPlayerUI.MediaPlayerBase
 	{
 		while (true)
 		{
-			// The external texture is created once, from the first decoded frame that has a
-			// non-zero size. After that only its native pointer is swapped. The render texture is
-			// resized to match and the outputs are refreshed.
+			// The external texture is created from the first decoded frame that has a non-zero
+			// size, and again once a clip of another size is on air. Otherwise only its native
+			// pointer is swapped. The render texture is resized to match and the outputs are
+			// refreshed.
+			uint width = 0;
+			uint height = 0;
+			_player[_playerOnAir].Player.Size(0, ref width, ref height);
+			if (_playerTexture != null && width != 0 && height != 0 && (width != _playerTexture.width || height != _playerTexture.height))
+			{
+				Destroy(_playerTexture);
+				_playerTexture = null;
+			}
+
 			if (_playerTexture == null)
 			{
-				uint width = 0;
-				uint height = 0;
-				_player[_playerOnAir].Player.Size(0, ref width, ref height);
-
 				var texturePointer = _player[_playerOnAir].Player.GetTexture(out var updated);
 
 				if (width != 0 && height != 0 && updated && texturePointer != IntPtr.Zero)
 				{
 					_playerTexture = Texture2D.CreateExternalTexture((int)width, (int)height, TextureFormat.BGRA32, false, true, texturePointer);
+					_playerRenderTexture.Release();
 					_playerRenderTexture.width = (int)width;
 					_playerRenderTexture.height = (int)height;
 

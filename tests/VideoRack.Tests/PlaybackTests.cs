@@ -39,7 +39,10 @@ namespace VideoRack.Tests
         {
             using TestScene scene = new TestScene().Start();
             // Clip a's In is 10 s in media time, 0 s in the file: fast forward and backward act on it.
-            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 3, "00:00:10:00"), PlaylistTests.Clip(scene, "b", 1));
+            // Clip b is 320x240: the output takes its size when b comes on air.
+            string b = Path.Combine(scene.Folder, "b.mp4");
+            System.Diagnostics.Process.Start("ffmpeg", new[] { "-v", "error", "-f", "lavfi", "-i", "testsrc=duration=1:size=320x240:rate=25", b }).WaitForExit();
+            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 3, "00:00:10:00"), b);
             ModuleData module = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
             string player = PlaylistTests.Strip + type + "/";
 
@@ -55,6 +58,10 @@ namespace VideoRack.Tests
             Assert.Equal(Status.Seeking, module.Status);
             scene.Do("toggle " + player + "_togglePause on", "toggle " + player + "_toggleFastBackward on");
             Assert.Equal((Status.Seeking, false), (module.Status, IsOn(player + "_togglePause")));
+            // A second press rewinds faster; it doesn't play forward.
+            string position = Text(player + "_textClipPosition");
+            scene.Do("toggle " + player + "_toggleFastBackward off", "toggle " + player + "_toggleFastBackward on", "wait 0.3");
+            Assert.True(string.CompareOrdinal(Text(player + "_textClipPosition"), position) < 0, position + " " + Text(player + "_textClipPosition"));
 
             scene.Do("toggle " + player + "_togglePause on", "slide " + player + "_scrollbarClipPosition 0.5");
             Engine.Run(0.2f);
@@ -64,6 +71,7 @@ namespace VideoRack.Tests
 
             scene.Do("click " + player + "_buttonNext");
             Assert.Same(data.PlayList[1], data.ClipPlaying);
+            Assert.True(Engine.RunUntil(() => (module.ModuleUI.Texture.width, module.ModuleUI.Texture.height) == (320, 240), 2f));
             scene.Do("click " + player + "_buttonPrevious");
             Assert.Same(data.PlayList[0], data.ClipPlaying);
             scene.Do("slide " + player + "_scrollbarPlaylistPosition 0.9");
