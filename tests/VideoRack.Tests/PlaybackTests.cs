@@ -39,7 +39,10 @@ namespace VideoRack.Tests
         {
             using TestScene scene = new TestScene().Start();
             // Clip a's In is 10 s in media time, 0 s in the file: fast forward and backward act on it.
-            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 3, "00:00:10:00"), PlaylistTests.Clip(scene, "b", 1));
+            // Clip b is 320x240: the output takes its size when b comes on air.
+            string b = Path.Combine(scene.Folder, "b.mp4");
+            System.Diagnostics.Process.Start("ffmpeg", new[] { "-v", "error", "-f", "lavfi", "-i", "testsrc=duration=1:size=320x240:rate=25", b }).WaitForExit();
+            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 3, "00:00:10:00"), b);
             ModuleData module = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
             string player = PlaylistTests.Strip + type + "/";
 
@@ -55,6 +58,10 @@ namespace VideoRack.Tests
             Assert.Equal(Status.Seeking, module.Status);
             scene.Do("toggle " + player + "_togglePause on", "toggle " + player + "_toggleFastBackward on");
             Assert.Equal((Status.Seeking, false), (module.Status, IsOn(player + "_togglePause")));
+            // A second press rewinds faster; it doesn't play forward.
+            string position = Text(player + "_textClipPosition");
+            scene.Do("toggle " + player + "_toggleFastBackward off", "toggle " + player + "_toggleFastBackward on", "wait 0.3");
+            Assert.True(string.CompareOrdinal(Text(player + "_textClipPosition"), position) < 0, position + " " + Text(player + "_textClipPosition"));
 
             scene.Do("toggle " + player + "_togglePause on", "slide " + player + "_scrollbarClipPosition 0.5");
             Engine.Run(0.2f);
@@ -64,6 +71,7 @@ namespace VideoRack.Tests
 
             scene.Do("click " + player + "_buttonNext");
             Assert.Same(data.PlayList[1], data.ClipPlaying);
+            Assert.True(Engine.RunUntil(() => (module.ModuleUI.Texture.width, module.ModuleUI.Texture.height) == (320, 240), 2f));
             scene.Do("click " + player + "_buttonPrevious");
             Assert.Same(data.PlayList[0], data.ClipPlaying);
             scene.Do("slide " + player + "_scrollbarPlaylistPosition 0.9");
@@ -133,6 +141,18 @@ namespace VideoRack.Tests
             scene.Do("click " + player + "_buttonRewind", "toggle " + player + "_togglePlay on");
             Assert.True(Engine.RunUntil(() => module.Status == Status.Stopped, 3f));
             Assert.Null(data.ClipPlaying);
+
+            // A file gone since it was listed fails as the previous clip is preloaded: that clip
+            // is flagged, not the one on air.
+            File.Delete(Path.Combine(scene.Folder, "d.mp4"));
+            scene.Do("toggle " + player + "_togglePlay on");
+            Assert.Equal((false, true), (data.PlayList[0].MediaError, data.PlayList[3].MediaError));
+            // Play after the selected clip was removed on the timeline loads nothing and doesn't throw.
+            string timeline = "Canvas/_canvasTimelineEditor/PlaylistEditor/Timeline/";
+            scene.Do("toggle " + player + "_toggleStop on", "toggle Canvas/_toggleTimelineEditor on", "click " + timeline + "Tracks View/Viewport/Tracks/_timeline/Clip 0",
+                "click " + timeline + "_buttonRemoveClip", "toggle Canvas/_toggleListView on", "toggle " + player + "_togglePlay on");
+            Assert.Equal(3, data.PlayList.Count);
+            Assert.DoesNotContain("out of range", scene.Log.ToString());
         }
 
         [Theory]
