@@ -176,7 +176,7 @@ namespace VideoUtilities
 
                 var result = new VideoStandard(1920, 1080, 25f, false);
 
-                if (textVideoformat.IndexOf("PAL", System.StringComparison.OrdinalIgnoreCase) >= 1)
+                if (textVideoformat.IndexOf("PAL", System.StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     result.Width = 720;
                     result.Height = 576;
@@ -184,7 +184,7 @@ namespace VideoUtilities
                     result.Interlaced = true;
                 }
 
-                if (textVideoformat.IndexOf("NTSC", System.StringComparison.OrdinalIgnoreCase) >= 1)
+                if (textVideoformat.IndexOf("NTSC", System.StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     result.Width = 720;
                     result.Height = 480;
@@ -192,19 +192,19 @@ namespace VideoUtilities
                     result.Interlaced = true;
                 }
 
-                if (textVideoformat.IndexOf("sd", System.StringComparison.OrdinalIgnoreCase) >= 1)
+                if (textVideoformat.IndexOf("sd", System.StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     result.Width = 720;
                     result.Height = 576;
                 }
 
-                if (textVideoformat.IndexOf("2k", System.StringComparison.OrdinalIgnoreCase) >= 1)
+                if (textVideoformat.IndexOf("2k", System.StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     result.Width = 2560;
                     result.Height = 1440;
                 }
 
-                if (textVideoformat.IndexOf("4k", System.StringComparison.OrdinalIgnoreCase) >= 1)
+                if (textVideoformat.IndexOf("4k", System.StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     result.Width = 4096;
                     result.Height = 2160;
@@ -252,7 +252,7 @@ namespace VideoUtilities
 
                 if (textVideoformat.IndexOf("23") > 1)
                 {
-                    result.Framerate = 23.976f;
+                    result.Framerate = 23.98f;
                 }
 
                 if (textVideoformat.IndexOf("24") > 1)
@@ -280,7 +280,8 @@ namespace VideoUtilities
                     result.Framerate = 59.94f;
                 }
 
-                if (textVideoformat.IndexOf("60") > 1)
+                // The 60 inside a 2160 height is not a rate.
+                if (textVideoformat.LastIndexOf("60") > textVideoformat.IndexOf("2160") + 2)
                 {
                     result.Framerate = 60f;
                 }

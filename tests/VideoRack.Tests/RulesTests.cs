@@ -27,6 +27,21 @@ namespace VideoRack.Tests
         }
 
         [Fact]
+        public void VideoStandardParseReadsDeckFormatNames()
+        {
+            (int, int, float, bool) Parse(string text)
+            {
+                VideoStandards.VideoStandard standard = VideoStandards.VideoStandard.Parse(text);
+                return (standard.Width, standard.Height, standard.Framerate, standard.Interlaced);
+            }
+            Assert.Equal((3840, 2160, 25f, false), Parse(VideoStandards.Video2160p25.ToString()));
+            Assert.Equal((3840, 2160, 60f, false), Parse(VideoStandards.Video2160p60.ToString()));
+            Assert.Equal((720, 576, 50f, true), Parse("PAL"));
+            Assert.Equal((4096, 2160, 25f, false), Parse("4Kp25"));
+            Assert.Equal(4, VideoStandards.GetVideoStandardIndex(VideoStandards.VideoStandard.Parse("1080p23976")));
+        }
+
+        [Fact]
         public void XmlFileOperationReportsWrittenExistingFailedAndUnreadable()
         {
             string folder = Directory.CreateTempSubdirectory().FullName;
