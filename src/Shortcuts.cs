@@ -29,17 +29,17 @@ public class Shortcuts : MonoBehaviour
         if (Input.anyKeyDown)
         {
             // Exit to PGM by pressing escape
-            if (Input.GetKey(KeyCode.Escape))
+            if (Input.GetKey(KeyCode.Escape) && !Focus)
             {
                 _videoRackUI.MonitorUI.SetDisplayEnable(false);
             }
 
             // Close Settings pop up by pressing escape
-            if (Input.GetKey(KeyCode.Escape))
+            if (Input.GetKey(KeyCode.Escape) && !Focus)
                 _videoRackSettingsUI.SetInterfaceDisplay(0);
 
             // KeyCode Space toggle play and pause
-            if (Input.GetKey(KeyCode.Space) && _videoRackUI.VideoRackData.ViewMode == VideoRack.VideoRackData.ViewModes.Timeline)
+            if (Input.GetKey(KeyCode.Space) && !Focus && _videoRackUI.VideoRackData.ViewMode == VideoRack.VideoRackData.ViewModes.Timeline)
             {
                 _videoRackUI.PlaylistEditorUI.PlayPause();
             }

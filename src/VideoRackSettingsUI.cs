@@ -104,7 +104,7 @@ public class VideoRackSettingsUI : MonoBehaviour
         _dropdownVideoStandard.SetValueWithoutNotify(VideoUtilities.VideoStandards.GetVideoStandardIndex(_videoRackData.VideoStandard));
 
         // timecode framerate
-        int timecodeFramerateIndex = _dropdownTimecodeFramerate.options.FindIndex((option) => option.text == _videoRackData.TimecodeFramerate.ToString());
+        int timecodeFramerateIndex = _dropdownTimecodeFramerate.options.FindIndex((option) => option.text == _videoRackData.TimecodeFramerate.ToString(System.Globalization.CultureInfo.InvariantCulture));
         _dropdownTimecodeFramerate.SetValueWithoutNotify(timecodeFramerateIndex);
 
         // Ethernet
@@ -204,7 +204,7 @@ public class VideoRackSettingsUI : MonoBehaviour
 
     void SetTimecodeFramerate(int framerateIndex)
     {
-        _videoRackData.TimecodeFramerate = float.Parse(_dropdownTimecodeFramerate.options[framerateIndex].text);
+        _videoRackData.TimecodeFramerate = float.Parse(_dropdownTimecodeFramerate.options[framerateIndex].text, System.Globalization.CultureInfo.InvariantCulture);
         _videoRackUI.SaveVideoRackData();
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Player;
 using SocketUtilities;
@@ -106,6 +107,22 @@ namespace VideoRack.Tests
             // Opening the panel again keeps the mixer mode the user chose.
             RackConsole.Execute("click Canvas/Button VideoRack Settings");
             Assert.False(Find<Toggle>(panel + "_mixerModeToggle").isOn);
+
+            // A fractional rate on a system whose decimal separator is a comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("fr-FR");
+            try
+            {
+                RackConsole.Execute("choose " + panel + "_dropdownTimecodeFramerate 3");
+                Assert.Equal(29.97f, SettingsFile(scene).TimecodeFramerate);
+                using TestScene restart = new TestScene(scene.Folder).Start();
+                RackConsole.Execute("click Canvas/Button VideoRack Settings");
+                Assert.Equal(3, Find<TMP_Dropdown>(panel + "_dropdownTimecodeFramerate").value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -156,6 +173,19 @@ namespace VideoRack.Tests
             RackConsole.Execute("key RightControl Keypad2");
             Engine.Frame();
             Assert.Same(project.ModulesData[1], project.ModuleSelected);
+
+            // While an input field has the focus, Escape and Space are typed, not shortcuts.
+            RackConsole.Execute("key F11");
+            Engine.Frame();
+            Shortcuts shortcuts = scene.Rack.GetComponent<Shortcuts>();
+            shortcuts.Focus = true;
+            RackConsole.Execute("key Escape");
+            Engine.Frame();
+            Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
+            shortcuts.Focus = false;
+            RackConsole.Execute("key Escape");
+            Engine.Frame();
+            Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
         }
 
         [Fact]
