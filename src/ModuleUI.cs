@@ -211,7 +211,10 @@ public class ModuleUI : MonoBehaviour
             _recorderUI.Initialize(this);
         }
         // Both bus trackers start at the saved buses, so the first routing does not remove an
-        // entry for a bus the module was never placed on.
+        // entry for a bus the module was never placed on. Bus 0, "-", names no bus: a module saved
+        // on it starts on bus 1, the data's default.
+        if (ModuleData.AudioBus == 0)
+            ModuleData.AudioBus = 1;
         valueTmp = ModuleData.AudioBus;
         devValueTmp = ModuleData.DevAudioBus;
         _autoMute.isOn = ModuleData.AutoMute;
@@ -1062,7 +1065,8 @@ public class ModuleUI : MonoBehaviour
     // fonction pour mettre à jour le mix
     public void updateMixer(bool value)
     {
-        if (_projectData.MixerSoftMode == true)
+        // Bus 0, "-", is left by a module built in hardware mode: it is on no main bus to fade.
+        if (_projectData.MixerSoftMode == true && _dropdownAudioBus.value > 0)
         {
             if (ModuleData.Type.Name == ModuleData.ModuleTypeList.ModuleTypeNames.Ndi ||
             ModuleData.Type.Name == ModuleData.ModuleTypeList.ModuleTypeNames.MediaPlayerRenderHeads ||
@@ -1075,8 +1079,7 @@ public class ModuleUI : MonoBehaviour
                     if (_toggleModule.isOn == false && _autoMute.isOn == true)
                     {
                         // Auto-mute fades the bus to -80, the usual silent floor of the Unity
-                        // mixer, over 200 ms. The bus index is the dropdown value minus one, so
-                        // dropdown value 0 would give -1 and fail on the slider lookup.
+                        // mixer, over 200 ms. The bus index is the dropdown value minus one.
                         StartCoroutine(SmoothTransition(-80f, 0.200f, (_dropdownAudioBus.value - 1)));
                         ModuleData.AutoMute = _autoMute.isOn;
                     }

@@ -116,6 +116,31 @@ namespace VideoRack.Tests
         }
 
         [Fact]
+        public void ModulesBuiltInHardwareModeOrSavedOnNoBusSelectAndLoadInSoftMode()
+        {
+            // Built in hardware mode, a module's bus dropdown stays on "-" when soft mode comes back.
+            using TestScene scene = Scene();
+            scene.Do("click Canvas/Button VideoRack Settings", "toggle Canvas/VideoRackSettings/_mixerModeToggle off", "click Canvas/_buttonAddModule",
+                "click Canvas/AddModule/_buttonAddModuleNdi", "click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleMediaPlayerRenderHeads", "wait 2.5");
+            scene.Do("toggle Canvas/VideoRackSettings/_mixerModeToggle on", "toggle " + Ndi + "_toggleModule on", "wait 0.3");
+            Assert.Same(scene.Rack.ProjectUI.ProjectData.ModulesData[0], scene.Rack.ProjectUI.ProjectData.ModuleSelected);
+            Assert.DoesNotContain("Exception", scene.Log.ToString());
+
+            // A project saved with the module on "-" opens with it on bus 1.
+            string folder = Path.Combine(scene.Folder, "Documents", ProjectUI.DefaultFolderName);
+            string file = Path.Combine(folder, "New Project.vvb");
+            Engine.DialogAnswers.Enqueue(new[] { folder });
+            scene.Do("click Canvas/Project/_buttonSaveProject");
+            ProjectData saved = XmlFileOperation.Deserialize<ProjectData>(file);
+            saved.ModulesData[0].AudioBus = 0;
+            XmlFileOperation.Serialize(saved, file, true);
+            Engine.DialogAnswers.Enqueue(new[] { file });
+            scene.Do("click Canvas/Project/_buttonLoadProject", "wait 2.5");
+            Assert.Equal(Find<AudioSource>(Ndi + "NdiInputUI/NdiReceiver"), Metre(Soft + "Bus 1").First());
+            Assert.DoesNotContain("Exception", scene.Log.ToString());
+        }
+
+        [Fact]
         public void FadersAndDelaysSetTheMixersAndAreSavedDoubleClickResetsAFader()
         {
             using TestScene scene = Scene();
