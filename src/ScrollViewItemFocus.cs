@@ -115,7 +115,9 @@ public class ScrollViewItemFocus : MonoBehaviour
     /// <returns>Position cible de la barre de défilement.</returns>
     private float CalculateScrollTarget(float itemPosition, float itemHeight, float contentHeight)
     {
-        var viewportHeight = GetComponentInParent<ScrollRect>().viewport.rect.height;
+        // Without a viewport the scroll view's own rect is the view, as the ScrollRect itself takes it.
+        var scrollRect = GetComponentInParent<ScrollRect>();
+        var viewportHeight = (scrollRect.viewport ? scrollRect.viewport : (RectTransform)scrollRect.transform).rect.height;
 
         // Calcule un offset pour centrer l'élément dans la fenêtre de défilement.
         float offset = (viewportHeight - itemHeight) / 2;

@@ -201,8 +201,9 @@ namespace AudioStreamDemo {
 						audioStreamInput.gameObject.name,
 						audioStreamInput.OnError, includeLoopbacks);
 					// The list has been rebuilt, so the old index may point past its end. If that
-					// index was not 0, the check below sees the change and re-applies the device.
+					// index was not 0, or another device is now at 0, the check below re-applies it.
 					selectedListInput = 0;
+					if (availableInputs[0].guid != inputDevice.guid) previousSelectedListInput = -1;
 				}
 			}
 

@@ -81,6 +81,8 @@ namespace VideoRack.Tests
                 scene.Do("click Canvas/_buttonAddModule", "click " + AddPanel + "_buttonAddModule" + button);
             }
             ProjectData project = scene.Rack.ProjectUI.ProjectData;
+            // A scroll view may leave its viewport unset: the focus animation then uses the view's own rect.
+            Player.RackConsole.Find("Canvas/_canvasModuleViewList/Strips View", true).GetComponent<ScrollRect>().viewport = null;
 
             scene.Do("toggle " + Rows + project.ModulesData[0].Name + " on");
             Assert.Same(project.ModulesData[0], project.ModuleSelected);
@@ -92,6 +94,7 @@ namespace VideoRack.Tests
             scene.Do("key LeftControl Keypad2");
             Assert.Same(project.ModulesData[1], project.ModuleSelected);
             Assert.True(Player.RackConsole.Find(Rows + "New Videohub", true).GetComponent<Toggle>().isOn);
+            Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
 
         [Fact]
