@@ -282,6 +282,8 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
     private void Close()
     {
         _mediaPlayerUIEditor.Control.Stop();
+        // The next Open makes a new player, so this one goes with its decoder.
+        Destroy(_mediaPlayerUIEditor.gameObject);
         this.gameObject.SetActive(false);
     }
 
@@ -289,8 +291,12 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
     {
         if (_editorDisplay.texture != null)
         {
-            // A new render texture is created at the video's own size each time this runs. It only
-            // runs once the display already holds a texture.
+            // A new render texture is created at the video's own size each time this runs, and the
+            // previous one is released. It only runs once the display already holds a texture.
+            if (_playerTexture != null)
+            {
+                _playerTexture.Release();
+            }
             _playerTexture = new RenderTexture(_mediaPlayerUIEditor.Info.GetVideoWidth(), _mediaPlayerUIEditor.Info.GetVideoHeight(), 0);
             _editorDisplay.texture = _playerTexture;
 

@@ -392,9 +392,9 @@ public class MediaPlayerUI : MonoBehaviour
 
             // Get the file path from the selected file
             string filePath = files[0].Name;
-            // The path label is set to the full selected file path, while LastPlaylistPath below
-            // stores only the directory.
-            _textPlaylistPath.text = filePath;
+            // The path label is set to the selected file's directory, as LastPlaylistPath below:
+            // Save reads it as the folder.
+            _textPlaylistPath.text = System.IO.Path.GetDirectoryName(filePath);
 
             // Normalize UNC path by handling the double backslashes at the beginning
             if (filePath.StartsWith(@"\\"))
@@ -457,6 +457,12 @@ public class MediaPlayerUI : MonoBehaviour
 
         private void OnFolderSelected(IList<ItemWithStream> files)
         {
+            // A cancelled dialog returns nothing and leaves the path as it was.
+            if (files == null || files.Count == 0)
+            {
+                return;
+            }
+
             // Récupérer le chemin du dossier sélectionné
             string path = files[0].Name;
             _textPlaylistPath.text = path;
@@ -497,6 +503,12 @@ public class MediaPlayerUI : MonoBehaviour
 
         private void OnFilesSelected(IList<ItemWithStream> files)
         {
+            // A cancelled dialog returns nothing and adds nothing.
+            if (files == null || files.Count == 0)
+            {
+                return;
+            }
+
             Debug.Log(" fichier path " + files[0].Name);
             AddMedia(files[0].Name);
         }
@@ -597,8 +609,11 @@ public class MediaPlayerUI : MonoBehaviour
             if (MediaPlayerData.PlayList.Count > 0)
             {
                 // The selected clip is matched by Id. The copy is inserted directly after it with
-                // an Id one above the current maximum, so Ids stay unique.
-                ClipData clipData = MediaPlayerData.PlayList.Where((clip) => clip.Id == MediaPlayerData.ClipSelected.Id).FirstOrDefault();
+                // an Id one above the current maximum, so Ids stay unique. Nothing happens when no
+                // listed clip is selected.
+                ClipData clipData = MediaPlayerData.PlayList.Where((clip) => clip.Id == MediaPlayerData.ClipSelected?.Id).FirstOrDefault();
+                if (clipData == null)
+                    return;
                 int index = MediaPlayerData.PlayList.IndexOf(clipData);
 
                 ClipData duplicate = clipData.DeepCopy();
@@ -635,7 +650,7 @@ public class MediaPlayerUI : MonoBehaviour
         {
             if (MediaPlayerData.PlayList.Count > 0)
             {
-                ClipData clipData = MediaPlayerData.PlayList.Where((clip) => clip.Id == MediaPlayerData.ClipSelected.Id).FirstOrDefault();
+                ClipData clipData = MediaPlayerData.PlayList.Where((clip) => clip.Id == MediaPlayerData.ClipSelected?.Id).FirstOrDefault();
                 int index = MediaPlayerData.PlayList.IndexOf(clipData);
 
                 if (index > 0)
@@ -654,12 +669,13 @@ public class MediaPlayerUI : MonoBehaviour
         {
             if (MediaPlayerData.PlayList.Count > 0)
             {
-                ClipData clipData = MediaPlayerData.PlayList.Where((clip) => clip.Id == MediaPlayerData.ClipSelected.Id).FirstOrDefault();
+                ClipData clipData = MediaPlayerData.PlayList.Where((clip) => clip.Id == MediaPlayerData.ClipSelected?.Id).FirstOrDefault();
                 int index = MediaPlayerData.PlayList.IndexOf(clipData);
 
                 // Inserting at index + 2 puts the copy after the next clip while the original is
-                // still at index, so the original is removed afterwards.
-                if (index < MediaPlayerData.PlayList.Count - 1)
+                // still at index, so the original is removed afterwards. No listed clip selected
+                // (index -1) moves nothing.
+                if (index >= 0 && index < MediaPlayerData.PlayList.Count - 1)
                 {
                     MediaPlayerData.PlayList.Insert(index + 2, MediaPlayerData.PlayList[index]);
                     MediaPlayerData.PlayList.RemoveAt(index);

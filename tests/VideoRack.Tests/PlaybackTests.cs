@@ -195,6 +195,8 @@ namespace VideoRack.Tests
 
             scene.Do("click " + row + "_buttonClipSettings", "click " + editor + "_buttonClearOut", "type " + editor + "_inputFieldTimecodeIn 01:00:00:10", "click " + editor + "_buttonCancel");
             Assert.Equal((3600f, 3601.48f), (data.PlayList[0].In, data.PlayList[0].Out));
+            // Each close lets its player go.
+            Assert.Empty(RackConsole.Find(PlaylistTests.Strip + "MediaPlayerVlc", true).GetComponent<MediaPlayerUI>().ClipEditor.GetComponentsInChildren<RenderHeads.Media.AVProVideo.MediaPlayer>(true));
         }
 
         [Fact]

@@ -82,6 +82,12 @@ namespace VideoRack.Tests
             Assert.Equal(SceneBuilder.Get(missing, "_colorItemError"), ((Image)SceneBuilder.Get(missing, "_colorItemImage")).color);
             Assert.Equal("00:00:03:00", RackConsole.Find(Strip + "MediaPlayerRenderHeads/PlayList View/Viewport/PlayList/MediaPlayerModulePlaylistTotal(Clone)/textTotalDuration", true)
                 .GetComponent<TMP_Text>().text);
+
+            // A cancelled add dialog adds nothing.
+            Engine.DialogAnswers.Enqueue(null);
+            scene.Do("click " + Strip + "MediaPlayerRenderHeads/_buttonAdd");
+            Assert.Equal(3, data.PlayList.Count);
+            Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
 
         [Fact]
@@ -149,8 +155,10 @@ namespace VideoRack.Tests
             scene.Do("click " + player + "_buttonSetAllClipsEndHold");
             var saved = data.PlayList.Select(clip => (clip.Name, clip.In, clip.Out, clip.EndMode, clip.Media.Path, clip.Media.Filename)).ToList();
 
+            // The first folder dialog is cancelled.
+            Engine.DialogAnswers.Enqueue(null);
             Engine.DialogAnswers.Enqueue(new[] { lists });
-            scene.Do("click " + player + "_buttonOpenSavePlaylistPopUp", "type " + player + "_savePlaylistPopUp/_inputFieldPlaylistName show 1",
+            scene.Do("click " + player + "_buttonOpenSavePlaylistPopUp", "type " + player + "_savePlaylistPopUp/_inputFieldPlaylistName show 1", "click " + player + "_savePlaylistPopUp/_buttonBrowsePlaylistPath",
                 "click " + player + "_savePlaylistPopUp/_buttonBrowsePlaylistPath", "click " + player + "_savePlaylistPopUp/_buttonSavePlaylist", "click " + player + "_buttonNew");
             Assert.Empty(data.PlayList);
 
@@ -158,6 +166,13 @@ namespace VideoRack.Tests
             scene.Do("click " + player + "_buttonLoadPlaylist");
             Assert.Equal(saved, data.PlayList.Select(clip => (clip.Name, clip.In, clip.Out, clip.EndMode, clip.Media.Path, clip.Media.Filename)));
             Assert.Equal(2, Rows("MediaPlayerVlc").Length);
+
+            // The loaded list saves back into its folder.
+            File.Delete(Path.Combine(lists, "show 1" + MediaPlayerData.PlaylistFileExtension));
+            scene.Do("click " + player + "_buttonOpenSavePlaylistPopUp", "click " + player + "_savePlaylistPopUp/_buttonSavePlaylist");
+            Assert.True(File.Exists(Path.Combine(lists, "show 1" + MediaPlayerData.PlaylistFileExtension)));
+            Assert.Equal(lists, data.LastPlaylistPath);
+            Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
     }
 }
