@@ -86,8 +86,11 @@ public class MediaLibraryUI : MonoBehaviour
 
     public void AddSelectedToMediaPlayer()
     {
-        // Adds whatever is currently selected, which may still be null if the folder has no videos
-        // yet.
+        // Nothing is selected until a folder lists videos.
+        if (MediaSelected == null)
+        {
+            return;
+        }
         _mediaPlayerUI?.MediaPlayer.AddClip(MediaSelected);
         _playlistEditorUI?.AddClip(MediaSelected);
     }
@@ -136,10 +139,14 @@ public class MediaLibraryUI : MonoBehaviour
         }
 
         // Selection resets to the first media on every rebuild, which matches the toggle the list
-        // starts with.
+        // starts with, or to none when the folder has no videos.
         if (MediaLibraryData.Medias.Count > 0)
         {
             MediaSelected = MediaLibraryData.Medias[0];
+        }
+        else
+        {
+            MediaSelected = null;
         }
     }
 

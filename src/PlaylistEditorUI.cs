@@ -226,6 +226,7 @@ public class PlaylistEditorUI : MonoBehaviour
     {
         if (_timelineClipSelected == null)
         {
+            _timelinePositionEdited = false;
             return;
         }
 
@@ -369,11 +370,12 @@ public class PlaylistEditorUI : MonoBehaviour
             return;
         }
 
-        // Frame steps that would move In below zero, or to Out or beyond, are dropped silently.
+        // Frame steps that would move In before the media start, or to Out or beyond, are dropped
+        // silently.
         float timecodeToAdd = _timelineClipSelected.In + (framesToAdd * (1f / _timelineClipSelected.Media.VideoStandard.Framerate));
 
         // In can be set to a time less than one frame left
-        if (timecodeToAdd >= 0 && timecodeToAdd < _timelineClipSelected.Out)
+        if (timecodeToAdd >= _timelineClipSelected.Media.StartTime && timecodeToAdd < _timelineClipSelected.Out)
         {
             _timelineClipSelected.In = timecodeToAdd;
         }

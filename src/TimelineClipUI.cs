@@ -253,23 +253,27 @@ public class TimelineClipUI : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 
                 foreach (var clipUI in _timelineUI.Clips)
                 {
-                    var xPos = clipUI.gameObject.transform.position.x;
+                    // Clips are centre-pivoted: the left edge is half a width before the position.
+                    var xPos = clipUI.gameObject.transform.position.x - clipUI.GetComponent<RectTransform>().sizeDelta.x / 2;
                     var xWidth = clipUI.GetComponent<RectTransform>().sizeDelta.x;
 
                     var thisPos = transform.position.x;
+                    // The insert mark's own slot is not counted when it sits before the clip.
+                    var clipIndex = clipUI.transform.GetSiblingIndex() - (_insertMark.transform.GetSiblingIndex() < clipUI.transform.GetSiblingIndex() ? 1 : 0);
 
-                    // A target is tested only when the pointer is more than 20 px inside a clip;
-                    // within 60 px of a clip's left or right edge the insert mark moves before or
-                    // after that clip, and the middle band changes nothing.
-                    if ((thisPos > xPos + detectionForMove) && (thisPos < xPos + xWidth - detectionForMove))
+                    // A target (not the dragged clip itself) is tested only when the pointer is
+                    // more than 20 px inside a clip; within 60 px of a clip's left or right edge
+                    // the insert mark moves before or after that clip, and the middle band changes
+                    // nothing.
+                    if (clipUI != this && (thisPos > xPos + detectionForMove) && (thisPos < xPos + xWidth - detectionForMove))
                     {
                         if (thisPos < (xPos + detectionForInserting))
                         {
-                            _insertMark.transform.SetSiblingIndex(clipUI.transform.GetSiblingIndex());
+                            _insertMark.transform.SetSiblingIndex(clipIndex);
                         }
                         if (thisPos > xPos + xWidth - detectionForInserting)
                         {
-                            _insertMark.transform.SetSiblingIndex(clipUI.transform.GetSiblingIndex() + 1);
+                            _insertMark.transform.SetSiblingIndex(clipIndex + 1);
                         }
                     }
                 }

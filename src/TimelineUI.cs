@@ -199,9 +199,8 @@ public class TimelineUI : MonoBehaviour
     }
     void UpdateTimeScale()
     {
-        // Null player data makes the comparison false, so it does not return here and the next
-        // lines dereference the media player.
-        if (_modulePlayerData?.MediaPlayer?.PlaylistDuration <= 0) return;
+        // Also returns with no player data yet, e.g. a zoom change before Init.
+        if (!(_modulePlayerData?.MediaPlayer?.PlaylistDuration > 0)) return;
 
         ClearTimeScaleElements();
 

@@ -3,6 +3,7 @@ using System.Linq;
 using Player;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Status = VideoRack.ModuleData.StatusStates;
@@ -94,6 +95,20 @@ namespace VideoRack.Tests
             Assert.Equal(3f, data.PlayList[3].Out - data.PlayList[3].In);
             Assert.Equal(new[] { "Clip 1", "Clip 2", "Clip 0", "Clip 3" }, Items().Select(item => item.name));
             Assert.Equal(data.PlayList.Select(clip => clip.Name), PlaylistTests.Rows("MediaPlayerRenderHeads").Select(row => row.Find("_textName").GetComponent<TMP_Text>().text));
+
+            // One quick move of the first clip (80 px) onto the left half of the third (200 px): it goes before it.
+            Drag body = RackConsole.Find(Tracks + "_timeline/Clip 1", true).GetComponent<Drag>();
+            PointerEventData move = new PointerEventData { delta = new Vector2(136f, 0f) };
+            body.OnBeginDrag(move);
+            body.OnDrag(move);
+            body.OnEndDrag(move);
+            Assert.Equal(new[] { 2, 1, 0, 3 }, data.PlayList.Select(clip => clip.Id));
+            // The player's selected clip removed on the timeline: Duplicate and Move down leave the list as it is.
+            int selected = data.ClipSelected.Id;
+            scene.Do("click " + Tracks + "_timeline/Clip " + selected, "click " + Editor + "Timeline/_buttonRemoveClip",
+                "click " + PlaylistTests.Strip + "MediaPlayerRenderHeads/_buttonDuplicate", "click " + PlaylistTests.Strip + "MediaPlayerRenderHeads/_buttonMoveDown");
+            Assert.Equal(new[] { 2, 1, 0, 3 }.Where(id => id != selected), data.PlayList.Select(clip => clip.Id));
+            Assert.DoesNotContain("out of range", scene.Log.ToString());
             Assert.DoesNotContain("Exception", scene.Log.ToString());
         }
 
