@@ -43,8 +43,6 @@ namespace SocketUtilities
         // limit number of clients. if more are trying to connect, disconnect
         private Socket[] _clients;
 
-        private int _clientCounter;
-
         private ConcurrentQueue<string> _commandQueue;
 
         private CallBackReadLine _callBackReadLine;
@@ -101,32 +99,36 @@ namespace SocketUtilities
                 // Récupérer le socket du client
                 Socket handler = listener.EndAccept(ar);
 
-                if (_clientCounter < _clients.Length)
+                // premier emplacement libre : celui d'un client déconnecté est réutilisé
+                int clientIndex = Array.IndexOf(_clients, null);
+                if (clientIndex > -1)
                 {
-                    _clients[_clientCounter] = handler;
+                    _clients[clientIndex] = handler;
 
                     // Gérer les clients reçus données
                     Receive(handler);
 
-                    string message = $"Client {(_clientCounter + 1)} - {((IPEndPoint)handler.RemoteEndPoint)?.Address} connected";
+                    string message = $"Client {(clientIndex + 1)} - {((IPEndPoint)handler.RemoteEndPoint)?.Address} connected";
 
                     OnAsyncServerEvent(new AsyncServerEventArgs(AsyncServerEventArgs.AsyncServerEventTypes.Connection, message));
-
-                    // incrémenter le compteur de client
-                    _clientCounter++;
-
-                    // Continuer à accepter des connexions
-                    listener.BeginAccept(AcceptCallback, listener);
                 }
                 else
                 {
+                    handler.Close();
                     string message = "Maximum number of clients reached.";
                     OnAsyncServerEvent(new AsyncServerEventArgs(AsyncServerEventArgs.AsyncServerEventTypes.Error, message));
                 }
 
+                // Continuer à accepter des connexions
+                listener.BeginAccept(AcceptCallback, listener);
             }
             catch (Exception e)
             {
+                // StopServer a fermé ce listener : l'acceptation en attente se termine sans erreur
+                if (ar.AsyncState != _listener)
+                {
+                    return;
+                }
                 OnAsyncServerEvent(new AsyncServerEventArgs(AsyncServerEventArgs.AsyncServerEventTypes.Error, e.ToString()));
                 ConnectionState = ConnectionStates.Error;
             }
@@ -139,8 +141,10 @@ namespace SocketUtilities
                 // Fermer comme un seul serveur
                 if (_listener != null)
                 {
-                    _listener.Close();
+                    // _listener est vidé avant la fermeture : AcceptCallback reconnaît un arrêt
+                    Socket listener = _listener;
                     _listener = null;
+                    listener.Close();
                 }
 
                 for (int i = 0; i < _clients.Length; i++)
@@ -277,6 +281,17 @@ namespace SocketUtilities
                         Receive(client);
                         Send(client);
                     }
+                }
+                else if (_listener != null)
+                {
+                    // Le client a fermé la connexion : libérer son emplacement (à l'arrêt, StopServer s'en charge)
+                    int clientIndex = Array.IndexOf(_clients, client);
+                    if (clientIndex != -1)
+                    {
+                        _clients[clientIndex] = null;
+                        OnAsyncServerEvent(new AsyncServerEventArgs(AsyncServerEventArgs.AsyncServerEventTypes.Connection, $"Client {clientIndex + 1} - {((IPEndPoint)client.RemoteEndPoint)?.Address} disconnected"));
+                    }
+                    client.Close();
                 }
             }
             catch (Exception e)

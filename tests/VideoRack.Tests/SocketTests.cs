@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -52,6 +53,41 @@ namespace VideoRack.Tests
             client.Disconnect();
             server.StopServer();
             Assert.Equal(AsyncServer.ConnectionStates.Stopped, server.ConnectionState);
+            // The pending accept ends with the closed listener: a normal stop, no error.
+            Assert.False(WaitFor(() => server.ConnectionState != AsyncServer.ConnectionStates.Stopped, 500));
+        }
+
+        [Fact]
+        public void ServerClosesAClientOverTheLimitAndReusesTheSlotOfOneThatLeft()
+        {
+            int loopback = Enumerable.Range(0, HostInfos.AdaptaterList.Count).First(i => HostInfos.GetIpV4CardAddresse(i) == "127.0.0.1");
+            int port = FreePort();
+            AsyncServer server = new AsyncServer();
+            ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
+            ConcurrentQueue<string> messages = new ConcurrentQueue<string>();
+            server.AsyncServerEvent += (sender, e) => messages.Enqueue(e.Message);
+            server.StartServer(loopback, port, lines.Enqueue, "\n");
+            List<TcpClient> clients = Enumerable.Range(0, 99).Select(i => new TcpClient("127.0.0.1", port)).ToList();
+            try
+            {
+                // All 99 slots taken: the next client is closed, and the server goes on listening.
+                using (TcpClient over = new TcpClient("127.0.0.1", port))
+                {
+                    over.ReceiveTimeout = 5000;
+                    Assert.Equal(0, over.GetStream().Read(new byte[1]));
+                }
+                // A client that leaves frees its slot for a new one.
+                clients[0].Close();
+                Assert.True(WaitFor(() => messages.Contains("Client 1 - 127.0.0.1 disconnected")));
+                clients[0] = new TcpClient("127.0.0.1", port);
+                clients[0].GetStream().Write(System.Text.Encoding.UTF8.GetBytes("ping\n"));
+                Assert.True(WaitFor(() => lines.Contains("ping\n")));
+            }
+            finally
+            {
+                server.StopServer();
+                clients.ForEach(client => client.Close());
+            }
         }
 
         [Fact]
