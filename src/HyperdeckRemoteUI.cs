@@ -806,12 +806,16 @@ public class HyperdeckRemoteUI : MonoBehaviour
             timelineClipIndex = HyperdeckRemote.TransportInfo.ClipId - 1;
             if (timelineClipIndex > -1 && timelineClipIndex < HyperdeckRemote.Timeline?.ClipList?.Count)
             {
-                // This assumes the timeline clip's name is present in the disk clip list. The
-                // earlier-clips loop below checks for -1, but this lookup does not.
+                // A timeline clip missing from the disk clip list shows no format and is timed at
+                // the deck's current video standard.
                 int clipFormatIndex = HyperdeckRemote.ClipList.FindIndex(clip => clip.Name == HyperdeckRemote.Timeline.ClipList[timelineClipIndex].Name);
-                VideoStandard clipFormat = VideoStandard.Parse(HyperdeckRemote.ClipList[clipFormatIndex].FileFormat);
-                remoteInfo = remoteInfo + HyperdeckRemote.ClipList[clipFormatIndex].FileFormat + " - ";
-                remoteInfo = remoteInfo + HyperdeckRemote.ClipList[clipFormatIndex].VideoFormat;
+                VideoStandard clipFormat = HyperdeckRemote.CurrentVideoStandard;
+                if (clipFormatIndex > -1)
+                {
+                    clipFormat = VideoStandard.Parse(HyperdeckRemote.ClipList[clipFormatIndex].VideoFormat);
+                    remoteInfo = remoteInfo + HyperdeckRemote.ClipList[clipFormatIndex].FileFormat + " - ";
+                    remoteInfo = remoteInfo + HyperdeckRemote.ClipList[clipFormatIndex].VideoFormat;
+                }
                 timelineClipInTimecode = HyperdeckRemote.Timeline.ClipList[timelineClipIndex].InTimecode;
                 timelineClipOutTimecode = HyperdeckRemote.Timeline.ClipList[timelineClipIndex].OutTimecode;
                 string timelinclipDurationTimecode = Timecode.TimecodeDuration(timelineClipInTimecode, timelineClipOutTimecode, clipFormat.Framerate);
@@ -826,7 +830,7 @@ public class HyperdeckRemoteUI : MonoBehaviour
                     clipFormatIndex = HyperdeckRemote.ClipList.FindIndex(clip => clip.Name == HyperdeckRemote.Timeline.ClipList[i].Name);
                     if (clipFormatIndex > -1)
                     {
-                        clipFormat = VideoStandard.Parse(HyperdeckRemote.ClipList[clipFormatIndex].FileFormat);
+                        clipFormat = VideoStandard.Parse(HyperdeckRemote.ClipList[clipFormatIndex].VideoFormat);
                     }
                     float clipInSeconds = Timecode.TimecodeToSeconds(HyperdeckRemote.Timeline.ClipList[i].InTimecode, clipFormat.Framerate);
                     float clipOutSeconds = Timecode.TimecodeToSeconds(HyperdeckRemote.Timeline.ClipList[i].OutTimecode, clipFormat.Framerate);
@@ -1073,7 +1077,8 @@ public class HyperdeckRemoteUI : MonoBehaviour
 
     /// <summary>
     /// Rebuilds the deck timeline from the host playlist. IDs are renumbered from 1 in playlist
-    /// order and ClipCount is set to match before the update is sent.
+    /// order and ClipCount is set to match before the update is sent. A clip without media (not on
+    /// disk when the playlist was saved) is left out.
     /// </summary>
     private void SetPlaylist()
     {
@@ -1081,6 +1086,10 @@ public class HyperdeckRemoteUI : MonoBehaviour
         int clipId = 1;
         foreach (ClipData clip in MediaPlayerData.PlayList)
         {
+            if (clip.Media == null)
+            {
+                continue;
+            }
             BmdUtilities.HyperdeckRemote.TimelineData.ClipData timelineClip = default(BmdUtilities.HyperdeckRemote.TimelineData.ClipData);
             timelineClip.Id = clipId;
             timelineClip.Name = clip.Media.Filename;

@@ -510,11 +510,11 @@ namespace BmdUtilities
 
 		public void SetClipIn(string timecodeIn)
 		{
-			if (Timeline.ClipList.Count < 1) {
+			if (Timeline.ClipList.Count < 1 || TransportInfo.ClipId < 1) {
 				return;
 			}
-			// TransportInfo.ClipId is 1-based while the timeline list is 0-based. An id of 0 gives
-			// index -1 and throws.
+			// TransportInfo.ClipId is 1-based while the timeline list is 0-based. An id of 0 means
+			// no clip is selected, and nothing is set.
 			int clipIndex = TransportInfo.ClipId - 1;
 			HyperdeckRemote.TimelineData.ClipData  clip = Timeline.ClipList[clipIndex];
 			float timecodeStart = VideoUtilities.Timecode.TimecodeToSeconds(clip.StartTimecode, CurrentVideoStandard.Framerate) ;
@@ -533,7 +533,7 @@ namespace BmdUtilities
 
 		public void SetClipOut(string timecodeOut)
 		{
-			if (Timeline.ClipList.Count < 1)
+			if (Timeline.ClipList.Count < 1 || TransportInfo.ClipId < 1)
 			{
 				return;
 			}
@@ -553,7 +553,7 @@ namespace BmdUtilities
 
 		public void ClearClipIn()
 		{
-			if (Timeline.ClipList.Count < 1)
+			if (Timeline.ClipList.Count < 1 || TransportInfo.ClipId < 1)
 			{
 				return;
 			}
@@ -571,7 +571,7 @@ namespace BmdUtilities
 
 		public void ClearClipOut()
 		{
-			if (Timeline.ClipList.Count < 1)
+			if (Timeline.ClipList.Count < 1 || TransportInfo.ClipId < 1)
 			{
 				return;
 			}
@@ -1202,9 +1202,9 @@ namespace BmdUtilities
 				{
 					transportInfo.DisplayTimecode = ParseParameterValue(command, search);
 				}
-				// "timecode:" also occurs inside "display timecode:". ParseParameterValue takes
-				// the first occurrence, so the value read depends on field order in the block.
-				search = "timecode:";
+				// "timecode:" also occurs inside "display timecode:", so it is looked up at the
+				// start of its own line.
+				search = _eol + "timecode:";
 				if (command.IndexOf(search) > 0)
 				{
 					transportInfo.Timecode = ParseParameterValue(command, search);

@@ -581,12 +581,11 @@ namespace Devices
 
         private string TransportBlock(string code)
         {
-            // "timecode:" comes before "display timecode:" so the client's first-match lookup of
-            // "timecode:" reads its own line; both carry the same position.
+            // "display timecode:" comes before "timecode:"; both carry the same position.
             string timecode = CurrentTimecode();
             return code + " transport info:" + Eol + "status: " + _status + Eol + "speed: " + _speed + Eol + "slot id: " + _slotId + Eol
-                + "clip id: " + (_clipIndex + 1) + Eol + "single clip: " + Bool(_singleClip) + Eol + "timecode: " + timecode + Eol
-                + "display timecode: " + timecode + Eol + "video format: " + VideoFormat + Eol + "loop: " + Bool(_loop) + Eol + Eol;
+                + "clip id: " + (_clipIndex + 1) + Eol + "single clip: " + Bool(_singleClip) + Eol + "display timecode: " + timecode + Eol
+                + "timecode: " + timecode + Eol + "video format: " + VideoFormat + Eol + "loop: " + Bool(_loop) + Eol + Eol;
         }
 
         private string SlotBlock(string code, int slotId)

@@ -181,6 +181,13 @@ namespace VideoRack.Tests
                 scene.Do("toggle Canvas/_toggleTimelineEditor on", "click Canvas/_canvasTimelineEditor/PlaylistEditor/Timeline/Tracks View/Viewport/Tracks/_timeline/Clip 1",
                     "type Canvas/_canvasTimelineEditor/PlaylistEditor/_inputFieldPlaylistPosition 00:00:30:00");
                 Assert.True(Until(() => deck.Received.Contains("goto: timeline: 750")));
+
+                // A timeline clip that the disk clip list lacks is still shown when it plays, and a playlist saved with it loads without it.
+                UnityEngine.Object.FindFirstObjectByType<HyperdeckRemoteUI>().HyperdeckRemote.ClipList.RemoveAll(clip => clip.Name == "Opening.mov");
+                scene.Do("click " + Deck + "_buttonPrevious");
+                Assert.True(Until(() => Find(Deck + "_inputfieldClipIn", true).GetComponent<TMP_InputField>().text == "10:00:00:00"));
+                scene.Do("click " + Deck + "_buttonPlaylistSave", "click " + Deck + "_buttonPlaylistLoad");
+                Assert.True(Until(() => deck.Timeline.Select(clip => clip.Name).SequenceEqual(new[] { "Interview A.mov", "Closing.mov" })));
             });
         }
 

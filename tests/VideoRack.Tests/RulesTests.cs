@@ -42,5 +42,24 @@ namespace VideoRack.Tests
             Assert.Null(XmlFileOperation.Deserialize<RecorderData>(path));
             Assert.Null(XmlFileOperation.Deserialize<RecorderData>(Path.Combine(folder, "none.xml")));
         }
+
+        [Fact]
+        public void DeckTransportBlockKeepsBothTimecodesAndNoSelectedClipLeavesInAndOut()
+        {
+            BmdUtilities.HyperdeckRemote deck = new BmdUtilities.HyperdeckRemote();
+            string[] lines = { "205 clips info:", "clip count: 1", "1: 10:00:00:00 00:00:20:00 10:00:00:00 10:00:20:00 Opening.mov", "",
+                "208 transport info:", "status: stopped", "clip id: none", "display timecode: 00:00:05:00", "timecode: 10:00:05:00", "video format: 1080p25", "" };
+            foreach (string line in lines)
+            {
+                deck.ProcessLine(line + "\r\n");
+            }
+            Assert.Equal(("10:00:05:00", "00:00:05:00", 0), (deck.TransportInfo.Timecode, deck.TransportInfo.DisplayTimecode, deck.TransportInfo.ClipId));
+
+            deck.SetClipIn("10:00:01:00");
+            deck.SetClipOut("10:00:19:00");
+            deck.ClearClipIn();
+            deck.ClearClipOut();
+            Assert.Equal(("10:00:00:00", "10:00:20:00"), (deck.Timeline.ClipList[0].InTimecode, deck.Timeline.ClipList[0].OutTimecode));
+        }
     }
 }
