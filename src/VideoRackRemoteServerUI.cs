@@ -155,7 +155,7 @@ public class VideoRackRemoteServerUI : MonoBehaviour
         {
             _videoRackRemoteServer.StopServer();
         }
-        _videoRackRemoteServer.StartServer(_videoRackUI.VideoRackData.NetworCardIndex, port);
+        _currentPort = port;
         if (IsPortAvailable(_currentPort))
         {
             _videoRackRemoteServer.StartServer(_videoRackUI.VideoRackData.NetworCardIndex, _currentPort);

@@ -200,6 +200,7 @@ public class VideohubRemoteUI : MonoBehaviour
         StopAllCoroutines();
 
         VideohubRemote.VideohubRemoteEvent -= OnVideohubRemoteEvent;
+        VideohubRemote.Disconnect();
     }
 
     #endregion
@@ -379,9 +380,12 @@ public class VideohubRemoteUI : MonoBehaviour
 
         for (int i = 0; i < VideohubRemote.VideohubInfos.Outputs; i++)
         {
-            // One false entry per output is appended on every rebuild, so the list grows past the
-            // output count and indices 0..Outputs-1 keep their earlier values.
-            VideohubRemoteData.PresetStoreEnable.Add(false);
+            // A false entry is appended only for an output the list does not hold yet, so indices
+            // 0..Outputs-1 keep their earlier values.
+            if (i >= VideohubRemoteData.PresetStoreEnable.Count)
+            {
+                VideohubRemoteData.PresetStoreEnable.Add(false);
+            }
             // The row prefab is loaded from a Resources path; renaming or moving it breaks the
             // list.
             GameObject newRackTimeLinListItem = Instantiate(Resources.Load("Modules/VideohubModuleRoutingListItem"), _transformRoutingListView) as GameObject;

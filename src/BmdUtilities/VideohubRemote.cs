@@ -322,7 +322,7 @@ namespace BmdUtilities
                 }
 
                 type = "ACK";
-                if (_dataBlock.IndexOf(type) > -1)
+                if (_dataBlock.IndexOf(type) == 0)
                 {
                     Response = "Videohub command ok";
                 }

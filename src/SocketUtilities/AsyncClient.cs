@@ -118,7 +118,8 @@ namespace SocketUtilities
                 Socket client = (Socket)ar.AsyncState;
 
                 client.EndDisconnect(ar);
-
+                // StartClient crée un nouveau socket à chaque connexion : fermer celui-ci
+                client.Close();
 
                 // Mettre l'etat de la connection à déconnecté
                 ConnectionState = ConnectionStates.Disconnected;

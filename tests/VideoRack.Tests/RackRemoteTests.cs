@@ -70,6 +70,10 @@ namespace VideoRack.Tests
             scene.Do("choose Canvas/VideoRackSettings/_dropdownNetworkCardIndex " + card);
             Assert.True(Listening(cardAddress, port));
             Assert.Equal(address == cardAddress, Listening(address, port));
+
+            int modulePort = SocketTests.FreePort();
+            scene.Rack.VideoRackRemoteServerUI.StartRemoteServerFromModule(modulePort);
+            Assert.Equal((true, false), (Listening(cardAddress, modulePort), Listening(cardAddress, port)));
         }
 
         [Fact]

@@ -212,6 +212,10 @@ namespace VideoRack.Tests
                 Assert.True(router.WaitForReceived("0 4"));
                 Assert.True(Until(() => source.value == 4 && scene.Texts.Contains("Videohub command ok")));
                 Assert.Equal(4, router.Routing[0]);
+
+                // A module closed while connected takes its connection with it.
+                scene.Do("click " + Strips + "New Videohub/_buttonClose");
+                Assert.True(router.WaitForReceived("quit"));
             }
             finally
             {
