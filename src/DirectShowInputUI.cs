@@ -291,8 +291,12 @@ public class DirectShowInputUI : MonoBehaviour
                         
                     }
                     
-                    // Calling the iterator method without StartCoroutine runs none of its body.
-                    SetTexture();
+                    // A reconnected device hands over a new texture, which is published to the
+                    // outputs.
+                    if (_liveCameraDevice.OutputTexture != null && _module.ModuleData.ModuleUI.Texture != _liveCameraDevice.OutputTexture)
+                    {
+                        StartCoroutine("SetTexture");
+                    }
                 }
                 else if (_module.ModuleData.Status != ModuleData.StatusStates.Disconnected)
                 {
