@@ -286,8 +286,7 @@ namespace BmdUtilities
 		// connect
 		public void Connect(string address)
 		{
-			SocketUtilities.AsyncClient.CallBackReadLine callBackReadLine = ProcessLine;
-			_asyncClient.StartClient(address, _port, callBackReadLine, _eol);
+			_asyncClient.StartClient(address, _port, ProcessLine, _eol);
 		}
 		public void Disconnect()
 		{
@@ -520,10 +519,10 @@ namespace BmdUtilities
 			float timecodeStart = VideoUtilities.Timecode.TimecodeToSeconds(clip.StartTimecode, CurrentVideoStandard.Framerate) ;
 			float timecodeDuration = VideoUtilities.Timecode.TimecodeToSeconds(clip.DurationTimecode, CurrentVideoStandard.Framerate);
 			float timecodeEnd = timecodeStart + timecodeDuration;
-			float timecodeIn2 = VideoUtilities.Timecode.TimecodeToSeconds(timecodeIn, CurrentVideoStandard.Framerate);
+			float timecodeInSeconds = VideoUtilities.Timecode.TimecodeToSeconds(timecodeIn, CurrentVideoStandard.Framerate);
 			// A new In point is kept only if it falls strictly inside the clip's start and end.
 			// UpdateTimeline still resends the timeline even when the value was rejected.
-			if (timecodeIn2 > timecodeStart && timecodeIn2 < timecodeEnd)
+			if (timecodeInSeconds > timecodeStart && timecodeInSeconds < timecodeEnd)
 			{
 				clip.InTimecode = timecodeIn;
 				Timeline.ClipList[clipIndex] = clip;
@@ -542,8 +541,8 @@ namespace BmdUtilities
 			float timecodeStart = VideoUtilities.Timecode.TimecodeToSeconds(clip.StartTimecode, CurrentVideoStandard.Framerate);
 			float timecodeDuration = VideoUtilities.Timecode.TimecodeToSeconds(clip.DurationTimecode, CurrentVideoStandard.Framerate);
 			float timecodeEnd = timecodeStart + timecodeDuration;
-			float timecodeOut2 = VideoUtilities.Timecode.TimecodeToSeconds(timecodeOut, CurrentVideoStandard.Framerate);
-			if (timecodeOut2 > timecodeStart && timecodeOut2 < timecodeEnd)
+			float timecodeOutSeconds = VideoUtilities.Timecode.TimecodeToSeconds(timecodeOut, CurrentVideoStandard.Framerate);
+			if (timecodeOutSeconds > timecodeStart && timecodeOutSeconds < timecodeEnd)
 			{
 				clip.OutTimecode = timecodeOut;
 				Timeline.ClipList[clipIndex] = clip;
@@ -558,7 +557,7 @@ namespace BmdUtilities
 				return;
 			}
 			int timelineClipIndex = TransportInfo.ClipId - 1;
-			if (ClipList.FindIndex(clipId => clipId.Name == Timeline.ClipList[timelineClipIndex].Name) > -1)
+			if (ClipList.FindIndex(clipInfo => clipInfo.Name == Timeline.ClipList[timelineClipIndex].Name) > -1)
 			{
 				HyperdeckRemote.TimelineData.ClipData clip = Timeline.ClipList[timelineClipIndex];
 				// Clearing In resets it to the clip's start. This is done only for clips that are
@@ -576,12 +575,12 @@ namespace BmdUtilities
 				return;
 			}
 			int timelineClipIndex = TransportInfo.ClipId - 1;
-			if (ClipList.FindIndex(clipId => clipId.Name == Timeline.ClipList[timelineClipIndex].Name) > -1)
+			if (ClipList.FindIndex(clipInfo => clipInfo.Name == Timeline.ClipList[timelineClipIndex].Name) > -1)
 			{
 				HyperdeckRemote.TimelineData.ClipData clip = Timeline.ClipList[timelineClipIndex];
 				// Clearing Out resets it to start plus duration, which is the clip's full end.
-				string OutTimecode = VideoUtilities.Timecode.TimecodeSum(clip.StartTimecode, clip.DurationTimecode, CurrentVideoStandard.Framerate);
-				clip.OutTimecode = OutTimecode;
+				string outTimecode = VideoUtilities.Timecode.TimecodeSum(clip.StartTimecode, clip.DurationTimecode, CurrentVideoStandard.Framerate);
+				clip.OutTimecode = outTimecode;
 				Timeline.ClipList[timelineClipIndex] = clip;
 				UpdateTimeline();
 			}
@@ -661,9 +660,9 @@ namespace BmdUtilities
 			_asyncClient.EnqueueCommand(cmd, false);
 		}
 
-		public void SetVideoInput(int audioVideoIndex)
+		public void SetVideoInput(int videoInputIndex)
 		{
-			string cmd = "configuration: video input: " + VideoInput[audioVideoIndex] + _eol + "configuration" + _eol;
+			string cmd = "configuration: video input: " + VideoInput[videoInputIndex] + _eol + "configuration" + _eol;
 			_asyncClient.EnqueueCommand(cmd, false);
 		}
 
@@ -679,9 +678,9 @@ namespace BmdUtilities
 			_asyncClient.EnqueueCommand(cmd, false);
 		}
 
-		public void SetTimecodeInput(int timecoteInputIndex)
+		public void SetTimecodeInput(int timecodeInputIndex)
 		{
-			string cmd = "configuration: timecode input: " + TimecodeInput[timecoteInputIndex] + _eol;
+			string cmd = "configuration: timecode input: " + TimecodeInput[timecodeInputIndex] + _eol;
 			_asyncClient.EnqueueCommand(cmd, false);
 		}
 
@@ -995,7 +994,7 @@ namespace BmdUtilities
 		/// </summary>
 		private void ParseTimeline(string command)
 		{
-			HyperdeckRemote.TimelineData.ClipData InClip;
+			HyperdeckRemote.TimelineData.ClipData clip;
 			try
 			{
 				HyperdeckRemote.TimelineData tempTimeline = new TimelineData();
@@ -1013,52 +1012,52 @@ namespace BmdUtilities
 				i = command.IndexOf(_eol, i) + _eol.Length;
 				while (command.IndexOf(_eol, i) > 0)
 				{
-					int j = command.IndexOf(":", i);
-					if (j < 0)
+					int colon = command.IndexOf(":", i);
+					if (colon < 0)
 					{
 						return;
 					}
 					// The id is the text before the first colon. Skipping two characters from the
 					// colon passes ": " to reach the start timecode.
-					int.TryParse(command.Substring(i, j - i), out InClip.Id);
-					i = j + 2;
-					int k = command.IndexOf(" ", i);
-					if (k < 0)
+					int.TryParse(command.Substring(i, colon - i), out clip.Id);
+					i = colon + 2;
+					int startEnd = command.IndexOf(" ", i);
+					if (startEnd < 0)
 					{ 
 						return; 
 					}
-					InClip.StartTimecode = command.Substring(i, k - i);
-					i = k + 1;
-					int i2 = command.IndexOf(" ", i);
-					if (i2 < 0) { 
+					clip.StartTimecode = command.Substring(i, startEnd - i);
+					i = startEnd + 1;
+					int durationEnd = command.IndexOf(" ", i);
+					if (durationEnd < 0) { 
 						return; 
 					}
-					InClip.DurationTimecode = command.Substring(i, i2 - i);
-					i = i2 + 1;
-					int j2 = command.IndexOf(" ", i);
-					if (j2 < 0) 
+					clip.DurationTimecode = command.Substring(i, durationEnd - i);
+					i = durationEnd + 1;
+					int inEnd = command.IndexOf(" ", i);
+					if (inEnd < 0) 
 					{ 
 						return;
 					}
-					InClip.InTimecode = command.Substring(i, j2 - i);
-					i = j2 + 1;
-					int k2 = command.IndexOf(" ", i);
-					if (k2 < 0)
+					clip.InTimecode = command.Substring(i, inEnd - i);
+					i = inEnd + 1;
+					int outEnd = command.IndexOf(" ", i);
+					if (outEnd < 0)
 					{ 
 						return; 
 					}
-					InClip.OutTimecode = command.Substring(i, k2 - i);
-					i = k2 + 1;
-					int i3 = command.IndexOf(_eol, i);
-					if (i3 < 0)
+					clip.OutTimecode = command.Substring(i, outEnd - i);
+					i = outEnd + 1;
+					int nameEnd = command.IndexOf(_eol, i);
+					if (nameEnd < 0)
 					{
 						return;
 					}
-					InClip.Name = command.Substring(i, i3 - i);
+					clip.Name = command.Substring(i, nameEnd - i);
 					// The step of 1 lands on the '\n' of the terminator. The next IndexOf(":")
 					// search starts past it, and the loop ends once no further terminator follows.
-					i = i3 + 1;
-					tempTimeline.ClipList.Add(InClip);
+					i = nameEnd + 1;
+					tempTimeline.ClipList.Add(clip);
 				}
 				// A list that does not match the advertised clip count is treated as a truncated
 				// reply, so the timeline is requested again instead of accepted.
@@ -1090,56 +1089,55 @@ namespace BmdUtilities
 
 					while (command.IndexOf(_eol, i) > 0)
 					{
-						int temp = command.IndexOf(_eol, i);
+						int lineEnd = command.IndexOf(_eol, i);
 						// Segments of one character or less are skipped. These are the leftovers
 						// between '\r' and '\n' left by advancing i by only 1.
-						if ((temp - i) > 1)
+						if ((lineEnd - i) > 1)
 						{
 							HyperdeckRemote.ClipInfoData clipData = new ClipInfoData();
-							int j = i;
-							int k = command.IndexOf(":", j);
-							if (k < 0)
+							int colon = command.IndexOf(":", i);
+							if (colon < 0)
 							{
 								return;
 							}
 							// Here int.Parse throws on a non-numeric id, unlike the TryParse calls
 							// elsewhere. The catch below then reports the whole block.
-							clipData.ClipId = int.Parse(command.Substring(j, k - j));
-							int i2 = k + 2;
+							clipData.ClipId = int.Parse(command.Substring(i, colon - i));
+							int nameStart = colon + 2;
 							// The name ends at the first space after a dot, which assumes clip
 							// names carry an extension. This allows spaces inside the name before
 							// the extension.
-							int j2 = command.IndexOf(".", i2);
-							j2 = command.IndexOf(" ", j2);
-							if (j2 < 0)
+							int nameEnd = command.IndexOf(".", nameStart);
+							nameEnd = command.IndexOf(" ", nameEnd);
+							if (nameEnd < 0)
 							{
 								return;
 							}
-							clipData.Name = command.Substring(i2, j2 - i2);
-							int k2 = j2 + 1;
-							int i3 = command.IndexOf(" ", k2);
-							if (i3 < 0)
+							clipData.Name = command.Substring(nameStart, nameEnd - nameStart);
+							int formatStart = nameEnd + 1;
+							int formatEnd = command.IndexOf(" ", formatStart);
+							if (formatEnd < 0)
 							{
 								return;
 							}
-							clipData.FileFormat = command.Substring(k2, i3 - k2);
-							int j3 = i3 + 1;
-							int k3 = command.IndexOf(" ", j3);
-							if (k3 < 0)
+							clipData.FileFormat = command.Substring(formatStart, formatEnd - formatStart);
+							int videoFormatStart = formatEnd + 1;
+							int videoFormatEnd = command.IndexOf(" ", videoFormatStart);
+							if (videoFormatEnd < 0)
 							{
 								return;
 							}
-							clipData.VideoFormat = command.Substring(j3, k3 - j3);
-							int i4 = k3 + 1;
-							int j4 = command.IndexOf(_eol, i4);
-							if (j4 < 0)
+							clipData.VideoFormat = command.Substring(videoFormatStart, videoFormatEnd - videoFormatStart);
+							int durationStart = videoFormatEnd + 1;
+							int durationEnd = command.IndexOf(_eol, durationStart);
+							if (durationEnd < 0)
 							{
 								return;
 							}
-							clipData.Duration = command.Substring(i4, j4 - i4);
+							clipData.Duration = command.Substring(durationStart, durationEnd - durationStart);
 							tempClipList.Add(clipData);
 						}
-						i = temp + 1;
+						i = lineEnd + 1;
 					}
 					// ClipList is replaced, and its event raised, only when the whole block
 					// parsed. An early return keeps the previous list.
@@ -1298,9 +1296,9 @@ namespace BmdUtilities
 				search = "append timestamp:";
 				if (command.IndexOf(search) > 0)
 				{
-					bool appendTimestap;
-					bool.TryParse(ParseParameterValue(command, search), out appendTimestap);
-					configuration.AppendTimestamp = appendTimestap;
+					bool appendTimestamp;
+					bool.TryParse(ParseParameterValue(command, search), out appendTimestamp);
+					configuration.AppendTimestamp = appendTimestamp;
 				}
 				Configuration = configuration;
 			}

@@ -153,8 +153,7 @@ namespace BmdUtilities
 
         public void Connect(string address)
         {
-            AsyncClient.CallBackReadLine callback = ProcessLine;
-            _asyncClient.StartClient(address, _port, callback, _eol);
+            _asyncClient.StartClient(address, _port, ProcessLine, _eol);
         }
 
         public void Disconnect()
@@ -256,10 +255,8 @@ namespace BmdUtilities
                 {
                     VideohubInfos = ParseVideohubInfos(type, _dataBlock);
                     CrossPoints = new(new VideohubRemoteData.CrossPoint[VideohubInfos.Outputs]);
-                    List<LabelData> inputLabels = new(new LabelData[VideohubInfos.Inputs]);
-                    InputLabels = new(inputLabels);
-                    List<LabelData> outputLabels = new(new LabelData[VideohubInfos.Outputs]);
-                    OutputLabels = new(outputLabels);
+                    InputLabels = new(new LabelData[VideohubInfos.Inputs]);
+                    OutputLabels = new(new LabelData[VideohubInfos.Outputs]);
                 }
 
                 type = "INPUT LABELS:";
@@ -355,7 +352,7 @@ namespace BmdUtilities
             return crossPoints;
         }
 
-        VideohubInfosData ParseVideohubInfos(string labelType, string datablock)
+        VideohubInfosData ParseVideohubInfos(string infosType, string datablock)
         {
             VideohubInfosData videohubInfos;
             videohubInfos.ModelName = string.Empty;
