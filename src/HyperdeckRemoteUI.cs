@@ -128,13 +128,13 @@ public class HyperdeckRemoteUI : MonoBehaviour
     /// </summary>
     private bool[] _diskMounted;
     private float _timelineClipDuration;
-    private float _timelineclipIn;
+    private float _timelineClipIn;
     private float _timelineDuration;
     private string _clipIn;
     private string _clipEnd;
     private string _rangeStart;
     private string _rangeEnd;
-    private int _lastCLipId;
+    private int _lastClipId;
 
     // Media player
     public MediaPlayerDataHyperdeck MediaPlayerData { get; set; }
@@ -193,8 +193,8 @@ public class HyperdeckRemoteUI : MonoBehaviour
         _buttonAddAllClipsToTimeline.onClick.AddListener(HyperdeckRemote.AddAllClipsToTimeline);
         _buttonClearTimeline.onClick.AddListener(ClearPlaylist);
 
-        _inputfieldClipIn.onEndEdit.AddListener(SetclipIn);
-        _buttonSetclipIn.onClick.AddListener(() => { SetclipIn(HyperdeckRemote.TransportInfo.Timecode); });
+        _inputfieldClipIn.onEndEdit.AddListener(SetClipIn);
+        _buttonSetclipIn.onClick.AddListener(() => { SetClipIn(HyperdeckRemote.TransportInfo.Timecode); });
         _buttonGotoclipIn.onClick.AddListener(() => { HyperdeckRemote.GotoClipStart(); });
         _buttonClearclipIn.onClick.AddListener(() => { HyperdeckRemote.ClearClipIn();  });
 
@@ -283,9 +283,9 @@ public class HyperdeckRemoteUI : MonoBehaviour
         HyperdeckRemote.Record(MediaPlayerData.RecordFilenamePrefix + "-" + dateString + "-" + timecodeString);
     }
 
-    public void Record(string timecodePrest)
+    public void Record(string timecodePreset)
     {
-        SetTimecodePreset(timecodePrest);
+        SetTimecodePreset(timecodePreset);
         Record();
     }
 
@@ -385,7 +385,7 @@ public class HyperdeckRemoteUI : MonoBehaviour
         }
     }
 
-    private void SetclipIn(string timecode)
+    private void SetClipIn(string timecode)
     {
         string formatTimecode = Timecode.FormatTimecode(timecode, HyperdeckRemote.CurrentVideoStandard.Framerate);
         if (formatTimecode != string.Empty)
@@ -552,7 +552,7 @@ public class HyperdeckRemoteUI : MonoBehaviour
                         clipPositionTimecode = Timecode.SecondsToTimecode(clipPositionSeconds, HyperdeckRemote.CurrentVideoStandard.Framerate);
                         clipRemainTimecode = Timecode.SecondsToTimecode(clipRemainSeconds, HyperdeckRemote.CurrentVideoStandard.Framerate);
                         // Timeline info
-                        float timelinePositionSeconds = _timelineclipIn + clipPositionSeconds;
+                        float timelinePositionSeconds = _timelineClipIn + clipPositionSeconds;
                         float timelineRemainSeconds = _timelineDuration - timelinePositionSeconds;
                         timelinePositionTimecode = Timecode.SecondsToTimecode(timelinePositionSeconds, HyperdeckRemote.CurrentVideoStandard.Framerate);
                         timelineRemainTimecode = Timecode.SecondsToTimecode(timelineRemainSeconds, HyperdeckRemote.CurrentVideoStandard.Framerate);
@@ -708,10 +708,10 @@ public class HyperdeckRemoteUI : MonoBehaviour
                 toggle.SetIsOnWithoutNotify(true);
             }
 
-            HyperdeckRemoteTimelineItemUI hyperDeckPlaylistItemUI = go.GetComponent<HyperdeckRemoteTimelineItemUI>();
-            hyperDeckPlaylistItemUI.TextId.SetText(HyperdeckRemote.Timeline.ClipList[i].Id.ToString());
-            hyperDeckPlaylistItemUI.TextName.SetText(HyperdeckRemote.Timeline.ClipList[i].Name);
-            hyperDeckPlaylistItemUI.TextStart.SetText(HyperdeckRemote.Timeline.ClipList[i].InTimecode);
+            HyperdeckRemoteTimelineItemUI timelineItemUI = go.GetComponent<HyperdeckRemoteTimelineItemUI>();
+            timelineItemUI.TextId.SetText(HyperdeckRemote.Timeline.ClipList[i].Id.ToString());
+            timelineItemUI.TextName.SetText(HyperdeckRemote.Timeline.ClipList[i].Name);
+            timelineItemUI.TextStart.SetText(HyperdeckRemote.Timeline.ClipList[i].InTimecode);
             int clipListIndex = HyperdeckRemote.ClipList.FindIndex(clip => clip.Name == HyperdeckRemote.Timeline.ClipList[i].Name);
             // Clips whose name is not in the disk clip list get no end, duration or item
             // initialization, and are left out of the total timeline duration.
@@ -720,10 +720,10 @@ public class HyperdeckRemoteUI : MonoBehaviour
                 VideoStandard clipFormat = VideoStandard.Parse(HyperdeckRemote.ClipList[clipListIndex].FileFormat);
                 string inTimecode = HyperdeckRemote.Timeline.ClipList[i].InTimecode;
                 string outTimecode = HyperdeckRemote.Timeline.ClipList[i].OutTimecode;
-                hyperDeckPlaylistItemUI.TextEnd.SetText(outTimecode);
+                timelineItemUI.TextEnd.SetText(outTimecode);
                 string clipDurationTimecode = Timecode.TimecodeDuration(inTimecode, outTimecode, clipFormat.Framerate);
-                hyperDeckPlaylistItemUI.TextDuration.SetText(clipDurationTimecode);
-                hyperDeckPlaylistItemUI.Initialize(this, HyperdeckRemote.Timeline.ClipList[i].Id);
+                timelineItemUI.TextDuration.SetText(clipDurationTimecode);
+                timelineItemUI.Initialize(this, HyperdeckRemote.Timeline.ClipList[i].Id);
 
                 // Update timeline duration
                 if(i == HyperdeckRemote.TransportInfo.ClipId - 1)
@@ -790,7 +790,7 @@ public class HyperdeckRemoteUI : MonoBehaviour
 
     /// <summary>
     /// ClipId from the device is 1-based; 0 means no clip, giving index -1, which is skipped.
-    /// _timelineclipIn is the sum of the durations of all earlier timeline clips. For example, with
+    /// _timelineClipIn is the sum of the durations of all earlier timeline clips. For example, with
     /// clips of 10 s and 5 s before the current third clip, it is 15 s, and UpdateUiDisplay adds
     /// the position inside the clip to it.
     /// </summary>
@@ -818,11 +818,11 @@ public class HyperdeckRemoteUI : MonoBehaviour
                 }
                 timelineClipInTimecode = HyperdeckRemote.Timeline.ClipList[timelineClipIndex].InTimecode;
                 timelineClipOutTimecode = HyperdeckRemote.Timeline.ClipList[timelineClipIndex].OutTimecode;
-                string timelinclipDurationTimecode = Timecode.TimecodeDuration(timelineClipInTimecode, timelineClipOutTimecode, clipFormat.Framerate);
-                _timelineClipDuration = Timecode.TimecodeToSeconds(timelinclipDurationTimecode, clipFormat.Framerate);
+                string timelineClipDurationTimecode = Timecode.TimecodeDuration(timelineClipInTimecode, timelineClipOutTimecode, clipFormat.Framerate);
+                _timelineClipDuration = Timecode.TimecodeToSeconds(timelineClipDurationTimecode, clipFormat.Framerate);
                 // Reset before summing so a change of clip does not accumulate onto the previous
                 // offset.
-                _timelineclipIn = 0;
+                _timelineClipIn = 0;
                 for(int i = 0;i < timelineClipIndex; i++)
                 {
                     // When an earlier clip is not on disk, the framerate of the last resolved clip
@@ -835,14 +835,14 @@ public class HyperdeckRemoteUI : MonoBehaviour
                     float clipInSeconds = Timecode.TimecodeToSeconds(HyperdeckRemote.Timeline.ClipList[i].InTimecode, clipFormat.Framerate);
                     float clipOutSeconds = Timecode.TimecodeToSeconds(HyperdeckRemote.Timeline.ClipList[i].OutTimecode, clipFormat.Framerate);
                     float clipDuration = clipOutSeconds - clipInSeconds;
-                    _timelineclipIn += clipDuration;
+                    _timelineClipIn += clipDuration;
                 }
-                _lastCLipId = HyperdeckRemote.TransportInfo.ClipId;
+                _lastClipId = HyperdeckRemote.TransportInfo.ClipId;
             }
         }
         else
         {
-            _lastCLipId = -1;
+            _lastClipId = -1;
         }
         _inputfieldClipIn.SetTextWithoutNotify(timelineClipInTimecode);
         _inputfieldClipOut.SetTextWithoutNotify(timelineClipOutTimecode);
@@ -1010,13 +1010,13 @@ public class HyperdeckRemoteUI : MonoBehaviour
             if (HyperdeckRemote.Timeline?.ClipList?.Count == 0)
             {
                 // Disconnect notification resets display
-                _lastCLipId = -1;
+                _lastClipId = -1;
             }
             else
             {
                 // The clip info (in/out fields, offset of the clip in the timeline) is only
                 // recomputed when the playing clip changes, not on every transport update.
-                if (HyperdeckRemote.TransportInfo.ClipId != _lastCLipId)
+                if (HyperdeckRemote.TransportInfo.ClipId != _lastClipId)
                 {
                     UpdateUiClipInfo();
                 }
