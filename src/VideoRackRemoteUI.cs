@@ -260,8 +260,8 @@ public class VideoRackRemoteUI : MonoBehaviour
 
         _videoRackRemoteData.PlayerSource = _modulePlayerDataList[_dropdownPlayerSource.value].MediaPlayer;
 
-        List<ClipData> editLists = mediaPlayerData.PlayList;
-        VideoRackRemoteClient.SendEditList(editLists);
+        List<ClipData> editList = mediaPlayerData.PlayList;
+        VideoRackRemoteClient.SendEditList(editList);
     }
 
     /// <summary>

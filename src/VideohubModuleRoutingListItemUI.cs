@@ -48,12 +48,12 @@ public class VideohubModuleRoutingListItemUI : MonoBehaviour
         // Placeholder options "1".."N" until input labels arrive; an Inputs count of 0 leaves the
         // dropdown empty.
         _dropdownSource.ClearOptions();
-        List<string> temp = new List<string>();
+        List<string> options = new List<string>();
         for (int i = 0; i < _videohubRemote.VideohubInfos.Inputs; i++)
         {
-            temp.Add((i + 1).ToString());
+            options.Add((i + 1).ToString());
         }
-        _dropdownSource.AddOptions(temp);
+        _dropdownSource.AddOptions(options);
 
         // Set without notify so loading saved state does not fire the listener.
         _togglePresetStoreEnable.SetIsOnWithoutNotify(videohubRemoteUI.VideohubRemoteData.PresetStoreEnable[destinationIndex]);

@@ -388,8 +388,8 @@ public class VideohubRemoteUI : MonoBehaviour
             }
             // The row prefab is loaded from a Resources path; renaming or moving it breaks the
             // list.
-            GameObject newRackTimeLinListItem = Instantiate(Resources.Load("Modules/VideohubModuleRoutingListItem"), _transformRoutingListView) as GameObject;
-            VideohubModuleRoutingListItemUI videohubModuleRoutingListItemUI = newRackTimeLinListItem.GetComponent<VideohubModuleRoutingListItemUI>();
+            GameObject routingListItem = Instantiate(Resources.Load("Modules/VideohubModuleRoutingListItem"), _transformRoutingListView) as GameObject;
+            VideohubModuleRoutingListItemUI videohubModuleRoutingListItemUI = routingListItem.GetComponent<VideohubModuleRoutingListItemUI>();
             videohubModuleRoutingListItemUI.Initialize(this, i);
 
             _routingListItems.Add(videohubModuleRoutingListItemUI);

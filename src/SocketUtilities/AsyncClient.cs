@@ -260,15 +260,15 @@ namespace SocketUtilities
         /// Envoyer une commande au Serveur
         /// </summary>
         /// <param name="command"></param>
-        /// <param name="hightPriority"></param>
-        public void EnqueueCommand(string command, bool hightPriority)
+        /// <param name="highPriority"></param>
+        public void EnqueueCommand(string command, bool highPriority)
         {
             try
             {
                 if (_connectionState == ConnectionStates.Connected)
                 {
 
-                    if (hightPriority)
+                    if (highPriority)
                     {
                         // la haute priorité remplace la ou les premières commandes de la liste d'attente
                         // sauvegarde les commandes

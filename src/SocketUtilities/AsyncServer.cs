@@ -417,9 +417,9 @@ namespace SocketUtilities
                 AsyncServerEventType = asyncServerEventType;
             }
 
-            public AsyncServerEventArgs(AsyncServerEventTypes asyncServerEventTypes, string message)
+            public AsyncServerEventArgs(AsyncServerEventTypes asyncServerEventType, string message)
             {
-                AsyncServerEventType = asyncServerEventTypes;
+                AsyncServerEventType = asyncServerEventType;
                 Message = message;
             }
         }
