@@ -43,7 +43,7 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
     [SerializeField] private MediaPlayerUI _mediaPlayerUI;
 
     private ClipData _clip;
-    private RenderHeads.Media.AVProVideo.MediaPlayer _mediaPlayerUIEditor;
+    private RenderHeads.Media.AVProVideo.MediaPlayer _editorMediaPlayer;
     /// <summary>
     /// The marks are in media time, meaning Media.StartTime plus the player position. Player seeks
     /// need the start time subtracted.
@@ -111,7 +111,7 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
         MediaPath mediaPath = new MediaPath(filePath, MediaPathType.AbsolutePathOrURL);
         // Autoplay is off. The first frame event later sizes the display and moves the playhead to
         // the in mark.
-        _mediaPlayerUIEditor.OpenMedia(mediaPath, autoPlay: false);
+        _editorMediaPlayer.OpenMedia(mediaPath, autoPlay: false);
 
         Debug.Log("mediapath>>>>>>>>>>>>>>>>>  " + mediaPath.ToString());
 
@@ -122,9 +122,9 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
     {
         while (true)
         {
-            if (_mediaPlayerUIEditor.Control != null)
+            if (_editorMediaPlayer.Control != null)
             {
-                var playheadPosition = _mediaPlayerUIEditor.Control.GetCurrentTime();
+                var playheadPosition = _editorMediaPlayer.Control.GetCurrentTime();
                 var position = _clip.Media.StartTime + (float)playheadPosition;
                 // This ratio is computed but not pushed back to the scrollbar, so the scrollbar
                 // does not follow playback.
@@ -142,24 +142,24 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
 
     private void Play()
     {
-        _mediaPlayerUIEditor.Control.Play();
+        _editorMediaPlayer.Control.Play();
     }
 
     private void Pause()
     {
-        _mediaPlayerUIEditor.Control.Pause();
+        _editorMediaPlayer.Control.Pause();
     }
 
     private void PreviousFrame()
     {
         // The playhead steps by one frame period. At 25 fps that is 0.04 s.
-        var position = (float)_mediaPlayerUIEditor.Control.GetCurrentTime() - 1.0f / _framerate;
+        var position = (float)_editorMediaPlayer.Control.GetCurrentTime() - 1.0f / _framerate;
         Seek(position);
     }
 
     private void NextFrame()
     {
-        var position = (float)_mediaPlayerUIEditor.Control.GetCurrentTime() + 1.0f / _framerate;
+        var position = (float)_editorMediaPlayer.Control.GetCurrentTime() + 1.0f / _framerate;
         Seek(position);
     }
 
@@ -167,7 +167,7 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
     {
         // The ratio runs from 0 to 1 across the media duration. For example, 0.5 of a 60 s file
         // seeks to 30 s.
-        _mediaPlayerUIEditor.Control.SeekFast(_clip.Media.Duration * ratio);
+        _editorMediaPlayer.Control.SeekFast(_clip.Media.Duration * ratio);
     }
 
     private void GotoIn()
@@ -183,10 +183,10 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
     private void Seek(float position)
     {
         // Any seek pauses playback and shows the pause toggle without firing its listener.
-        _mediaPlayerUIEditor.Control.Pause();
+        _editorMediaPlayer.Control.Pause();
         _togglePause.SetIsOnWithoutNotify(true);
 
-        _mediaPlayerUIEditor.Control.Seek(position);
+        _editorMediaPlayer.Control.Seek(position);
     }
 
     private void SetTimecodeIn(string timecode)
@@ -242,13 +242,13 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
     private void SetIn()
     {
         // Unlike the typed entry, marks set from the playhead are not checked against each other.
-        _markIn = (float)(_clip.Media.StartTime + _mediaPlayerUIEditor.Control.GetCurrentTime());
+        _markIn = (float)(_clip.Media.StartTime + _editorMediaPlayer.Control.GetCurrentTime());
         UpdateMarks();
     }
 
     private void SetOut()
     {
-        _markOut = (float)(_clip.Media.StartTime + _mediaPlayerUIEditor.Control.GetCurrentTime());
+        _markOut = (float)(_clip.Media.StartTime + _editorMediaPlayer.Control.GetCurrentTime());
         UpdateMarks();
     }
 
@@ -281,9 +281,9 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
 
     private void Close()
     {
-        _mediaPlayerUIEditor.Control.Stop();
+        _editorMediaPlayer.Control.Stop();
         // The next Open makes a new player, so this one goes with its decoder.
-        Destroy(_mediaPlayerUIEditor.gameObject);
+        Destroy(_editorMediaPlayer.gameObject);
         this.gameObject.SetActive(false);
     }
 
@@ -297,7 +297,7 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
             {
                 _playerTexture.Release();
             }
-            _playerTexture = new RenderTexture(_mediaPlayerUIEditor.Info.GetVideoWidth(), _mediaPlayerUIEditor.Info.GetVideoHeight(), 0);
+            _playerTexture = new RenderTexture(_editorMediaPlayer.Info.GetVideoWidth(), _editorMediaPlayer.Info.GetVideoHeight(), 0);
             _editorDisplay.texture = _playerTexture;
 
             _editorDisplay.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, _editorDisplayWidth);
@@ -335,13 +335,13 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
         {
             // Some decoders produce a bottom-up image, so the frame is flipped while it is copied
             // into the display texture.
-            if (_mediaPlayerUIEditor.TextureProducer.RequiresVerticalFlip())
+            if (_editorMediaPlayer.TextureProducer.RequiresVerticalFlip())
             {
-                Graphics.Blit(_mediaPlayerUIEditor.TextureProducer.GetTexture(), _playerTexture, (Material)Resources.Load("Materials/FlipVertical"));
+                Graphics.Blit(_editorMediaPlayer.TextureProducer.GetTexture(), _playerTexture, (Material)Resources.Load("Materials/FlipVertical"));
             }
             else
             {
-                Graphics.Blit(_mediaPlayerUIEditor.TextureProducer.GetTexture(), _playerTexture);
+                Graphics.Blit(_editorMediaPlayer.TextureProducer.GetTexture(), _playerTexture);
             }
         }
     }
@@ -350,29 +350,27 @@ public class MediaPlayerClipEditorUI : MonoBehaviour
     {
         // The DirectShow API is chosen through the Windows platform options, so these settings
         // apply only on Windows.
-        VideoApi api = VideoApi.DirectShow;
-
         GameObject avPro = new GameObject();
         avPro.transform.parent = this.transform;
         avPro.name = "AVPROMediaplayer - Clip Editor";
-        _mediaPlayerUIEditor = avPro.AddComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+        _editorMediaPlayer = avPro.AddComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
 
-        _mediaPlayerUIEditor.AutoOpen = false;
-        _mediaPlayerUIEditor.AutoStart = false;
-        _mediaPlayerUIEditor.PlatformOptionsWindows.videoApi = api;
-        _mediaPlayerUIEditor.PlatformOptionsWindows.useHardwareDecoding = true;
+        _editorMediaPlayer.AutoOpen = false;
+        _editorMediaPlayer.AutoStart = false;
+        _editorMediaPlayer.PlatformOptionsWindows.videoApi = VideoApi.DirectShow;
+        _editorMediaPlayer.PlatformOptionsWindows.useHardwareDecoding = true;
 
-        _mediaPlayerUIEditor.Events.AddListener(On_MediaPlayer_Event);
+        _editorMediaPlayer.Events.AddListener(OnMediaPlayerEvent);
     }
 
-    public void On_MediaPlayer_Event(RenderHeads.Media.AVProVideo.MediaPlayer _mediaPlayerUI, RenderHeads.Media.AVProVideo.MediaPlayerEvent.EventType avProMediaPlayerEvent, ErrorCode errorCode)
+    public void OnMediaPlayerEvent(RenderHeads.Media.AVProVideo.MediaPlayer mediaPlayer, RenderHeads.Media.AVProVideo.MediaPlayerEvent.EventType avProMediaPlayerEvent, ErrorCode errorCode)
     {
         switch (avProMediaPlayerEvent)
         {
             case RenderHeads.Media.AVProVideo.MediaPlayerEvent.EventType.FirstFrameReady:
                 // The duration reported by the decoder replaces the stored duration before the
                 // display and end timecode use it.
-                _clip.Media.Duration = (float)_mediaPlayerUIEditor.Info.GetDuration();
+                _clip.Media.Duration = (float)_editorMediaPlayer.Info.GetDuration();
                 UpdateEditorDisplay();
                 // Seek takes player time, and the in mark is media time.
                 Seek(_markIn - _clip.Media.StartTime);
