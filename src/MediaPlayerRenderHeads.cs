@@ -262,14 +262,14 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
             {
                 _playerClip[playerIndex] = clip;
 
-                string p = Path.Combine(clip.Media.Path, clip.Media.Filename);
+                string filePath = Path.Combine(clip.Media.Path, clip.Media.Filename);
 
                 // The path is opened without autoplay; cueing happens later from the
                 // FirstFrameReady event.
-                var mediaPath = new MediaPath(p, MediaPathType.AbsolutePathOrURL);
+                var mediaPath = new MediaPath(filePath, MediaPathType.AbsolutePathOrURL);
 
                 if (!_player[playerIndex].OpenMedia(mediaPath, false))                {
-                    _moduleUI.VideoRackUI.Status.DisplayMessage("Failed to load media " + p, true);
+                    _moduleUI.VideoRackUI.Status.DisplayMessage("Failed to load media " + filePath, true);
                     _moduleUI.ModuleData.Status = ModuleData.StatusStates.Error;
                     clip.MediaError = true;
                 }
@@ -802,14 +802,14 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
 
         // Audio is rebound through player 1's AudioOutput, so that object must exist under
         // mediaPlayersroot; without it Play stops here.
-        GameObject playe1mObject = mediaPlayersroot.Find("AVPROMediaPlayer 1")?.gameObject;
-        if (playe1mObject == null)
+        GameObject player1Object = mediaPlayersroot.Find("AVPROMediaPlayer 1")?.gameObject;
+        if (player1Object == null)
         {
             Debug.LogError("Player01Holder not found in mediaPlayersroot. Ensure the object exists.");
             return;
         }
 
-        audioOutput = playe1mObject.GetComponent<AudioOutput>();
+        audioOutput = player1Object.GetComponent<AudioOutput>();
         if (audioOutput == null)
         {
             Debug.LogError("AudioOutput component not found on Player01Holder. Ensure it is attached.");
@@ -895,7 +895,7 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
         }
 
         // Attach the AudioSource component of Player01Holder
-        _curentAdioSource = playe1mObject.GetComponent<AudioSource>();
+        _curentAdioSource = player1Object.GetComponent<AudioSource>();
 
         if (_curentAdioSource == null)
         {
