@@ -146,10 +146,10 @@ public class TimelineClipUI : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
         _clipRectTransform.sizeDelta = new Vector2(grow, _clipRectTransform.sizeDelta.y);
         LayoutRebuilder.ForceRebuildLayoutImmediate(_timelineRectTransform);
 
-        // Width in pixels divided by pixels-per-frame gives frames, so with scale 2 a 190 px clip
-        // is 95 frames and In becomes Out - 95.
-        var newDurationInFrames = grow / _scale;
-        Clip.In = Clip.Out - newDurationInFrames;
+        // Width in pixels divided by pixels-per-second gives seconds, so with scale 2 a 190 px
+        // clip is 95 s and In becomes Out - 95.
+        var newDuration = grow / _scale;
+        Clip.In = Clip.Out - newDuration;
 
         // Clamp In to the media start; the width is not re-clamped here, so the drag limits set
         // below are what keep the rectangle inside the media.
@@ -178,8 +178,8 @@ public class TimelineClipUI : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
         _clipRectTransform.sizeDelta = new Vector2(grow, _clipRectTransform.sizeDelta.y);
         LayoutRebuilder.ForceRebuildLayoutImmediate(_timelineRectTransform);
 
-        var newDurationInFrames = grow / _scale;
-        Clip.Out = newDurationInFrames + Clip.In;
+        var newDuration = grow / _scale;
+        Clip.Out = newDuration + Clip.In;
 
         // Out may not pass the last frame of the source media.
         var mediaEndTime = Clip.Media.StartTime + Clip.Media.Duration;

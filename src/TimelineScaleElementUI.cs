@@ -29,16 +29,16 @@ public class TimelineScaleElementUI : MonoBehaviour
         _scaleMinute.GetComponentInChildren<TMP_Text>().SetText(timecode);
 
         // set 10th second timecode
-        foreach (Transform transform in _scale10Seconds.transform)
+        foreach (Transform child in _scale10Seconds.transform)
         {
             // Child order gives the offset: child i is labelled i * 10 seconds after the element
             // start.
-            int i = transform.GetSiblingIndex();
+            int i = child.GetSiblingIndex();
 
             float time10Seconds = timeSeconds + i * 10;
             string timecode10Seconds = VideoUtilities.Timecode.SecondsToTimecode(time10Seconds, 25);
 
-            transform.GetComponentInChildren<TMP_Text>().SetText(timecode10Seconds);
+            child.GetComponentInChildren<TMP_Text>().SetText(timecode10Seconds);
         }
     }
 
@@ -68,7 +68,7 @@ public class TimelineScaleElementUI : MonoBehaviour
                 var display = Display.displays[rootCanvas.targetDisplay];
                 // The click position is in display pixels; multiplying by canvas width over
                 // rendering width converts it to canvas units, which the timeline width uses.
-                var scaleFactor = (float)canvaRoot.sizeDelta.x / display.renderingWidth;
+                var scaleFactor = canvaRoot.sizeDelta.x / display.renderingWidth;
                 var clickPositionInTimeline = args.Position.x * scaleFactor;
                 
                 // Scrolling makes the content position negative, so its absolute value is the

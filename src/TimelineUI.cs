@@ -72,9 +72,9 @@ public class TimelineUI : MonoBehaviour
             ScaleChanged
         }
         public TimelineEventTypes TimelineEventType { get; set; }
-        public TimelineEventArgs(TimelineEventTypes moduleDataEventType)
+        public TimelineEventArgs(TimelineEventTypes timelineEventType)
         {
-            TimelineEventType = moduleDataEventType;
+            TimelineEventType = timelineEventType;
         }
     }
 
@@ -124,7 +124,7 @@ public class TimelineUI : MonoBehaviour
     public void Init(VideoRack.ModuleData modulePlayerData)
     {
         _modulePlayerData = modulePlayerData;
-        StartCoroutine(tempScale());
+        StartCoroutine(ResetScaleAfterDelay());
         UpdateTimeline();
         UpdateTimeScale();
     }
@@ -456,34 +456,34 @@ public class TimelineUI : MonoBehaviour
                 UpdateTimeScale();
             }
 
-            var _canvas = gameObject.GetComponentInParent<Canvas>().rootCanvas;
+            var canvas = gameObject.GetComponentInParent<Canvas>().rootCanvas;
 
-            var _canvasRectTransform = _canvas.GetComponent<RectTransform>();
-            Display display = Display.displays[_canvas.targetDisplay];
+            var canvasRectTransform = canvas.GetComponent<RectTransform>();
+            Display display = Display.displays[canvas.targetDisplay];
 
-            float canvasScaleFactor = _canvasRectTransform.sizeDelta.x / display.renderingWidth;
+            float canvasScaleFactor = canvasRectTransform.sizeDelta.x / display.renderingWidth;
             ScrollRect scrollRect = GetComponentInChildren<ScrollRect>();
             var contentPosition = _playMarker.position;
             var viewRect = scrollRect.viewport.rect;
 
-            var viewPositionMax = _canvasRectTransform.sizeDelta.x/2 + viewRect.x + viewRect.width;
+            var viewPositionMax = canvasRectTransform.sizeDelta.x/2 + viewRect.x + viewRect.width;
         }
     }
 
-    IEnumerator tempScale()
+    IEnumerator ResetScaleAfterDelay()
     {
         yield return new WaitForSeconds(1);
         _sliderScale.value = 1f;
-        tempScale();
+        ResetScaleAfterDelay();
     }
     private void HandleClipDrag(Vector2 dragDelta)
     {
-        var _canvas = gameObject.GetComponentInParent<Canvas>().rootCanvas;
+        var canvas = gameObject.GetComponentInParent<Canvas>().rootCanvas;
 
-        var _canvasRectTransform = _canvas.GetComponent<RectTransform>();
-        Display display = Display.displays[_canvas.targetDisplay];
+        var canvasRectTransform = canvas.GetComponent<RectTransform>();
+        Display display = Display.displays[canvas.targetDisplay];
 
-        float canvasScaleFactor = _canvasRectTransform.sizeDelta.x / display.renderingWidth;
+        float canvasScaleFactor = canvasRectTransform.sizeDelta.x / display.renderingWidth;
         ScrollRect scrollRect = GetComponentInChildren<ScrollRect>();
         RectTransform contentRectTransform = scrollRect.content;
         RectTransform viewportRectTransform = scrollRect.viewport;
@@ -493,7 +493,7 @@ public class TimelineUI : MonoBehaviour
         var contentWidth = contentRectTransform.rect.width;
         var viewRect = viewportRectTransform.rect;
 
-        var viewPositionMax = _canvasRectTransform.sizeDelta.x / 2 + viewRect.x + viewRect.width;
+        var viewPositionMax = canvasRectTransform.sizeDelta.x / 2 + viewRect.x + viewRect.width;
 
         // Each drag step nudges the content at 500 px per second, opposite the drag direction
         // sign, scaled by frame time.
