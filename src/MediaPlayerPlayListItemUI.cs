@@ -104,7 +104,7 @@ public class MediaPlayerPlayListItemUI : MonoBehaviour
         // SetValueWithoutNotify avoids re-entering ChangeEndClipMode and the NextClipIndex
         // listener.
         _dropdownEndMode.SetValueWithoutNotify((int)Clip.EndMode);
-        _dropdownNextClipIndex.SetValueWithoutNotify((int)Clip.NextClipIndex);
+        _dropdownNextClipIndex.SetValueWithoutNotify(Clip.NextClipIndex);
         if (Clip.EndMode == ClipData.EndModes.Goto)
         {
             _dropdownNextClipIndex.gameObject.SetActive(true);

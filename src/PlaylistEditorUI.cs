@@ -372,12 +372,12 @@ public class PlaylistEditorUI : MonoBehaviour
 
         // Frame steps that would move In before the media start, or to Out or beyond, are dropped
         // silently.
-        float timecodeToAdd = _timelineClipSelected.In + (framesToAdd * (1f / _timelineClipSelected.Media.VideoStandard.Framerate));
+        float newIn = _timelineClipSelected.In + (framesToAdd * (1f / _timelineClipSelected.Media.VideoStandard.Framerate));
 
         // In can be set to a time less than one frame left
-        if (timecodeToAdd >= _timelineClipSelected.Media.StartTime && timecodeToAdd < _timelineClipSelected.Out)
+        if (newIn >= _timelineClipSelected.Media.StartTime && newIn < _timelineClipSelected.Out)
         {
-            _timelineClipSelected.In = timecodeToAdd;
+            _timelineClipSelected.In = newIn;
         }
 
         _timelineUI.UpdateTimeline();
@@ -393,13 +393,13 @@ public class PlaylistEditorUI : MonoBehaviour
             return;
         }
 
-        float timecodeToAdd = _timelineClipSelected.Out + (framesToAdd * (1f / _timelineClipSelected.Media.VideoStandard.Framerate));
+        float newOut = _timelineClipSelected.Out + (framesToAdd * (1f / _timelineClipSelected.Media.VideoStandard.Framerate));
         float mediaMaxDuration = _timelineClipSelected.Media.StartTime + _timelineClipSelected.Media.Duration;
 
         // out can be set to a time higher than one frame
-        if (timecodeToAdd > _timelineClipSelected.In && timecodeToAdd <= mediaMaxDuration)
+        if (newOut > _timelineClipSelected.In && newOut <= mediaMaxDuration)
         {
-            _timelineClipSelected.Out = timecodeToAdd;
+            _timelineClipSelected.Out = newOut;
         }
 
         _timelineUI.UpdateTimeline();
@@ -416,13 +416,13 @@ public class PlaylistEditorUI : MonoBehaviour
         }
 
         // The duration step moves Out, because Out - In is the duration and In stays fixed.
-        float timecodeToAdd = _timelineClipSelected.Out + (framesToAdd * (1f / _timelineClipSelected.Media.VideoStandard.Framerate));
+        float newOut = _timelineClipSelected.Out + (framesToAdd * (1f / _timelineClipSelected.Media.VideoStandard.Framerate));
         float mediaMaxDuration = _timelineClipSelected.Media.StartTime + _timelineClipSelected.Media.Duration;
 
         // out can be set to a time higher than one frame
-        if (timecodeToAdd > _timelineClipSelected.In && timecodeToAdd <= mediaMaxDuration)
+        if (newOut > _timelineClipSelected.In && newOut <= mediaMaxDuration)
         {
-            _timelineClipSelected.Out = timecodeToAdd;
+            _timelineClipSelected.Out = newOut;
         }
 
         _timelineUI.UpdateTimeline();
