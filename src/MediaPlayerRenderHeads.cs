@@ -179,10 +179,10 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
                 // Media.StartTime is the absolute time of the file's first frame; subtracting it
                 // turns clip In into a position in the player's own timeline, which is what
                 // GetCurrentTime and Seek use.
-                float in_ = MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime;
+                float clipIn = MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime;
                 // Position relative to In; before In (e.g. while a new clip is still cueing) this
                 // is negative.
-                double clipPosition = _player[_playerOnAir].Control.GetCurrentTime() - in_;
+                double clipPosition = _player[_playerOnAir].Control.GetCurrentTime() - clipIn;
                 float clipDuration = MediaPlayerData.ClipPlaying.Out - MediaPlayerData.ClipPlaying.In;
                 double clipRemain = clipDuration - clipPosition;
                 // Progress is a 0..1 fraction of In..Out; a clip with Out equal to In divides by

@@ -58,10 +58,10 @@ namespace VideoUtilities
             LibVLC = null;
         }
 
-        public void OpenMedia(string murl)
+        public void OpenMedia(string mrl)
         {
             // Créer un fichier Media 
-            var media = new Media(LibVLC, murl, FromType.FromLocation);
+            var media = new Media(LibVLC, mrl, FromType.FromLocation);
             // Mettre en lecture la source ajoutée
             Player.Play(media);
         }

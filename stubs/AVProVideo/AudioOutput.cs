@@ -40,11 +40,11 @@ namespace RenderHeads.Media.AVProVideo
             }
             if (HeldAudioSource != null)
             {
-                HeldAudioSource.Feed = Play;
+                HeldAudioSource.Feed = ReadAudio;
             }
         }
 
-        private void Play(float[] samples, int channel)
+        private void ReadAudio(float[] samples, int channel)
         {
             if (enabled && _mediaPlayer != null)
             {
