@@ -179,10 +179,10 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
                 // Media.StartTime is the absolute time of the file's first frame; subtracting it
                 // turns clip In into a position in the player's own timeline, which is what
                 // GetCurrentTime and Seek use.
-                float in_ = MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime;
+                float clipIn = MediaPlayerData.ClipPlaying.In - MediaPlayerData.ClipPlaying.Media.StartTime;
                 // Position relative to In; before In (e.g. while a new clip is still cueing) this
                 // is negative.
-                double clipPosition = _player[_playerOnAir].Control.GetCurrentTime() - in_;
+                double clipPosition = _player[_playerOnAir].Control.GetCurrentTime() - clipIn;
                 float clipDuration = MediaPlayerData.ClipPlaying.Out - MediaPlayerData.ClipPlaying.In;
                 double clipRemain = clipDuration - clipPosition;
                 // Progress is a 0..1 fraction of In..Out; a clip with Out equal to In divides by
@@ -262,14 +262,14 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
             {
                 _playerClip[playerIndex] = clip;
 
-                string p = Path.Combine(clip.Media.Path, clip.Media.Filename);
+                string filePath = Path.Combine(clip.Media.Path, clip.Media.Filename);
 
                 // The path is opened without autoplay; cueing happens later from the
                 // FirstFrameReady event.
-                var mediaPath = new MediaPath(p, MediaPathType.AbsolutePathOrURL);
+                var mediaPath = new MediaPath(filePath, MediaPathType.AbsolutePathOrURL);
 
                 if (!_player[playerIndex].OpenMedia(mediaPath, false))                {
-                    _moduleUI.VideoRackUI.Status.DisplayMessage("Failed to load media " + p, true);
+                    _moduleUI.VideoRackUI.Status.DisplayMessage("Failed to load media " + filePath, true);
                     _moduleUI.ModuleData.Status = ModuleData.StatusStates.Error;
                     clip.MediaError = true;
                 }
@@ -802,14 +802,14 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
 
         // Audio is rebound through player 1's AudioOutput, so that object must exist under
         // mediaPlayersroot; without it Play stops here.
-        GameObject playe1mObject = mediaPlayersroot.Find("AVPROMediaPlayer 1")?.gameObject;
-        if (playe1mObject == null)
+        GameObject player1Object = mediaPlayersroot.Find("AVPROMediaPlayer 1")?.gameObject;
+        if (player1Object == null)
         {
             Debug.LogError("Player01Holder not found in mediaPlayersroot. Ensure the object exists.");
             return;
         }
 
-        audioOutput = playe1mObject.GetComponent<AudioOutput>();
+        audioOutput = player1Object.GetComponent<AudioOutput>();
         if (audioOutput == null)
         {
             Debug.LogError("AudioOutput component not found on Player01Holder. Ensure it is attached.");
@@ -895,7 +895,7 @@ public class MediaPlayerRenderHeads : MediaPlayerBase
         }
 
         // Attach the AudioSource component of Player01Holder
-        _curentAdioSource = playe1mObject.GetComponent<AudioSource>();
+        _curentAdioSource = player1Object.GetComponent<AudioSource>();
 
         if (_curentAdioSource == null)
         {
