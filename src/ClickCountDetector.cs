@@ -11,9 +11,9 @@ public class ClickCountDetector : MonoBehaviour, IPointerClickHandler, IPointerD
         public ClickCountDetectorEventTypes ClickCountDetectorEventType { get; internal set; }
         public Vector2 Position { get; internal set; }
 
-        public ClickCountDetectorEventArgs(ClickCountDetectorEventTypes hyperdeckRemoteEventType, Vector2 position)
+        public ClickCountDetectorEventArgs(ClickCountDetectorEventTypes clickCountDetectorEventType, Vector2 position)
         {
-            ClickCountDetectorEventType = hyperdeckRemoteEventType;
+            ClickCountDetectorEventType = clickCountDetectorEventType;
             Position = position;
         }
     }
