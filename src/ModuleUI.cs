@@ -1087,8 +1087,8 @@ public class ModuleUI : MonoBehaviour
                     {
                         // Unmuting fades back to the level stored for that bus in the project, not
                         // to 0 dB, so a level the operator set is restored.
-                        float value1 = _projectData.SliderAudiolevel[_dropdownAudioBus.value - 1];
-                        StartCoroutine(SmoothTransition(value1, 0.200f, (_dropdownAudioBus.value - 1)));
+                        float storedLevel = _projectData.SliderAudiolevel[_dropdownAudioBus.value - 1];
+                        StartCoroutine(SmoothTransition(storedLevel, 0.200f, (_dropdownAudioBus.value - 1)));
                         ModuleData.AutoMute = _autoMute.isOn;
                     }
                 }
