@@ -155,12 +155,12 @@ public class ModuleListUI : MonoBehaviour
         {
             // Index is rebuilt from the list order on every refresh.
             moduleData.Index = index++;
-            GameObject moduleObject1 = Instantiate(Resources.Load("Master/ModuleListItem"), _transformModuleList) as GameObject;
-            moduleObject1.GetComponent<ModuleListItemUI>().Init(this, moduleData,  _projectUI.ProjectData);
+            GameObject listItemObject = Instantiate(Resources.Load("Master/ModuleListItem"), _transformModuleList) as GameObject;
+            listItemObject.GetComponent<ModuleListItemUI>().Init(this, moduleData,  _projectUI.ProjectData);
 
             // Grid tiles use a per-type prefab named PrefabName followed by "GridItem".
-            GameObject moduleObject2 = Instantiate(Resources.Load("Modules/" + moduleData.Type.PrefabName + "GridItem"), _transformModuleViewGrid) as GameObject;
-            moduleObject2.GetComponent<ModuleGridItemUI>().Init(this, moduleData, _projectUI.ProjectData);
+            GameObject gridItemObject = Instantiate(Resources.Load("Modules/" + moduleData.Type.PrefabName + "GridItem"), _transformModuleViewGrid) as GameObject;
+            gridItemObject.GetComponent<ModuleGridItemUI>().Init(this, moduleData, _projectUI.ProjectData);
         }
 
         // Subscribers receive null event args.
