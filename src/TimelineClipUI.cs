@@ -208,7 +208,7 @@ public class TimelineClipUI : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
     private void SetDragLimits()
     {
         // Limits are half the reachable span in pixels because the centre moves by only half the
-        // handle delta. Example: Out - StartTime = 100 frames at scale 2 gives a left limit of
+        // handle delta. Example: Out - StartTime = 100 s at scale 2 gives a left limit of
         // -100.
         _leftHandleDrag.LimitXmin = -((Clip.Out - Clip.Media.StartTime) * _scale) / 2;
 
