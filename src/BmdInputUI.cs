@@ -152,15 +152,15 @@ public class BmdInputUI : MonoBehaviour
 
     private void UpdateModeList()
     {
-        List<string> _modeList = new List<string>();
+        List<string> modeList = new List<string>();
         _dropdownMode.ClearOptions();
         if (_deckLinkManager.GetDeviceByDeviceIndex(_dropdownDevice.value) != null)
         {
             for (int i = 0; i < _deckLinkManager.GetDeviceByDeviceIndex(_dropdownDevice.value).NumInputModes; i++)
             {
-                _modeList.Add(_deckLinkManager.GetDeviceByDeviceIndex(_dropdownDevice.value).InputModes[i].ModeDescription + " - " + _deckLinkManager.GetDeviceByDeviceIndex(_dropdownDevice.value).InputModes[i].PixelFormatDescription);
+                modeList.Add(_deckLinkManager.GetDeviceByDeviceIndex(_dropdownDevice.value).InputModes[i].ModeDescription + " - " + _deckLinkManager.GetDeviceByDeviceIndex(_dropdownDevice.value).InputModes[i].PixelFormatDescription);
             }
-            _dropdownMode.AddOptions(_modeList);
+            _dropdownMode.AddOptions(modeList);
         }
     }
 
@@ -187,13 +187,13 @@ public class BmdInputUI : MonoBehaviour
             if (_deckLinkHolder != null)
             {
                 // The old capture is stopped and its holder destroyed here. The replacement is
-                // only created one second later in _sTopTempo.
+                // only created one second later in StartInputAfterDelay.
                 _deckLinkInput.Device.StopInput();
                 UnityEngine.Object.Destroy(_deckLinkHolder);
             }
             // A start still waiting is dropped, so only one holder is created.
-            StopCoroutine("_sTopTempo");
-            StartCoroutine("_sTopTempo");
+            StopCoroutine("StartInputAfterDelay");
+            StartCoroutine("StartInputAfterDelay");
         }
         catch (System.Exception e)
         {
@@ -204,7 +204,7 @@ public class BmdInputUI : MonoBehaviour
     }
 
     //Start Coroutine
-    private IEnumerator _sTopTempo()
+    private IEnumerator StartInputAfterDelay()
     {
         // Destroy takes effect at the end of the frame. Waiting keeps the old holder from
         // coexisting with the new one.
