@@ -15,12 +15,12 @@ public class BusSettingPopUp : MonoBehaviour
 
     void Start()
     {
-        GameObject _projectUiObject = GameObject.Find("Project");
-        _projectUI = _projectUiObject.GetComponent<ProjectUI>();
-        _busSettingPopUpSettings.onClick.AddListener(OpenDelayPoUp);
+        GameObject projectObject = GameObject.Find("Project");
+        _projectUI = projectObject.GetComponent<ProjectUI>();
+        _busSettingPopUpSettings.onClick.AddListener(OpenDelayPopUp);
     }
 
-    void OpenDelayPoUp()
+    void OpenDelayPopUp()
     {
         if (_videoRackSettingsUI._mixerModeToggle.isOn)
         {
