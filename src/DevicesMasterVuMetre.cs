@@ -45,7 +45,7 @@ public class DevicesMasterVuMetre : MonoBehaviour
         void Update()
         {
             // Calculer le volume maximal des volumes indexés dans l'array audioMetres
-            float averageVolume = 0f;
+            float peakVolume = 0f;
 
             foreach (var metre in audioMetres)
             {
@@ -53,16 +53,16 @@ public class DevicesMasterVuMetre : MonoBehaviour
                 {
                     float metreVolume = metre.volumeSlider.value; // Dernier volume utilisé
 
-                    // Takes the peak, not the mean, despite the variable name.
-                    if (metreVolume > averageVolume)
+                    // Takes the peak, not the mean.
+                    if (metreVolume > peakVolume)
                     {
-                        averageVolume = metreVolume; // Garder la plus haute valeur
+                        peakVolume = metreVolume; // Garder la plus haute valeur
                     }
                 }
             }
 
             // Appliquer le contrôle du slider du VuMetre
-            float volume = averageVolume;
+            float volume = peakVolume;
 
 
             // Obtenir la valeur du slider de contrôle

@@ -44,7 +44,7 @@ public class MasterVuMetre : MonoBehaviour
         void Update()
         {
             // Calculer le volume maximal des volumes indexés dans l'array audioMetres
-            float averageVolume = 0f;
+            float peakVolume = 0f;
 
             foreach (var metre in audioMetres)
             {
@@ -52,15 +52,15 @@ public class MasterVuMetre : MonoBehaviour
                 {
                     float metreVolume = metre.volumeSlider.value; // Dernier volume utilisé
 
-                    if (metreVolume > averageVolume)
+                    if (metreVolume > peakVolume)
                     {
-                        averageVolume = metreVolume; // Garder la plus haute valeur
+                        peakVolume = metreVolume; // Garder la plus haute valeur
                     }
                 }
             }
 
             // Appliquer le contrôle du slider du VuMetre
-            float volume = averageVolume;
+            float volume = peakVolume;
 
 
             // Obtenir la valeur du slider de contrôle
