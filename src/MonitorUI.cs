@@ -433,13 +433,13 @@ public class MonitorUI : MonoBehaviour
         VideohubConnect(_monitorData.VideohubEnable);
     }
 
-    void SetVideohubAddress(string addres)
+    void SetVideohubAddress(string address)
     {
         string ipAddressPattern = @"\b(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b";
 
-        if (Regex.IsMatch(addres, ipAddressPattern))
+        if (Regex.IsMatch(address, ipAddressPattern))
         {
-            _monitorData.VideohubAddress = addres;
+            _monitorData.VideohubAddress = address;
             _videoRackUI.SaveVideoRackData();
 
             VideohubConnect(_monitorData.VideohubEnable);
@@ -744,11 +744,11 @@ public class MonitorUI : MonoBehaviour
         float ratio = aspectRatios[index];
 
         // Calculer une nouvelle largeur et hauteur avec multiples de 16
-        int width = RoundToNearestMultiple(_monitorData.NdiOutputVideoStandard.Height, 16);
-        int height = RoundToNearestMultiple(Mathf.RoundToInt(width * ratio), 16);
+        int height = RoundToNearestMultiple(_monitorData.NdiOutputVideoStandard.Height, 16);
+        int width = RoundToNearestMultiple(Mathf.RoundToInt(height * ratio), 16);
 
         _outputTexture?.Release();
-        _outputTexture = new RenderTexture(height, width, 0);
+        _outputTexture = new RenderTexture(width, height, 0);
 
         UpdateSource();
     }
