@@ -41,7 +41,7 @@ public class NdiOutputUI : MonoBehaviour
     public BmdInputUI _bmdInputUI;
 
     int _widthSender;
-    int _HeightSender;
+    int _heightSender;
 
 
     // ==================== AWAKE METHOD ====================
@@ -80,15 +80,15 @@ public class NdiOutputUI : MonoBehaviour
         // "AVPROMediaPlayer 1".
         if (_moduleUI.ModuleData.Type.Name == ModuleData.ModuleTypeList.ModuleTypeNames.MediaPlayerRenderHeads)
         {
-            GameObject _mediaPlayer1 = _mediaPlayersRoot?.Find("AVPROMediaPlayer 1")?.gameObject;
+            GameObject mediaPlayer1 = _mediaPlayersRoot?.Find("AVPROMediaPlayer 1")?.gameObject;
 
-            if (_mediaPlayer1 == null)
+            if (mediaPlayer1 == null)
             {
                 Debug.LogError("AVPROMediaPlayer 1 introuvable dans MediaPlayersRoot.");
                 return;
             }
 
-            _ndiSender = _mediaPlayer1.AddComponent<NdiSender>();
+            _ndiSender = mediaPlayer1.AddComponent<NdiSender>();
         }
 
         // When _bmdInputUI is set, it replaces any sender chosen above, and can set it to null.
@@ -151,7 +151,7 @@ public class NdiOutputUI : MonoBehaviour
         _ndiOutputData.VideoStandard = VideoStandards.VideoStandardList[modeIndex];
 
         _widthSender = VideoStandards.VideoStandardList[modeIndex].Width;
-        _HeightSender = VideoStandards.VideoStandardList[modeIndex].Height;
+        _heightSender = VideoStandards.VideoStandardList[modeIndex].Height;
 
         SetOutputMode();
     }
@@ -191,7 +191,7 @@ public class NdiOutputUI : MonoBehaviour
         if (_moduleUI.ModuleData.ModuleUI.Texture != null && _ndiOutputData?.Enable == true)
         {
             // Créer ou réinitialiser la texture de sortie
-            if (_outputTexture == null || _outputTexture.width != _widthSender || _outputTexture.height != _HeightSender)
+            if (_outputTexture == null || _outputTexture.width != _widthSender || _outputTexture.height != _heightSender)
             {
                 _outputTexture?.Release();
                 _outputTexture = new RenderTexture(_ndiOutputData.VideoStandard.Width, _ndiOutputData.VideoStandard.Height, 0);
