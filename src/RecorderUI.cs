@@ -205,17 +205,17 @@ public class RecorderUI : MonoBehaviour
             if (index >= 0 && index != _captureFromTexture.NativeForceVideoCodecIndex)
             {
                 _captureFromTexture.NativeForceVideoCodecIndex = index;
-                var videoCodec = _captureFromTexture.SelectVideoCodec(false);
-                if (videoCodec != null)
+                var codec = _captureFromTexture.SelectVideoCodec(false);
+                if (codec != null)
                 {
-                    _captureFromTexture.NativeForceVideoCodecIndex = videoCodec.Index;
+                    _captureFromTexture.NativeForceVideoCodecIndex = codec.Index;
                 }
                 // The variable is reused for the audio codec; its Index goes to the audio codec
                 // setting.
-                videoCodec = _captureFromTexture.SelectAudioCodec();
-                if (videoCodec != null)
+                codec = _captureFromTexture.SelectAudioCodec();
+                if (codec != null)
                 {
-                    _captureFromTexture.NativeForceAudioCodecIndex = videoCodec.Index;
+                    _captureFromTexture.NativeForceAudioCodecIndex = codec.Index;
                 }
                 var audioInputDevice = _captureFromTexture.SelectAudioInputDevice();
                 if (audioInputDevice != null)
@@ -483,9 +483,9 @@ public class RecorderUI : MonoBehaviour
     {
         // Set without notify first so the toggle listener does not call Record again.
         _toggleButtonRecord.SetIsOnWithoutNotify(true);
-        var d = DateTime.Today;
+        var today = DateTime.Today;
         // Month and day are not zero-padded, e.g. 2024-3-7.
-        var date = d.Year.ToString() + "-" + d.Month.ToString() + "-" + d.Day.ToString();
+        var date = today.Year.ToString() + "-" + today.Month.ToString() + "-" + today.Day.ToString();
 
         // Used when the chosen external or internal timecode is null.
         var timecode = "00:00:00:00";
