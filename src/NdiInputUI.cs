@@ -265,11 +265,11 @@ public class NdiInputUI : MonoBehaviour
         {
             _audioListener = gameObject.AddComponent<AudioListener>();
         }
-        StartCoroutine(DestroyAudioListenerAfterDelay());
+        StartCoroutine(DisableAudioListenerAfterDelay());
     }
 
 
-    private IEnumerator DestroyAudioListenerAfterDelay()
+    private IEnumerator DisableAudioListenerAfterDelay()
     {
         // Wait for 1 second
         yield return new WaitForSeconds(1f);
