@@ -511,7 +511,7 @@ public class MonitorUI : MonoBehaviour
             float targetAspectRatio = (float)_monitorDisplay.texture.width / (float)_monitorDisplay.texture.height;
 
             // Ajuster la taille en fonction du ratio d'aspect
-            if (targetAspectRatio < ((float)16 / (float)9))
+            if (targetAspectRatio < (16f / 9f))
             {
                 _monitorDisplay.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, _monitorDisplay.rectTransform.sizeDelta.y * targetAspectRatio);
             }

@@ -101,35 +101,35 @@ public class NdiDelayAudio : MonoBehaviour
             case 23:
                 // The delay is the largest gap plus an offset for this rate; a 40 ms gap at 23 fps
                 // gives 140 ms.
-                _echoFilter.delay = (float)((int)maxTimeCodeDifference + 100);
+                _echoFilter.delay = (int)maxTimeCodeDifference + 100;
                 Debug.Log(string.Format("Frame rate: 23 - Max TimeCode Difference: {0} ms", maxTimeCodeDifference));
                 break;
             case 24:
-                _echoFilter.delay = (float)((int)maxTimeCodeDifference + 90);
+                _echoFilter.delay = (int)maxTimeCodeDifference + 90;
                 Debug.Log(string.Format("Frame rate: 24 - Max TimeCode Difference: {0} ms", maxTimeCodeDifference));
                 break;
             case 25:
-                _echoFilter.delay = (float)((int)maxTimeCodeDifference + 80);
+                _echoFilter.delay = (int)maxTimeCodeDifference + 80;
                 Debug.Log(string.Format("Frame rate: 25 - Max TimeCode Difference: {0} ms", maxTimeCodeDifference));
                 break;
             case 29:
-                _echoFilter.delay = (float)((int)maxTimeCodeDifference + 70);
+                _echoFilter.delay = (int)maxTimeCodeDifference + 70;
                 Debug.Log(string.Format("Frame rate: 29 - Max TimeCode Difference: {0} ms", maxTimeCodeDifference));
                 break;
             case 30:
-                _echoFilter.delay = (float)((int)maxTimeCodeDifference + 60);
+                _echoFilter.delay = (int)maxTimeCodeDifference + 60;
                 Debug.Log(string.Format("Frame rate: 30 - Max TimeCode Difference: {0} ms", maxTimeCodeDifference));
                 break;
             case 50:
-                _echoFilter.delay = (float)((int)maxTimeCodeDifference + 29);
+                _echoFilter.delay = (int)maxTimeCodeDifference + 29;
                 Debug.Log(string.Format("Frame rate: 50 - Max TimeCode Difference: {0} ms", maxTimeCodeDifference));
                 break;
             case 60:
-                _echoFilter.delay = (float)((int)maxTimeCodeDifference + 35);
+                _echoFilter.delay = (int)maxTimeCodeDifference + 35;
                 Debug.Log(string.Format("Frame rate: 60 - Max TimeCode Difference: {0} ms", maxTimeCodeDifference));
                 break;
             case 59:
-                _echoFilter.delay = (float)((int)maxTimeCodeDifference + 32);
+                _echoFilter.delay = (int)maxTimeCodeDifference + 32;
                 Debug.Log(string.Format("Frame rate: 59 - Max TimeCode Difference: {0} ms", maxTimeCodeDifference));
                 break;
             default:

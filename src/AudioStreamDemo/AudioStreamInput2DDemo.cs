@@ -112,7 +112,7 @@ namespace AudioStreamDemo {
 				o.transform.rotation = Quaternion.Euler(new Vector3(-45.0f, -35.7f, 0.0f));
 				// Cubes are spread evenly across the screen width. For example, 2 channels on a
 				// 1200 px view give x = 400 and 800.
-				float screenX  = (float)Camera.main.pixelWidth * (float)((i + 1) / (float)(outputChannels + 1));
+				float screenX  = (float)Camera.main.pixelWidth * ((i + 1) / (float)(outputChannels + 1));
 				float z = Mathf.Abs(Camera.main.transform.position.z);
 				Ray ray = Camera.main.ScreenPointToRay( new Vector3(screenX, 0, 0) );
 				// The ray direction is scaled by the camera's distance from z = 0 to get a world x
@@ -149,8 +149,7 @@ namespace AudioStreamDemo {
 					}
 					// The stored value is the plain sum of squares, with no mean or square root. A
 					// constant 1.0 on all 512 samples gives 512, and silence gives 0.
-					var n = sum;
-					signalChannelsEnergies[j] = n;
+					signalChannelsEnergies[j] = sum;
 
 				}
 
