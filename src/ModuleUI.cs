@@ -419,9 +419,9 @@ public class ModuleUI : MonoBehaviour
             Debug.LogError("BmdInputUI non trouvé.");
             return;
         }
-        GameObject _deckLinkHolder = bmdInput._deckLinkHolder;
+        GameObject deckLinkHolder = bmdInput._deckLinkHolder;
         // The input starts a second after Initialize and routes its audio then.
-        if (_deckLinkHolder == null)
+        if (deckLinkHolder == null)
         {
             return;
         }
@@ -437,7 +437,7 @@ public class ModuleUI : MonoBehaviour
 
         // Récupérer l'Audio Mixer Group depuis l'Inspector de Unity
         var mixerGroup = _audioMixer.FindMatchingGroups("Audio " + value.ToString());
-        AudioSource audioSource = _deckLinkHolder.GetComponent<AudioSource>();
+        AudioSource audioSource = deckLinkHolder.GetComponent<AudioSource>();
         if (mixerGroup.Length > 0)
         {
             audioSource.outputAudioMixerGroup = mixerGroup[0];
