@@ -25,7 +25,7 @@ namespace VideoRack.Tests
         /// Waits until every AVPro or VLC player of the panel has opened its media: the module cues
         /// each one as it gets ready.
         /// </summary>
-        private static void AwaitPlayers(string player)
+        internal static void AwaitPlayers(string player)
         {
             GameObject panel = RackConsole.Find(player.TrimEnd('/'), true);
             Assert.True(Engine.RunUntil(() => panel.GetComponentsInChildren<RenderHeads.Media.AVProVideo.MediaPlayer>().All(side => side.Info.GetDuration() > 0)

@@ -121,7 +121,10 @@ namespace VideoRack.Tests
             RectTransform marker = (RectTransform)RackConsole.Find(Tracks + "_playMarker", true).transform;
             Assert.Equal(300f, ((RectTransform)Items()[0].transform).sizeDelta.x, 3);
 
-            scene.Do("toggle " + Editor + "_togglePlaylistEditorPlay on", "wait 2");
+            // The players open their clips as the module plays; the marker is read 1.5 s into clip a.
+            scene.Do("toggle " + Editor + "_togglePlaylistEditorPlay on");
+            PlaybackTests.AwaitPlayers(PlaylistTests.Strip + "MediaPlayerRenderHeads/");
+            Assert.True(Engine.RunUntil(() => marker.anchoredPosition.x > 150f, 3f));
             float playing = marker.anchoredPosition.x;
             scene.Do("wait 0.3", "key Space");
             Assert.True(module.Status == Status.Paused && RackConsole.Find(Editor + "_togglePlaylistEditorPause", true).GetComponent<Toggle>().isOn);
