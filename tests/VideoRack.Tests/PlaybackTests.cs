@@ -40,9 +40,7 @@ namespace VideoRack.Tests
             using TestScene scene = new TestScene().Start();
             // Clip a's In is 10 s in media time, 0 s in the file: fast forward and backward act on it.
             // Clip b is 320x240: the output takes its size when b comes on air.
-            string b = Path.Combine(scene.Folder, "b.mp4");
-            System.Diagnostics.Process.Start("ffmpeg", new[] { "-v", "error", "-f", "lavfi", "-i", "testsrc=duration=1:size=320x240:rate=25", b }).WaitForExit();
-            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 3, "00:00:10:00"), b);
+            MediaPlayerData data = PlaylistTests.AddPlayer(scene, type, PlaylistTests.Clip(scene, "a", 3, "00:00:10:00"), PlaylistTests.Clip(scene, "b", 1, size: "320x240"));
             ModuleData module = scene.Rack.ProjectUI.ProjectData.ModulesData[0];
             string player = PlaylistTests.Strip + type + "/";
 

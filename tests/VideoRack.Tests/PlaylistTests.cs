@@ -17,11 +17,11 @@ namespace VideoRack.Tests
         /// A test clip made with ffmpeg in the scene's folder, optionally with a start timecode or
         /// a 440 Hz tone.
         /// </summary>
-        public static string Clip(TestScene scene, string name, int seconds, string timecode = null, bool tone = false)
+        public static string Clip(TestScene scene, string name, int seconds, string timecode = null, bool tone = false, string size = "160x120")
         {
             string path = Path.Combine(scene.Folder, name + ".mp4");
             ProcessStartInfo ffmpeg = new ProcessStartInfo("ffmpeg") { RedirectStandardError = true };
-            foreach (string argument in new[] { "-v", "error", "-f", "lavfi", "-i", "testsrc=duration=" + seconds + ":size=160x120:rate=25" })
+            foreach (string argument in new[] { "-v", "error", "-f", "lavfi", "-i", "testsrc=duration=" + seconds + ":size=" + size + ":rate=25" })
             {
                 ffmpeg.ArgumentList.Add(argument);
             }
