@@ -132,13 +132,17 @@ namespace VideoRack.Tests
             Assert.True(Engine.RunUntil(() => Math.Abs(data.currentPosition * 100f - marker.anchoredPosition.x) < 0.01f
                 && VideoUtilities.Timecode.SecondsToTimecode(data.currentPosition, 25) == Field("_inputFieldPlaylistPosition"), 3f));
 
+            // A clip that is still being cued takes the position once it is loaded.
+            void Seeks(string command, float position, float tolerance)
+            {
+                scene.Do(command);
+                Assert.True(Engine.RunUntil(() => Math.Abs(data.currentPosition - position) < tolerance, 2f), command + ": " + data.currentPosition);
+            }
             float from = marker.anchoredPosition.x;
-            scene.Do("drag " + Tracks + "_playMarker -100 0");
-            Assert.Equal((from - 100f) / 100f, data.currentPosition, 0.05);
-            scene.Do("click " + Tracks + "_timeScale/TimeScaleElement(Clone) at 250 0");
-            Assert.Equal(2.5f, data.currentPosition, 2);
-            scene.Do("type " + Editor + "_inputFieldPlaylistPosition 00:00:01:00", "click " + Editor + "_buttonPlaylistEditorPlaylistPositionPlus");
-            Assert.Equal(1.04f, data.currentPosition, 2);
+            Seeks("drag " + Tracks + "_playMarker -100 0", (from - 100f) / 100f, 0.05f);
+            Seeks("click " + Tracks + "_timeScale/TimeScaleElement(Clone) at 250 0", 2.5f, 0.005f);
+            Seeks("type " + Editor + "_inputFieldPlaylistPosition 00:00:01:00", 1f, 0.005f);
+            Seeks("click " + Editor + "_buttonPlaylistEditorPlaylistPositionPlus", 1.04f, 0.005f);
             scene.Do("toggle " + Editor + "_togglePlaylistEditorPlay on", "wait 0.5");
             Assert.Equal(Status.Playing, module.Status);
             Assert.True(data.currentPosition > 1.1f);
