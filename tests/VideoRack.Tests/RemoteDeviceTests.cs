@@ -42,7 +42,8 @@ namespace VideoRack.Tests
             {
                 using TestScene scene = new TestScene().Start();
                 scene.Do("click Canvas/_buttonAddModule", "click Canvas/AddModule/_buttonAddModuleHyperdeck", "type " + Deck + "_inputFieldAddress 127.0.0.1");
-                Assert.True(Until(() => scene.Texts.Contains("Hyperdeck 127.0.0.1 connected") && RowNames().Length == 3));
+                // Edits wait for the first transport info too: the deck's video standard times them.
+                Assert.True(Until(() => scene.Texts.Contains("Hyperdeck 127.0.0.1 connected") && RowNames().Length == 3 && Text(Deck + "_textTransportStatus").Contains("CLIP")));
                 job(scene);
                 Assert.DoesNotContain("Exception", scene.Log.ToString());
             }
@@ -122,7 +123,10 @@ namespace VideoRack.Tests
                 Assert.True(Until(() => deck.Timeline[0].InTimecode == "10:00:05:00" && Text(Rows + "/HyperdeckModuleTimelineItem(Clone)/TextDuration") == "00:00:15:00"));
 
                 scene.Do("type " + Deck + "_inputfieldRangeStart 10:00:06:00", "type " + Deck + "_inputfieldRangeEnd 10:00:08:00", "toggle " + Deck + "_togglePlayRangeTimecode on",
-                    "toggle " + Deck + "_togglePlaySingleClip on", "wait 0.3", "toggle " + Deck + "_toggleLoop on", "slide " + Deck + "_scrollbarClipPosition 0.4");
+                    "toggle " + Deck + "_togglePlaySingleClip on");
+                // The play mode toggles follow the deck's transport info: loop goes out once a reply has brought single clip back.
+                Assert.True(Until(() => UnityEngine.Object.FindFirstObjectByType<HyperdeckRemoteUI>().HyperdeckRemote.TransportInfo.SingleClip && Find(Deck + "_togglePlaySingleClip", true).GetComponent<Toggle>().isOn));
+                scene.Do("toggle " + Deck + "_toggleLoop on", "slide " + Deck + "_scrollbarClipPosition 0.4");
                 Assert.True(Until(() => deck.Loop && deck.SingleClip && deck.PlayRangeIn == "10:00:06:00" && deck.Received.Contains("goto: timecode: 10:00:11:00")));
 
                 scene.Do("toggle " + Deck + "_toggleSlot2 on");
